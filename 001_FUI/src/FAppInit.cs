@@ -1,0 +1,14 @@
+using UnityEngine;
+
+
+public class FAppInit : MonoBehaviour
+{
+	public FAppInit()
+	{
+	}
+
+	void Awake()
+	{
+		FApp.Init();
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public partial class FGOTreeManager
+{
+	[GOTreeInit]
+	public static void InitUnits()
+	{
+
+	}
+}

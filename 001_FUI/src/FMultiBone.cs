@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class FMultiBone : MonoBehaviour
+{
+	public Transform[] Bones;
+
+	
+}

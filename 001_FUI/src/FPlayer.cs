@@ -1,0 +1,9 @@
+/*
+ * Empty class with no fields or methods, so it holds no state.
+ */
+using UnityEngine;
+
+public class FPlayer {
+
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class FSelfDestructOnTriggerCollide : MonoBehaviour
+{
+    void OnTriggerEnter(Collider collider)
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+
+[AttributeUsage(AttributeTargets.Method, AllowMultiple=false)]
+public class GOTreeInit : System.Attribute
+{
+}

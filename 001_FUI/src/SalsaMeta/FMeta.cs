@@ -1,0 +1,9 @@
+namespace SalsaMeta
+{
+    public class FMeta
+    {
+        public FMeta()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+public class FChunkException : Exception
+{
+    public FChunkException()
+    {
+    }
+
+    public FChunkException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class FKeychain {
+	public static bool Available {
+		get {
+			return false;
+		}
+	}
+
+	public static void SetString(string key, string val, bool compressed) {
+	}
+	
+	public static string GetString(string key, bool compressed) {
+		return null;
+	}
+
+	public static void SetBytes(string key, byte[] bytes) {
+		return;
+	}
+	
+	public static byte[] GetBytes(string key) {
+		return null;
+	}
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using System;
+
+// This is a basic free-list.  Ones that exceed the maximum allowed in the free list will need to be deleted or nulled out
+
+public class FMemoryPoolSimpleLetterQuadLine
+{
+        private const int cMaxPoolItems = 4000;
+
+        private Stack<FLetterQuadLine> mData = new Stack<FLetterQuadLine>( cMaxPoolItems );
+
+        private static int FreeCount, CreateCount, GetCount, MaxCount, NoFreeCount, FoundCount;
+
+        public void Free( FLetterQuadLine val ) {
+                if( val == null ) {
+                        return;
+                }
+                if( mData.Count < cMaxPoolItems ) {
+                        mData.Push( val );
+                        ++FreeCount;
+                        MaxCount = Math.Max( MaxCount, mData.Count );
+                }
+                else {
+                        ++NoFreeCount;
+                }
+        }
+
+        public FLetterQuadLine Get() {
+                if( FConfigCore.PoolFLetterQuad == false ) {
+                        return new FLetterQuadLine();
+                }
+                ++GetCount;
+                if( mData.Count > 0 ) {
+                        FLetterQuadLine val = mData.Pop();
+                        if( val != null ) {
+                                ++FoundCount;
+                                return val;
+                        }
+                }
+                ++CreateCount;
+                return new FLetterQuadLine();
+        }
+}

@@ -1,0 +1,8 @@
+/*
+ * Marker attribute for serialized fields; it carries no data of its own.
+ */
+using UnityEngine;
+
+public class ReadOnlyInspectorAttribute : PropertyAttribute
+{
+}
