@@ -677,6 +677,8 @@ public class FApp
             }
         }
         FInputManager.Instance.RegisterInputHandler(Futile.Instance);
+        HighPriorityDebugInputHandler = new FHighPriorityDebugInputHandler();
+        FInputManager.Instance.RegisterInputHandler(HighPriorityDebugInputHandler);
 
         if (CheckStartupYield(90.0f)) yield return null;
 
@@ -1932,7 +1934,7 @@ public class FApp
 	/// </summary>
 	public static void LoadDataFiles(FSavegameReader reader)
 	{
-		reader.BeginChunk("DataFiles", error: true);
+		reader.BeginChunk("DataFiles", throwOnFailure: true);
 		bool canonical = true;
 
 		// Initial pass.
@@ -1952,7 +1954,7 @@ public class FApp
 		if (canonical)
 		{
 			// We can skip clearing the data because we're already on the right contents.
-			reader.SkipRestOfChunk("DataFiles", error: true);
+			reader.SkipRestOfChunk("DataFiles", throwOnFailure: true);
 		}
 		else
 		{
@@ -1965,7 +1967,7 @@ public class FApp
 				dataFileList.LoadContents(reader);
 			}
 
-			reader.EndChunk("DataFiles", error: true);
+			reader.EndChunk("DataFiles", throwOnFailure: true);
 		}
 	}
 

@@ -9,6 +9,6 @@ public class FAppInit : MonoBehaviour
 
 	void Awake()
 	{
-		FApp.Init();
+		StartCoroutine(FApp.Init());
 	}
 }

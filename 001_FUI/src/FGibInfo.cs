@@ -94,7 +94,7 @@ public class FGibInfo
 	}
 
 	//-------------------------------------------------------------------
-	public void SpawnGibs(GameObject source,FPlayer player,Vector3 simpleForceDirection,Color? xform1,Color? xform2)
+	public void SpawnGibs(GameObject source,FPlayer player,Vector3 simpleForceDirection,Color? xform1 = null,Color? xform2 = null)
 	{
 		Transform basePos=LaunchFrom;
 		if(basePos==null)

@@ -126,9 +126,11 @@ public class FHUD : MonoBehaviour
 
         // Create and cache the UIStage
         mUIStage = Futile.GetStage("UI");
+        mDebugStage = Futile.GetStage("Debug");
 
         // Create all UI Pages
         CreateUIPages();
+        CreateDebugPages();
         Futile.Screen.AddSignalResize(RelayoutStackedPages);
         mInitialized = true;
     }
@@ -530,7 +532,7 @@ public class FHUD : MonoBehaviour
         return dialog;
     }
 
-    public FPageOkDialog OpenYesNoDialog(string titleText, string bodyText, string buttonText0, Action press0, string buttonText1, Action press1, Action returnPress, Action escapePress, FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1)
+    public FPageOkDialog OpenYesNoDialog(string titleText, string bodyText, string buttonText0, Action press0, string buttonText1, Action press1, Action returnPress, Action escapePress = null, FUIPage.TransitionStyles transition = FUIPage.TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType androidBackButton = FPageOkDialog.AndroidBackButtonType.Button1)
     {
         FPageOkDialog dialog = new FPageOkDialog("OkDialog");
         dialog.SetupBackground();

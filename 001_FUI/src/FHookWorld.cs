@@ -23,7 +23,8 @@ public class FHookWorld : MonoBehaviour
         Paused,
         GameOverWin,
         GameOverLose,
-        GameOverQuit
+        GameOverQuit,
+        Active = Playing
     }
 
     public FPageHookWorld PageWorld { get; set;}

@@ -55,7 +55,7 @@ public class FPage : FUIPage
         mTitle = new FLabel(base.Name + ".Title", "DefaultStyle", "[Title]", 72f, true);
         mTitle.Color = FColorNames.Get("UI.TextColor.Title");
         mTitle.SetParent(mDialog);
-        mTitle.Justify(FNode.Sides.Middle, FNode.Sides.Center);
+        mTitle.Justify(FNode.Sides.CenterX, FNode.Sides.Center);
 
         // Create the Close Button
         mCloseButton = new FUIButton(base.Name + ".CloseButton");

@@ -1,5 +1,4 @@
 using System;
-using Futile;
 using UnityEngine;
 using Framework;
 public class FPageOkDialog : FUIPage

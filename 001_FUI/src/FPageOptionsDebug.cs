@@ -126,7 +126,7 @@ using UnityEngine;
 			
 			mBackButton.DockInside(mDialog, FNode.InnerDock.TopLeft, FUI.Buttons.BackButtonSize, FUI.Buttons.BackButtonOffset);
 
-			mFPSButton.DockOutside(mTitle, FNode.OuterDock.Below, 500, 128, 0, -32);
+			mFPSButton.DockOutside(mTitle, OuterDock.Below, 500, 128, 0, -32);
 			mLastDockedButton = mFPSButton;
 			DockNextButton(mConfigButton);
 			DockNextButton(mCrashButton);
@@ -149,7 +149,7 @@ using UnityEngine;
 				return;
 			}
 			
-			button.DockOutside(mLastDockedButton, FNode.OuterDock.Below, 500, 128, 0, -8);	
+			button.DockOutside(mLastDockedButton, OuterDock.Below, 500, 128, 0, -8);	
 			mLastDockedButton = button;		
 		}
 		

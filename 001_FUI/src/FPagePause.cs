@@ -205,7 +205,7 @@ using UnityEngine.SocialPlatforms;
 				else
 				{
 					mButtonClose.SetParent(mBackground);
-					mButtonClose.DockOutside(mTitleText, FNode.OuterDock.Right, FUI.Buttons.BackButtonSize, borderMargin);
+					mButtonClose.DockOutside(mTitleText, OuterDock.Right, FUI.Buttons.BackButtonSize, borderMargin);
 				}
 
 				mButtons.ClearSelectableNodes(true);

@@ -55,7 +55,7 @@ public class FResolutionPickerEntry : FUIScrollListItem
     {
         mBackground.DockInside(this, InnerDock.Center, mPageResolutionPickerParent.BackgroundSize);
 
-        mResolutionLabel.DockCustom(this, FNode.HorizSide.Left, 120.0f, this, FNode.HorizSide.Right, -120.0f, mBackground, FNode.VertSide.Center, 24.0f, mBackground, FNode.VertSide.Center, -24.0f);
+        mResolutionLabel.DockCustom(this, HorizSide.Left, 120.0f, this, HorizSide.Right, -120.0f, mBackground, VertSide.Center, 24.0f, mBackground, VertSide.Center, -24.0f);
     }
 
     #endregion

@@ -27,7 +27,7 @@ public class FPageShell : FUIPage
 	protected string mTitleDetailsText = string.Empty;
 	protected bool mDestroyWorldOnTransitionInComplete = true;
 
-	public FPageShell(string name, string backgroundImage, bool useCollider)
+	public FPageShell(string name, string backgroundImage = null, bool useCollider = true)
 	    : base(name)
 	{
 		Modal = true;

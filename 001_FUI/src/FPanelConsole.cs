@@ -267,6 +267,7 @@ public class FPanelConsole : FNode, FInputHandlerInterface
 		}
 		else if (e.ConsumeMatchingKeyEvent(this, KeyCode.Return))
 		{
+			HandleCommandLineEnter();
 		}
 		else if (e.ConsumeMatchingKeyEvent(this, KeyCode.UpArrow, EventModifiers.FunctionKey))
 		{

@@ -899,7 +899,7 @@ public class FPlayerData
 			{
 				MobileUIParadigms tempParadigm = MobileUIParadigms.None;
 	
-				if( FEnum.TryParse<MobileUIParadigms>( ui, out tempParadigm ) )
+				if( FEnum.TryParse<MobileUIParadigms>( ui, ref tempParadigm ) )
 				{
 					MobileUIParadigm = tempParadigm;
 				}
@@ -1700,7 +1700,7 @@ public class FPlayerData
 			FApp.UpdateVideoMode();
 	}
 	
-	public void SetResolution( int width, int height, int refreshRate, bool fullScreen, bool apply )
+	public void SetResolution( int width, int height, int refreshRate, bool fullScreen, bool apply = false )
 	{
 		mResolutionWidth = width;
 		mResolutionHeight = height;

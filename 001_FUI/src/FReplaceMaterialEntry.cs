@@ -7,7 +7,7 @@ public class FReplaceMaterialEntry
 	public string NewMaterial;
 	public string Skin;
 
-	public FReplaceMaterialEntry(GameObject root, string oldMaterial, string newMaterial, string skin)
+	public FReplaceMaterialEntry(GameObject root, string oldMaterial, string newMaterial, string skin = null)
 	{
 		Root = root;
 		OldMaterial = oldMaterial;

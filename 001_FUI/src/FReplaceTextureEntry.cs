@@ -7,7 +7,7 @@ public class FReplaceTextureEntry
 	public string NewTexture;
 	public string Skin;
 
-	public FReplaceTextureEntry(GameObject root, string oldTexture, string newTexture, string skin)
+	public FReplaceTextureEntry(GameObject root, string oldTexture, string newTexture, string skin = null)
 	{
 		Root = root;
 		OldTexture = oldTexture;

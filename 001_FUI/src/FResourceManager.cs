@@ -46,7 +46,7 @@ public class FResourceManager
         }
 
         mFilename = filename;
-        XmlElement root = FUtil.LoadXmlAsset(filename, ref mCanonicalXmlHash);
+        XmlElement root = FUtil.LoadXmlAsset(filename, out mCanonicalXmlHash);
         if (root == null)
         {
             return false;

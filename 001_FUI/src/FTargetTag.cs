@@ -91,7 +91,7 @@ public class FTargetTag : ISaveRef, IBinReadWrite
 			case TagTypes.Vector3:
 			{
 				Vector3 v = Vector3.zero;
-				if(FParseUnityTypes.TryParseVector3(tag, ref v))
+				if(FParseUnityTypes.TryParseVector3(tag, out v))
 				{
 					Data = v;
 				}

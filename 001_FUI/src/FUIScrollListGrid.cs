@@ -24,7 +24,7 @@ public class FUIScrollListGrid : FUIScrollList
 
     protected List<int> mLineBreaks = new List<int>();
 
-    public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar) : base(name, Vector2.zero, Vector2.zero)
+    public FUIScrollListGrid(string name, Orientations orientation, bool allocateScrollbar = false) : base(name, Vector2.zero, Vector2.zero)
     {
         Orientation = orientation;
         mPaginated = false;

@@ -101,7 +101,7 @@ public static class FListExtensions
     }
 
 
-    public static bool Contains<T>(this IList<T> list, T item, int startIndex)
+    public static bool Contains<T>(this IList<T> list, T item, int startIndex = 0)
     {
         int i;
         if (item == null)

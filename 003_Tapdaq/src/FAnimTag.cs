@@ -68,7 +68,7 @@ public class FAnimTag
 	public static FAnimTag CreateFromXml( XmlElement root )
 	{
 		AnimTagTypes tagType = AnimTagTypes.Unknown;
-		if( !FEnum.TryParse<AnimTagTypes>( root.GetAttrib( "Type" ), out tagType ) )
+		if( !FEnum.TryParse<AnimTagTypes>( root.GetAttrib( "Type" ), ref tagType ) )
 			return null;
 		
 		FAnimTag tag = AllocateForType( tagType );

@@ -48,7 +48,8 @@ public class FAssetBundleManager : MonoBehaviour
         NeedToDownload,
         Downloading,
         ErrorDownloading,
-        DownloadComplete
+        DownloadComplete,
+        Error = ErrorDownloading
     };
     protected static bool mRetryDownload = false;
     protected static bool mUseStreamingAssets = false;
@@ -173,7 +174,7 @@ public class FAssetBundleManager : MonoBehaviour
         }
     }
 
-    public static IEnumerator Init(string filename, LogAssetBundleEventDelegate onLogAssetBundleEvent)
+    public static IEnumerator Init(string filename, LogAssetBundleEventDelegate onLogAssetBundleEvent = null)
     {
         mBackgroundDownloadMode = false;
         if (FConfigCore.AbDelayLoad)
@@ -768,7 +769,7 @@ public class FAssetBundleManager : MonoBehaviour
         if (mState != States.ErrorDownloading)
         {
             mState = States.DownloadComplete;
-            mLoadPhase = phase + 1;
+            mLoadPhase = (phase < 0) ? -1 : phase + 1; // phase -1 is the last one: all bundles are in
             if (phase >= 0) {
                 PlayerPrefs.SetInt("FABM_LoadPhase", mLoadPhase);
             }

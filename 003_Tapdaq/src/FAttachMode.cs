@@ -15,4 +15,6 @@ public enum FAttachMode {
 	CenteredOnTargetGround,
 	Ground,
 	TileGround,
+	AtTarget = ImpactOnTarget,
+	Centered = CenteredOnTarget,
 }

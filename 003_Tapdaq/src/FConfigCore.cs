@@ -11,6 +11,8 @@ public class FConfigCore
 
     public static string InputLoggerOptions = "None";
 
+    public static string RecoveryLoggingContext = "Recovery";
+
     public static bool LowResSupport = true;
 
     // ASSET BUNDLES

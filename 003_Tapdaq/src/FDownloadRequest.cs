@@ -25,6 +25,26 @@ public class FDownloadRequest
         get { return mResponseCode; }
     }
 
+    public string RequestURL
+    {
+        get { return Url; }
+    }
+
+    public long RequestResponseCode
+    {
+        get { return mResponseCode; }
+        set { mResponseCode = (int)value; }
+    }
+
+    public DownloadStatus Update()
+    {
+        if (IsError)
+        {
+            return DownloadStatus.Error;
+        }
+        return IsSuccess ? DownloadStatus.Success : DownloadStatus.Pending;
+    }
+
     public FDownloadRequest(string url, string destFilename)
     {
         Url = url;

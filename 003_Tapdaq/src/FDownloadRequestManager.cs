@@ -146,6 +146,8 @@ public class FDownloadRequestManager : MonoBehaviour
 
         while (true)
         {
+            FDownloadRequest request = mPendingDownloadRequests.Get(entry.InstanceID);
+            if (request != null) request.RequestResponseCode = entry.WebRequest.responseCode;
             if(!string.IsNullOrEmpty(entry.WebRequest.error) || entry.WebRequest.isNetworkError)
             {
                 Instance.DownloadRequestError(entry.InstanceID, entry.WebRequest.error);

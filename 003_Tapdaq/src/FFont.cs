@@ -342,6 +342,30 @@ public class FFont
         return false;
     }
 
+    public bool TryGetTypesettingOffsetsBySize(int pointSize, out Vector3 typesettingOffset)
+    {
+        typesettingOffset = Vector3.zero;
+        PointSizeData pointSizeData;
+        if (PointSizeDataTable.TryGetValue(pointSize, out pointSizeData) && pointSizeData.HasTypesettingOffset)
+        {
+            typesettingOffset = pointSizeData.TypesettingOffset;
+            return true;
+        }
+        return false;
+    }
+
+    public bool TryGetVisualAdjustmentsBySize(float pointSize, out Vector4 visualAdjustments)
+    {
+        visualAdjustments = Vector4.zero;
+        PointSizeData pointSizeData;
+        if (PointSizeDataTable.TryGetValue(Mathf.RoundToInt(pointSize), out pointSizeData) && pointSizeData.HasVisualOffset)
+        {
+            visualAdjustments = pointSizeData.VisualOffset;
+            return true;
+        }
+        return false;
+    }
+
     private static void HybridListAlwaysDynamic(string baseFontStyle)
     {
         string dynamicName = "Dynamic_" + baseFontStyle;

@@ -39,7 +39,7 @@ public static class FInputExtensions
 				return scrollUp || scrollDown || scrollLeft || scrollRight; 
 		}
 
-		public static bool ConsumeMatchingKeyEvent(this FKeyEvent keyEvent, FInputHandlerInterface handler, KeyCode keyCode, EventModifiers mods, bool down, bool initialOnly)
+		public static bool ConsumeMatchingKeyEvent(this FKeyEvent keyEvent, FInputHandlerInterface handler, KeyCode keyCode, EventModifiers mods = EventModifiers.None, bool down = true, bool initialOnly = true)
 		{
 				if (keyEvent == null) { return false; }
 				if (keyEvent.KeyCode != keyCode) { return false; }

@@ -7,10 +7,10 @@ public class FKeychain {
 		}
 	}
 
-	public static void SetString(string key, string val, bool compressed) {
+	public static void SetString(string key, string val, bool compressed = false) {
 	}
 	
-	public static string GetString(string key, bool compressed) {
+	public static string GetString(string key, bool compressed = false) {
 		return null;
 	}
 

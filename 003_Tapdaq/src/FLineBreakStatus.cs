@@ -19,5 +19,6 @@ public enum FLineBreakStatus : byte {
 	/// Break cannot fall within this character, check for surrogate pairs
 	/// and join seqs
 	/// </summary>
-	InsideAChar = 3
+	InsideAChar = 3,
+	MandatoryBreak = MustBreak
 }

@@ -197,6 +197,20 @@ public class FLog
                 FinalError( text, true, obj );
         }
 
+        // formatted info and warning lines, and lines tagged with the context they belong to
+
+        public static void Info( string format, params object[] args ) {
+                FinalLog( args.Length > 0 ? string.Format( format, args ) : format );
+        }
+
+        public static void Warn( string format, params object[] args ) {
+                FinalWarning( args.Length > 0 ? string.Format( format, args ) : format );
+        }
+
+        public static void LogContext( string context, string text ) {
+                FinalLog( "[" + context + "] " + text );
+        }
+
         /// <summary>
         /// Flags if we're inside of Unity logging. This allows us to catch incoming log messages from Unity
         /// and verify that it's not being sent out by us.

@@ -653,6 +653,31 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		return ScreenConcatenatedMatrix.GetNewTransformedVector(localVector);
 	}
 
+	/// <summary>
+	/// The box around this node's extents in the space of the clipping rects (screen points, origin bottom left, as
+	/// Futile.StartRedraw takes them). Extents are in the parent's space, so the corners go through the parent's matrix.
+	/// </summary>
+	protected void CalculateExtentsInScreenSpace(out Vector2 min, out Vector2 max, bool clampToScreen)
+	{
+		Rect extents = Extents;
+		min = new Vector2(float.MaxValue, float.MaxValue);
+		max = new Vector2(float.MinValue, float.MinValue);
+		for (int i = 0; i < 4; i++) {
+			Vector2 corner = new Vector2((i & 1) == 0 ? extents.xMin : extents.xMax, (i & 2) == 0 ? extents.yMin : extents.yMax);
+			if (mParent != null) {
+				corner = mParent.LocalToGlobal(corner);
+			}
+			corner.x += Futile.Screen.OriginX * Futile.Screen.Width;
+			corner.y += Futile.Screen.OriginY * Futile.Screen.Height;
+			min = new Vector2(Math.Min(min.x, corner.x), Math.Min(min.y, corner.y));
+			max = new Vector2(Math.Max(max.x, corner.x), Math.Max(max.y, corner.y));
+		}
+		if (clampToScreen) {
+			min = new Vector2(Math.Min(Math.Max(min.x, 0f), Futile.Screen.Width), Math.Min(Math.Max(min.y, 0f), Futile.Screen.Height));
+			max = new Vector2(Math.Min(Math.Max(max.x, 0f), Futile.Screen.Width), Math.Min(Math.Max(max.y, 0f), Futile.Screen.Height));
+		}
+	}
+
 	public Vector2 LocalToScreen(Vector2 localVector)
 	{
 		Vector2 globalVector = LocalToGlobal(localVector);
@@ -2045,7 +2070,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		DockCustom (leftRefNode, leftRefSide, 0, rightRefNode, rightRefSide, 0, topRefNode, topRefSide, 0, bottomRefNode, bottomRefSide, 0);
 	}
 	
-	public void DockCustom (FNode leftRefNode, HorizSide leftRefSide, float leftRefOffset, FNode rightRefNode, HorizSide rightRefSide, float rightRefOffset, FNode topRefNode, VertSide topRefSide, float topRefOffset, FNode bottomRefNode, VertSide bottomRefSide, float bottomRefOffset) {
+	public void DockCustom (FNode leftRefNode, HorizSide leftRefSide, float leftRefOffset, FNode rightRefNode, HorizSide rightRefSide, float rightRefOffset, FNode topRefNode, VertSide topRefSide, float topRefOffset, FNode bottomRefNode, VertSide bottomRefSide, float bottomRefOffset = 0) {
 		Sides leftSide = GetSideFromHorizSide (leftRefSide);
 		Sides rightSide = GetSideFromHorizSide (rightRefSide);
 		Sides topSide = GetSideFromVertSide (topRefSide);
@@ -2844,7 +2869,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 	/// <summary>
 	/// This prevents me from adding to other layers (if I'm included in a block layer, i will force it back to my own if I need to be moved on screen
 	/// </summary>
-	public void DisableRenderLayerSharingRecursive(bool value){
+	public void DisableRenderLayerSharingRecursive(bool value = true){
 		
 		NoRenderLayerSharing = value;
 		
@@ -3009,5 +3034,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		Bottom = 3,
 		CenterX = 4,
 		CenterY = 5,
+		Center = CenterY,
+		Middle = CenterY,
 	}
 }

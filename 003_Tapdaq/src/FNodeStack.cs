@@ -51,7 +51,7 @@ public class FNodeStack : FDimNode
     /// </summary>
     private Action LayoutStackedNodesFunc;
 
-    public FNodeStack (string name, Modes mode, float betweenItemDefaultMargin) : base(name)
+    public FNodeStack (string name, Modes mode = Modes.FromTop, float betweenItemDefaultMargin = 24.0f) : base(name)
     {
         BetweenItemDefaultMargin = betweenItemDefaultMargin;
 
@@ -547,5 +547,7 @@ public class FNodeStack : FDimNode
         CenteredX,
         FannedX,
         FannedXInverted,
+        Vertical = FromTop, Column = FromTop, Under = FromTop, Horizontal = FromLeft,
+        HCenter = CenteredX, HorizontalCenterHorizontalCenter = CenteredX, MiddleLayout = CenteredY,
     }
 }

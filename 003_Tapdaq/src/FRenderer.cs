@@ -170,7 +170,7 @@ public class FRenderer
         }
     }
 
-    public void ReleaseLiveLayer(FRenderLayer layer, bool destroy, bool delayLiveListRemove = false)
+    public void ReleaseLiveLayer(FRenderLayer layer, bool destroy = false, bool delayLiveListRemove = false)
     {
         // A second release of an already destroyed layer does nothing.
         if(layer.Destroyed)

@@ -12,7 +12,9 @@ public class FScrollWheelEvent : FBaseInputEvent
 		Up,
 		Down,
 		Left,
-		Right
+		Right,
+		Negative = Up,
+		Positive = Down
 	}
 
 	/// <summary>

@@ -360,7 +360,7 @@ public class FUIButton : FDimNode
 		CheckHandleCancel();
 	}
 
-	public virtual void Enable(bool v, bool force=false)
+	public virtual void Enable(bool v = true, bool force=false)
     {
         if (!force && mEnabled == v) return;
         mEnabled = v;

@@ -474,6 +474,29 @@ public static class FUtil
     }
 
     /// <summary>
+    /// Loads an XML file from disk (not an asset) and returns its root element, or null if it can't be read or parsed.
+    /// </summary>
+    public static XmlElement LoadXmlFile(string path)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.XmlResolver = null;
+        try
+        {
+            doc.Load(path);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+        return doc.DocumentElement;
+    }
+
+    public static void Log(string text)
+    {
+        FLog.FinalLog(text);
+    }
+
+    /// <summary>
     /// Parse XmlElement from a TextAsset.
     /// </summary>
     public static XmlElement ParseXmlAsset(TextAsset textAsset)

@@ -1203,6 +1203,20 @@ public partial class Futile : MonoBehaviour, FRootInputHandlerInterface
         }
     }
 
+    /// <summary>
+    /// The innermost clipping rect of the redraw in progress (screen points, origin bottom left); false when none is pushed.
+    /// </summary>
+    public static bool GetTopClippingRect(out Rect clippingRect)
+    {
+        if (Futile.mClippingStack.Count == 0)
+        {
+            clippingRect = new Rect();
+            return false;
+        }
+        clippingRect = Futile.mClippingStack[Futile.mClippingStack.Count - 1];
+        return true;
+    }
+
     public static Camera GetNextCamera(float clipMinX, float clipMinY, float clipMaxX, float clipMaxY)
     {
         if (Futile.mFirstCameraGotten == false)

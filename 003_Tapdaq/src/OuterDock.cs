@@ -66,5 +66,8 @@ public enum OuterDock
 	/// <summary>
 	/// Aligns the NDockable horizontally at the bottom right
 	/// </summary>
-	BottomRight
+	BottomRight,
+	LeftMiddle = Left,
+	RightMiddle = Right,
+	Below = Bottom
 }

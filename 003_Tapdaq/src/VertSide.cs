@@ -5,5 +5,7 @@ public enum VertSide
 {
 	Bottom,
 	Top,
-	CenterY
+	CenterY,
+	Center = CenterY,
+	Middle = CenterY
 }

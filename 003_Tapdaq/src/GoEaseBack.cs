@@ -1,0 +1,32 @@
+/// <summary>
+/// Easing that overshoots (backs up before leaving or passes the end before settling), by the
+/// usual overshoot amount 1.70158, (t, b, c, d) as in GoEaseLinear.
+/// </summary>
+public static class GoEaseBack
+{
+    private const float cOvershoot = 1.70158f;
+
+    public static float EaseIn(float t, float b, float c, float d)
+    {
+        t /= d;
+        return c * t * t * ((cOvershoot + 1.0f) * t - cOvershoot) + b;
+    }
+
+    public static float EaseOut(float t, float b, float c, float d)
+    {
+        t = t / d - 1.0f;
+        return c * (t * t * ((cOvershoot + 1.0f) * t + cOvershoot) + 1.0f) + b;
+    }
+
+    public static float EaseInOut(float t, float b, float c, float d)
+    {
+        float s = cOvershoot * 1.525f;
+        t /= d / 2.0f;
+        if (t < 1.0f)
+        {
+            return c / 2.0f * (t * t * ((s + 1.0f) * t - s)) + b;
+        }
+        t -= 2.0f;
+        return c / 2.0f * (t * t * ((s + 1.0f) * t + s) + 2.0f) + b;
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for UnityEngine.Events: UnityAction and UnityEvent (a plain listener list).
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> mListeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            mListeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            mListeners.Remove(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            mListeners.Clear();
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in mListeners.ToArray())
+            {
+                call();
+            }
+        }
+    }
+}

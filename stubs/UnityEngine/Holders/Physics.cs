@@ -1,0 +1,678 @@
+// Stand-in for UnityEngine physics 2D/3D (bodies, colliders, joints, casts, collisions, layers): settings are kept, nothing is simulated and casts hit nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode
+    {
+        Force = 0,
+        Acceleration = 5,
+        Impulse = 1,
+        VelocityChange = 2
+    }
+
+    public enum ForceMode2D
+    {
+        Force = 0,
+        Impulse = 1
+    }
+
+    public enum QueryTriggerInteraction
+    {
+        UseGlobal = 0,
+        Ignore = 1,
+        Collide = 2
+    }
+
+    /// <summary>Layer names: the engine's built-in ones, and each other name given the next free user layer (8..31) on first use.</summary>
+    public struct LayerMask
+    {
+        private static readonly string[] sNames = new string[32];
+        private int mMask;
+
+        static LayerMask()
+        {
+            sNames[0] = "Default";
+            sNames[1] = "TransparentFX";
+            sNames[2] = "Ignore Raycast";
+            sNames[4] = "Water";
+            sNames[5] = "UI";
+        }
+
+        public int value
+        {
+            get { return mMask; }
+            set { mMask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask) { return mask.mMask; }
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.mMask = intVal;
+            return mask;
+        }
+
+        private static string Key(string name)
+        {
+            return name.Replace(" ", "").ToLowerInvariant();
+        }
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName))
+            {
+                return -1;
+            }
+            string key = Key(layerName);
+            for (int i = 0; i < sNames.Length; i++)
+            {
+                if (sNames[i] != null && Key(sNames[i]) == key)
+                {
+                    return i;
+                }
+            }
+            for (int i = 8; i < sNames.Length; i++)
+            {
+                if (sNames[i] == null)
+                {
+                    sNames[i] = layerName;
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        public static string LayerToName(int layer)
+        {
+            return layer >= 0 && layer < sNames.Length ? sNames[layer] ?? "" : "";
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int layer = NameToLayer(n);
+                if (layer >= 0)
+                {
+                    mask |= 1 << layer;
+                }
+            }
+            return mask;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+
+        public Rigidbody rigidbody
+        {
+            get { return collider != null ? collider.attachedRigidbody : null; }
+        }
+
+        public Transform transform
+        {
+            get { return collider != null ? collider.transform : null; }
+        }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        public const int AllLayers = -1;
+        public const int IgnoreRaycastLayer = 1 << 2;
+
+        private static readonly bool[,] sIgnoreLayers = new bool[32, 32];
+        private static readonly HashSet<(Collider, Collider)> sIgnoredPairs = new HashSet<(Collider, Collider)>();
+
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return false;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit();
+            return false;
+        }
+
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
+        {
+            return new Collider[0];
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+        {
+            return new Collider[0];
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            sIgnoreLayers[layer1, layer2] = ignore;
+            sIgnoreLayers[layer2, layer1] = ignore;
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return sIgnoreLayers[layer1, layer2];
+        }
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                sIgnoredPairs.Add((collider1, collider2));
+                sIgnoredPairs.Add((collider2, collider1));
+            }
+            else
+            {
+                sIgnoredPairs.Remove((collider1, collider2));
+                sIgnoredPairs.Remove((collider2, collider1));
+            }
+        }
+
+        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+        {
+            return sIgnoredPairs.Contains((collider1, collider2));
+        }
+    }
+
+    public static class Physics2D
+    {
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+    }
+
+    /// <summary>A rigid body's settings and velocities: nothing moves it, forces are not integrated.</summary>
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public float maxAngularVelocity { get; set; } = 7f;
+        public Vector3 centerOfMass { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+
+        private bool mSleeping;
+
+        public Vector3 worldCenterOfMass
+        {
+            get { return transform.TransformPoint(centerOfMass); }
+        }
+
+        public Vector3 position
+        {
+            get { return transform.position; }
+            set { transform.position = value; }
+        }
+
+        public Quaternion rotation
+        {
+            get { return transform.rotation; }
+            set { transform.rotation = value; }
+        }
+
+        public void AddForce(Vector3 force) { }
+        public void AddForce(Vector3 force, ForceMode mode) { }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
+        public void AddRelativeTorque(Vector3 torque) { }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
+        public void AddForceAtPosition(Vector3 force, Vector3 position) { }
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) { }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) { }
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode) { }
+
+        public void MovePosition(Vector3 position)
+        {
+            transform.position = position;
+        }
+
+        public void MoveRotation(Quaternion rot)
+        {
+            transform.rotation = rot;
+        }
+
+        public void Sleep()
+        {
+            mSleeping = true;
+        }
+
+        public void WakeUp()
+        {
+            mSleeping = false;
+        }
+
+        public bool IsSleeping()
+        {
+            return mSleeping;
+        }
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
+    public enum RigidbodyType2D
+    {
+        Dynamic = 0,
+        Kinematic = 1,
+        Static = 2
+    }
+
+    public class Rigidbody2D : Component
+    {
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool simulated { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public float gravityScale { get; set; } = 1f;
+        public RigidbodyType2D bodyType { get; set; }
+
+        private bool mSleeping;
+
+        public Vector2 position
+        {
+            get { return transform.position; }
+            set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
+        }
+
+        public void AddForce(Vector2 force) { }
+        public void AddForce(Vector2 force, ForceMode2D mode) { }
+        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { }
+
+        public void Sleep()
+        {
+            mSleeping = true;
+        }
+
+        public void WakeUp()
+        {
+            mSleeping = false;
+        }
+
+        public bool IsSleeping()
+        {
+            return mSleeping;
+        }
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float bounciness { get; set; }
+        public float dynamicFriction { get; set; } = 0.6f;
+        public float staticFriction { get; set; } = 0.6f;
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        public float bounciness { get; set; }
+        public float friction { get; set; } = 0.4f;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
+
+        public Rigidbody attachedRigidbody
+        {
+            get { return GetComponentInParent<Rigidbody>(); }
+        }
+
+        /// <summary>World bounds of the collider's shape (shapes override; a plain collider is a point).</summary>
+        public virtual Bounds bounds
+        {
+            get { return new Bounds(transform.position, Vector3.zero); }
+        }
+
+        public Vector3 ClosestPointOnBounds(Vector3 position)
+        {
+            Bounds b = bounds;
+            Vector3 min = b.min;
+            Vector3 max = b.max;
+            return new Vector3(Math.Clamp(position.x, min.x, max.x), Math.Clamp(position.y, min.y, max.y), Math.Clamp(position.z, min.z, max.z));
+        }
+
+        internal Bounds WorldBox(Vector3 localCenter, Vector3 localSize)
+        {
+            Vector3 c = transform.TransformPoint(localCenter);
+            Vector3 s = transform.lossyScale;
+            Vector3 size = new Vector3(Math.Abs(localSize.x * s.x), Math.Abs(localSize.y * s.y), Math.Abs(localSize.z * s.z));
+            return new Bounds(c, size);
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
+
+        public override Bounds bounds
+        {
+            get { return WorldBox(center, size); }
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        public override Bounds bounds
+        {
+            get { return WorldBox(center, new Vector3(radius * 2f, radius * 2f, radius * 2f)); }
+        }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        /// <summary>The axis of the capsule's height: 0 = X, 1 = Y, 2 = Z.</summary>
+        public int direction { get; set; } = 1;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                float d = radius * 2f;
+                Vector3 size = new Vector3(d, d, d);
+                float h = Math.Max(height, d);
+                if (direction == 0) { size.x = h; }
+                else if (direction == 1) { size.y = h; }
+                else { size.z = h; }
+                return WorldBox(center, size);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sharedMesh == null)
+                {
+                    return base.bounds;
+                }
+                Bounds local = sharedMesh.bounds;
+                return WorldBox(local.center, local.size);
+            }
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+        public Vector2 offset { get; set; }
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+
+        public Rigidbody2D attachedRigidbody
+        {
+            get { return GetComponentInParent<Rigidbody2D>(); }
+        }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = new Vector2(1f, 1f);
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+    }
+
+    public class PolygonCollider2D : Collider2D
+    {
+        public Vector2[] points { get; set; } = new Vector2[0];
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        public float breakForce { get; set; } = float.PositiveInfinity;
+        public float breakTorque { get; set; } = float.PositiveInfinity;
+    }
+
+    public class FixedJoint : Joint
+    {
+    }
+
+    public class Joint2D : Behaviour
+    {
+        public Rigidbody2D connectedBody { get; set; }
+    }
+
+    public class AnchoredJoint2D : Joint2D
+    {
+        public Vector2 anchor { get; set; }
+        public Vector2 connectedAnchor { get; set; }
+    }
+
+    public class DistanceJoint2D : AnchoredJoint2D
+    {
+        public float distance { get; set; } = 1f;
+    }
+
+    /// <summary>Cloth settings: nothing is simulated.</summary>
+    public class Cloth : Component
+    {
+        public Vector3 externalAcceleration { get; set; }
+        public Vector3 randomAcceleration { get; set; }
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+    }
+
+    public struct ContactPoint2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+    }
+
+    /// <summary>A 3D contact as handed to OnCollision*; none arises here (nothing is simulated), but code can build one.</summary>
+    public class Collision
+    {
+        public Collider collider { get; set; }
+        public Vector3 relativeVelocity { get; set; }
+        public Vector3 impulse { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+
+        public Rigidbody rigidbody
+        {
+            get { return collider != null ? collider.attachedRigidbody : null; }
+        }
+
+        public Transform transform
+        {
+            get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; }
+        }
+
+        public GameObject gameObject
+        {
+            get { return transform != null ? transform.gameObject : null; }
+        }
+
+        public int GetContacts(ContactPoint[] into)
+        {
+            int n = Math.Min(into.Length, contacts.Length);
+            Array.Copy(contacts, into, n);
+            return n;
+        }
+    }
+
+    public class Collision2D
+    {
+        public Collider2D collider { get; set; }
+        public Collider2D otherCollider { get; set; }
+        public Vector2 relativeVelocity { get; set; }
+        public ContactPoint2D[] contacts { get; set; } = new ContactPoint2D[0];
+
+        public Rigidbody2D rigidbody
+        {
+            get { return collider != null ? collider.attachedRigidbody : null; }
+        }
+
+        public Transform transform
+        {
+            get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; }
+        }
+
+        public GameObject gameObject
+        {
+            get { return transform != null ? transform.gameObject : null; }
+        }
+
+        public int GetContacts(ContactPoint2D[] into)
+        {
+            int n = Math.Min(into.Length, contacts.Length);
+            Array.Copy(contacts, into, n);
+            return n;
+        }
+    }
+
+    public class TerrainData : Object
+    {
+        private float[,] mHeights = new float[1, 1];
+
+        public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
+
+        public int heightmapWidth
+        {
+            get { return mHeights.GetLength(1); }
+        }
+
+        public int heightmapHeight
+        {
+            get { return mHeights.GetLength(0); }
+        }
+
+        public Vector3 heightmapScale
+        {
+            get
+            {
+                return new Vector3(size.x / Math.Max(heightmapWidth - 1, 1), size.y, size.z / Math.Max(heightmapHeight - 1, 1));
+            }
+        }
+
+        public void SetHeights(int xBase, int yBase, float[,] heights)
+        {
+            mHeights = (float[,])heights.Clone();
+        }
+
+        /// <summary>The height (world units) at heightmap sample (x, y).</summary>
+        public float GetHeight(int x, int y)
+        {
+            x = Math.Clamp(x, 0, heightmapWidth - 1);
+            y = Math.Clamp(y, 0, heightmapHeight - 1);
+            return mHeights[y, x] * size.y;
+        }
+
+        /// <summary>The surface normal at normalized (x, y), from the neighbouring samples.</summary>
+        public Vector3 GetInterpolatedNormal(float x, float y)
+        {
+            int ix = (int)(x * (heightmapWidth - 1));
+            int iy = (int)(y * (heightmapHeight - 1));
+            Vector3 scale = heightmapScale;
+            float dx = GetHeight(ix + 1, iy) - GetHeight(ix - 1, iy);
+            float dz = GetHeight(ix, iy + 1) - GetHeight(ix, iy - 1);
+            return new Vector3(-dx / (2f * scale.x), 1f, -dz / (2f * scale.z)).normalized;
+        }
+    }
+
+    public class Terrain : Behaviour
+    {
+        public TerrainData terrainData { get; set; }
+
+        /// <summary>The first enabled terrain among the live objects.</summary>
+        public static Terrain activeTerrain
+        {
+            get
+            {
+                foreach (Terrain t in FindObjectsOfType<Terrain>())
+                {
+                    if (t.enabled && t.gameObject.activeInHierarchy)
+                    {
+                        return t;
+                    }
+                }
+                return null;
+            }
+        }
+    }
+}
