@@ -24,6 +24,9 @@ public static class HostProgram
         }
         EngineLoop.Init(FindProjectRoot(), data);
         BuildScene();
+        FConsoleCore.AddOutputEventListener(text => Console.WriteLine("> " + text));
+        FConsoleCore.AddWarningEventListener(text => Console.WriteLine("> Warning: " + text));
+        FConsoleCore.AddErrorEventListener(text => Console.WriteLine("> Error: " + text));
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread reader = new Thread(() =>
@@ -35,24 +38,29 @@ public static class HostProgram
         reader.IsBackground = true;
         reader.Start();
 
-        string shown = null;
+        string shown = null, seen = null;
         int quietFrames = 0;
         while (!EngineLoop.QuitRequested)
         {
             EngineLoop.Step(FrameTime);
+            // A page is shown once it has stood still for a few frames (its transition is over).
             string page = DescribeTopPage();
-            if (page != null && page != shown)
+            if (page != seen)
+            {
+                seen = page;
+                quietFrames = 0;
+            }
+            else if (++quietFrames == 10 && page != null && page != shown)
             {
                 Console.WriteLine(page);
                 shown = page;
-                quietFrames = 0;
             }
-            if (FApp.HUD == null || !FApp.InitComplete || ++quietFrames < 30) continue;
+            if (FApp.HUD == null || !FApp.InitComplete || quietFrames < 30) continue;
             string next;
             if (lines.TryTake(out next, lines.IsCompleted ? 0 : 15))
             {
                 Feed(next);
-                quietFrames = 0;
+                quietFrames = 10;
             }
             else if (lines.IsCompleted)
             {
@@ -78,6 +86,7 @@ public static class HostProgram
     // The scene's objects and the prefab templates that the data files name.
     public static void BuildScene()
     {
+        Screen.SetSize(720, 1280); // a portrait phone
         GameObject hud = Resources.NewTemplate("HUD");
         hud.AddComponent<FHUD>();
         Resources.AddTemplate("Prefabs/HUD", hud);

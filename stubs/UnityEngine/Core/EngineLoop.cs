@@ -62,9 +62,32 @@ namespace UnityEngine
             RunMessage(m => m.Update);
             RunCoroutines(false);
             RunMessage(m => m.LateUpdate);
+            RunCameras();
             RunOnGUI();
             RunCoroutines(true);
             ProcessDestroys();
+        }
+
+        // Each enabled camera "renders" (nothing is drawn): the scripts on its object get OnPreCull, OnPreRender
+        // and OnPostRender, cameras in depth order.
+        private static void RunCameras()
+        {
+            List<Camera> cameras = new List<Camera>(Camera.allCameras);
+            cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
+            foreach (Camera camera in cameras)
+            {
+                MonoBehaviour[] scripts = camera.GetComponents<MonoBehaviour>();
+                foreach (Func<MessageCache.Messages, System.Reflection.MethodInfo> message in new Func<MessageCache.Messages, System.Reflection.MethodInfo>[] { m => m.OnPreCull, m => m.OnPreRender, m => m.OnPostRender })
+                {
+                    foreach (MonoBehaviour b in scripts)
+                    {
+                        if (!b.mDestroyed && b.enabled && b.gameObject.activeInHierarchy)
+                        {
+                            MessageCache.Invoke(message(b.Messages), b, null);
+                        }
+                    }
+                }
+            }
         }
 
         public static void SendApplicationPause(bool paused)

@@ -11,6 +11,7 @@ namespace UnityEngine
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy;
             public MethodInfo OnApplicationQuit, OnApplicationPause, OnApplicationFocus;
+            public MethodInfo OnPreCull, OnPreRender, OnPostRender;
         }
 
         private const BindingFlags cFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -37,6 +38,9 @@ namespace UnityEngine
                         OnApplicationQuit = Find(type, "OnApplicationQuit", 0),
                         OnApplicationPause = Find(type, "OnApplicationPause", 1),
                         OnApplicationFocus = Find(type, "OnApplicationFocus", 1),
+                        OnPreCull = Find(type, "OnPreCull", 0),
+                        OnPreRender = Find(type, "OnPreRender", 0),
+                        OnPostRender = Find(type, "OnPostRender", 0),
                     };
                     sCache[type] = m;
                 }

@@ -17,15 +17,7 @@ namespace UnityEngine
         BasedOnRenderers = 1
     }
 
-    public class TrackedReference
-    {
-    }
-
-    public class Motion : Object
-    {
-    }
-
-    public class AnimationClip : Motion
+    public class AnimationClip : Object
     {
         public float length { get; set; }
         public float frameRate { get; set; } = 30f;
@@ -33,17 +25,8 @@ namespace UnityEngine
         public bool legacy { get; set; } = true;
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
-
-    public class Avatar : Object
-    {
-    }
-
     /// <summary>A clip's playback on an Animation: its time runs with game time (times speed) while enabled.</summary>
-    public sealed class AnimationState : TrackedReference
+    public sealed class AnimationState
     {
         private float mTime;
         private float mLastUpdate;
@@ -312,14 +295,6 @@ namespace UnityEngine
         }
     }
 
-    public enum AnimatorControllerParameterType
-    {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
-        Trigger = 9
-    }
-
     /// <summary>Keeps its parameters and the state last asked for; with no state machine here, states have no length and never move on.</summary>
     public class Animator : Behaviour
     {
@@ -329,8 +304,6 @@ namespace UnityEngine
         private int mStateHash;
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
         public bool applyRootMotion { get; set; }
 
         /// <summary>A stable hash of a state or parameter name (CRC-32 of its UTF-8 bytes).</summary>

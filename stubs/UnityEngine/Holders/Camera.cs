@@ -142,11 +142,6 @@ namespace UnityEngine
             set { mAspect = value; }
         }
 
-        public void ResetAspect()
-        {
-            mAspect = -1f;
-        }
-
         public Matrix4x4 projectionMatrix
         {
             get
@@ -283,15 +278,5 @@ namespace UnityEngine
                 list.Remove(buffer);
             }
         }
-
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt)
-        {
-            List<CommandBuffer> list;
-            return mCommandBuffers.TryGetValue(evt, out list) ? list.ToArray() : new CommandBuffer[0];
-        }
-    }
-
-    public class FlareLayer : Behaviour
-    {
     }
 }

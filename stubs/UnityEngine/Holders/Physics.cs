@@ -12,19 +12,6 @@ namespace UnityEngine
         VelocityChange = 2
     }
 
-    public enum ForceMode2D
-    {
-        Force = 0,
-        Impulse = 1
-    }
-
-    public enum QueryTriggerInteraction
-    {
-        UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
-    }
-
     /// <summary>Layer names: the engine's built-in ones, and each other name given the next free user layer (8..31) on first use.</summary>
     public struct LayerMask
     {
@@ -225,11 +212,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Physics2D
-    {
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-    }
-
     /// <summary>A rigid body's settings and velocities: nothing moves it, forces are not integrated.</summary>
     public class Rigidbody : Component
     {
@@ -242,7 +224,6 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 centerOfMass { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
 
         private bool mSleeping;
 
@@ -301,28 +282,6 @@ namespace UnityEngine
         }
     }
 
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
-    }
-
-    public enum RigidbodyType2D
-    {
-        Dynamic = 0,
-        Kinematic = 1,
-        Static = 2
-    }
-
     public class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
@@ -331,7 +290,6 @@ namespace UnityEngine
         public bool simulated { get; set; } = true;
         public float mass { get; set; } = 1f;
         public float gravityScale { get; set; } = 1f;
-        public RigidbodyType2D bodyType { get; set; }
 
         private bool mSleeping;
 
@@ -342,8 +300,6 @@ namespace UnityEngine
         }
 
         public void AddForce(Vector2 force) { }
-        public void AddForce(Vector2 force, ForceMode2D mode) { }
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { }
 
         public void Sleep()
         {
@@ -361,24 +317,10 @@ namespace UnityEngine
         }
     }
 
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-    }
-
-    public class PhysicsMaterial2D : Object
-    {
-        public float bounciness { get; set; }
-        public float friction { get; set; } = 0.4f;
-    }
-
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
 
         public Rigidbody attachedRigidbody
         {
@@ -476,7 +418,6 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
 
         public Rigidbody2D attachedRigidbody
         {
@@ -487,16 +428,6 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = new Vector2(1f, 1f);
-    }
-
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius { get; set; } = 0.5f;
-    }
-
-    public class PolygonCollider2D : Collider2D
-    {
-        public Vector2[] points { get; set; } = new Vector2[0];
     }
 
     public class Joint : Component
@@ -510,33 +441,11 @@ namespace UnityEngine
     {
     }
 
-    public class Joint2D : Behaviour
-    {
-        public Rigidbody2D connectedBody { get; set; }
-    }
-
-    public class AnchoredJoint2D : Joint2D
-    {
-        public Vector2 anchor { get; set; }
-        public Vector2 connectedAnchor { get; set; }
-    }
-
-    public class DistanceJoint2D : AnchoredJoint2D
-    {
-        public float distance { get; set; } = 1f;
-    }
-
     /// <summary>Cloth settings: nothing is simulated.</summary>
     public class Cloth : Component
     {
         public Vector3 externalAcceleration { get; set; }
         public Vector3 randomAcceleration { get; set; }
-    }
-
-    public struct ContactPoint
-    {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
     }
 
     public struct ContactPoint2D
@@ -551,7 +460,6 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public Vector3 relativeVelocity { get; set; }
         public Vector3 impulse { get; set; }
-        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
 
         public Rigidbody rigidbody
         {
@@ -566,13 +474,6 @@ namespace UnityEngine
         public GameObject gameObject
         {
             get { return transform != null ? transform.gameObject : null; }
-        }
-
-        public int GetContacts(ContactPoint[] into)
-        {
-            int n = Math.Min(into.Length, contacts.Length);
-            Array.Copy(contacts, into, n);
-            return n;
         }
     }
 

@@ -421,17 +421,8 @@ namespace UnityEngine
     {
     }
 
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3
-    }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
@@ -739,8 +730,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Profiling
 {
+    /// <summary>The profiler: only its namespace is named by the program.</summary>
     public static class Profiler
     {
-        public static bool enabled { get; set; }
     }
 }

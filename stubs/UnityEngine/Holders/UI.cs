@@ -4,13 +4,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
     /// <summary>
     /// A UI element's anchors. Kept as a component beside the element's transform (the core's GameObject always has a
     /// plain Transform), made on first use as the engine guarantees every UI element one.
@@ -23,7 +16,6 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
         public Camera worldCamera { get; set; }
     }
