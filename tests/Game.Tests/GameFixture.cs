@@ -27,6 +27,8 @@ public class GameFixture
     {
         if (sBooted) return;
         sBooted = true;
+        Directory.CreateDirectory(DataPath);
+        File.WriteAllText(Path.Combine(DataPath, "UserCommands.txt"), "ConfigSet(StartupCommand, ran)\n");
         EngineLoop.Init(FindRoot(), DataPath);
         HostProgram.BuildScene();
         StepUntil(() => FApp.InitComplete && FApp.HUD != null && FApp.HUD.TopPage == FApp.HUD.PageMainMenu, 5000);
