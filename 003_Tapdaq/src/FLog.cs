@@ -244,7 +244,7 @@ public class FLog
                 lock( mLogQueue ) {
                         Monitor.Pulse( mLogQueue );
                 }
-                mWorkerThread.Join();
+                mWorkerThread?.Join(); // no worker unless Init ran (the log file is off by default)
         }
 
         public static void ThreadWorker() {

@@ -3,26 +3,6 @@ using UnityEngine;
 
 namespace Cinemachine
 {
-    public class CinemachineBrain : MonoBehaviour
-    {
-    }
-
-    public class CinemachinePipeline : MonoBehaviour
-    {
-    }
-
-    public class CinemachineImpulseListener : MonoBehaviour
-    {
-    }
-
-    public class CinemachineCollisionImpulseSource : MonoBehaviour
-    {
-    }
-
-    public class CinemachineFixedSignal : ScriptableObject
-    {
-    }
-
     public class CinemachineFramingTransposer : MonoBehaviour
     {
         public float m_ScreenX = 0.5f;

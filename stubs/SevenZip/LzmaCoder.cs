@@ -31,25 +31,9 @@ namespace SevenZip.Compression.LZMA
         /// <summary>Compresses inStream from its position (inSize bytes, or to its end when negative) into outStream, without an end marker.</summary>
         public void Code(Stream inStream, Stream outStream, long inSize, long outSize, ICodeProgress progress)
         {
-            long read = 0;
             using (var lzma = new LzmaStream(mProperties, false, new KeepOpenStream(outStream)))
             {
-                byte[] buffer = new byte[64 * 1024];
-                while (inSize < 0 || read < inSize)
-                {
-                    int want = inSize < 0 ? buffer.Length : (int)Math.Min(buffer.Length, inSize - read);
-                    int n = inStream.Read(buffer, 0, want);
-                    if (n <= 0)
-                    {
-                        break;
-                    }
-                    lzma.Write(buffer, 0, n);
-                    read += n;
-                    if (progress != null)
-                    {
-                        progress.SetProgress(read, -1);
-                    }
-                }
+                StreamPump.Copy(inStream, lzma, inSize, progress == null ? null : read => progress.SetProgress(read, -1));
             }
         }
     }
@@ -74,23 +58,7 @@ namespace SevenZip.Compression.LZMA
             Stream source = new BoundedReadStream(inStream, inSize >= 0 ? inSize : long.MaxValue);
             using (var lzma = new LzmaStream(mProperties, source, -1, outSize))
             {
-                byte[] buffer = new byte[64 * 1024];
-                long written = 0;
-                while (outSize < 0 || written < outSize)
-                {
-                    int want = outSize < 0 ? buffer.Length : (int)Math.Min(buffer.Length, outSize - written);
-                    int n = lzma.Read(buffer, 0, want);
-                    if (n <= 0)
-                    {
-                        break;
-                    }
-                    outStream.Write(buffer, 0, n);
-                    written += n;
-                    if (progress != null)
-                    {
-                        progress.SetProgress(-1, written);
-                    }
-                }
+                long written = StreamPump.Copy(lzma, outStream, outSize, progress == null ? null : done => progress.SetProgress(-1, done));
                 if (outSize >= 0 && written < outSize)
                 {
                     throw new EndOfStreamException("LZMA data ended after " + written + " of " + outSize + " bytes");
@@ -101,6 +69,32 @@ namespace SevenZip.Compression.LZMA
             {
                 source.CopyTo(Stream.Null);
             }
+        }
+    }
+
+    internal static class StreamPump
+    {
+        /// <summary>Copies 'limit' bytes (all, when negative) or until 'from' ends; tells 'counted' the running total. Returns the total.</summary>
+        public static long Copy(Stream from, Stream to, long limit, Action<long> counted)
+        {
+            byte[] buffer = new byte[64 * 1024];
+            long total = 0;
+            while (limit < 0 || total < limit)
+            {
+                int want = limit < 0 ? buffer.Length : (int)Math.Min(buffer.Length, limit - total);
+                int n = from.Read(buffer, 0, want);
+                if (n <= 0)
+                {
+                    break;
+                }
+                to.Write(buffer, 0, n);
+                total += n;
+                if (counted != null)
+                {
+                    counted(total);
+                }
+            }
+            return total;
         }
     }
 

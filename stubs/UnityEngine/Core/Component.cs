@@ -53,11 +53,6 @@ namespace UnityEngine
             return mGameObject.GetComponentsInChildren<T>();
         }
 
-        public void GetComponentsInChildren<T>(List<T> result)
-        {
-            mGameObject.GetComponentsInChildren<T>(result);
-        }
-
         public T GetComponentInParent<T>()
         {
             return mGameObject.GetComponentInParent<T>();
@@ -258,11 +253,6 @@ namespace UnityEngine
             {
                 routine.Stop();
             }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutine(this, routine, null);
         }
 
         public void StopAllCoroutines()

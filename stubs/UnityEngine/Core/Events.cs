@@ -14,16 +14,6 @@ namespace UnityEngine.Events
             mListeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            mListeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            mListeners.Clear();
-        }
-
         public void Invoke()
         {
             foreach (UnityAction call in mListeners.ToArray())

@@ -84,16 +84,6 @@ namespace UnityEngine
             get { return mTransform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
-        public Scene scene
-        {
-            get { return new Scene(mDontDestroyOnLoad ? SceneManager.DontDestroyOnLoadHandle : mSceneHandle); }
-        }
-
         public bool activeSelf
         {
             get { return mActiveSelf; }

@@ -45,12 +45,6 @@ namespace UnityEngine
             sInts[key] = value;
         }
 
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            EnsureLoaded();
-            return sInts.TryGetValue(key, out int value) ? value : defaultValue;
-        }
-
         public static void Save()
         {
             EnsureLoaded();

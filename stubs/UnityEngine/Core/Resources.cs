@@ -96,13 +96,6 @@ namespace UnityEngine
             sTemplates.Clear();
         }
 
-        // ---- engine API ----
-
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static T Load<T>(string path) where T : Object
         {
             return (T)Load(path, typeof(T));
@@ -148,11 +141,6 @@ namespace UnityEngine
         public static T[] LoadAll<T>(string path) where T : Object
         {
             return (T[])LoadAll(path, typeof(T));
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
         }
 
         /// <summary>Every asset in the folder 'path' (and below) of the given type: text files and templates.</summary>

@@ -30,42 +30,9 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.NameOf(mHandle); }
         }
 
-        public int buildIndex
-        {
-            get { return SceneManager.BuildIndexOf(mHandle); }
-        }
-
-        public bool isLoaded
-        {
-            get { return SceneManager.IsLoaded(mHandle); }
-        }
-
         public bool IsValid()
         {
             return SceneManager.IsLoaded(mHandle) || mHandle == SceneManager.DontDestroyOnLoadHandle;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in GameObject.sLiveObjects)
-            {
-                if (go.transform.parent == null && go.scene.mHandle == mHandle)
-                {
-                    roots.Add(go);
-                }
-            }
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a.mHandle == b.mHandle;
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return a.mHandle != b.mHandle;
         }
 
         public override bool Equals(object other)
@@ -113,19 +80,9 @@ namespace UnityEngine.SceneManagement
             return sLoaded.TryGetValue(handle, out SceneInfo info) ? info.Name : null;
         }
 
-        internal static int BuildIndexOf(int handle)
-        {
-            return sLoaded.TryGetValue(handle, out SceneInfo info) ? info.BuildIndex : -1;
-        }
-
         internal static bool IsLoaded(int handle)
         {
             return sLoaded.ContainsKey(handle);
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(sActiveHandle);
         }
 
         public static bool SetActiveScene(Scene scene)
@@ -155,24 +112,11 @@ namespace UnityEngine.SceneManagement
             DoLoad(sceneName, -1, mode);
         }
 
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            DoLoad("Scene" + sceneBuildIndex, sceneBuildIndex, mode);
-        }
-
         /// <summary>The load happens at the start of the next frame; the operation is done then.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             AsyncOperation op = new AsyncOperation();
             op.mOnComplete = () => DoLoad(sceneName, -1, mode);
-            EngineLoop.QueueOperation(op);
-            return op;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            AsyncOperation op = new AsyncOperation();
-            op.mOnComplete = () => DoLoad("Scene" + sceneBuildIndex, sceneBuildIndex, mode);
             EngineLoop.QueueOperation(op);
             return op;
         }

@@ -20,9 +20,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 30f;
-        public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; } = true;
     }
 
     /// <summary>A clip's playback on an Animation: its time runs with game time (times speed) while enabled.</summary>
@@ -32,13 +29,6 @@ namespace UnityEngine
         private float mLastUpdate;
         private bool mEnabled;
         private float mSpeed = 1f;
-
-        internal AnimationState(AnimationClip clip, string name)
-        {
-            this.clip = clip;
-            this.name = name;
-            wrapMode = clip != null ? clip.wrapMode : WrapMode.Default;
-        }
 
         public AnimationClip clip { get; private set; }
         public string name { get; set; }
@@ -125,9 +115,6 @@ namespace UnityEngine
     {
         private readonly List<AnimationState> mStates = new List<AnimationState>();
 
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
         public AnimationCullingType cullingType { get; set; } = AnimationCullingType.BasedOnRenderers;
 
         public AnimationState this[string name]
@@ -155,27 +142,6 @@ namespace UnityEngine
             return mStates.Count;
         }
 
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState s = this[name];
-            return s != null ? s.clip : null;
-        }
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            RemoveClip(newName);
-            mStates.Add(new AnimationState(clip, newName));
-            if (this.clip == null)
-            {
-                this.clip = clip;
-            }
-        }
-
-        public void RemoveClip(string clipName)
-        {
-            mStates.RemoveAll(s => s.name == clipName);
-        }
-
         public bool isPlaying
         {
             get
@@ -189,17 +155,6 @@ namespace UnityEngine
                 }
                 return false;
             }
-        }
-
-        public bool IsPlaying(string name)
-        {
-            AnimationState s = this[name];
-            return s != null && s.IsRunning;
-        }
-
-        public bool Play()
-        {
-            return clip != null && Play(clip.name);
         }
 
         public bool Play(string animation)
@@ -230,17 +185,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Fades are not blended here: the state simply starts playing.</summary>
-        public void CrossFade(string animation)
-        {
-            Play(animation);
-        }
-
-        public void CrossFade(string animation, float fadeLength)
-        {
-            Play(animation);
-        }
-
         public void CrossFade(string animation, float fadeLength, PlayMode mode)
         {
             Play(animation, mode);
@@ -249,15 +193,6 @@ namespace UnityEngine
         public void Stop()
         {
             foreach (AnimationState s in mStates)
-            {
-                StopState(s);
-            }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState s = this[name];
-            if (s != null)
             {
                 StopState(s);
             }
@@ -284,15 +219,9 @@ namespace UnityEngine
         internal bool mLoop;
 
         public int shortNameHash { get { return mHash; } }
-        public int fullPathHash { get { return mHash; } }
         public float normalizedTime { get { return mNormalizedTime; } }
         public float length { get { return mLength; } }
         public bool loop { get { return mLoop; } }
-
-        public bool IsName(string name)
-        {
-            return Animator.StringToHash(name) == mHash;
-        }
     }
 
     /// <summary>Keeps its parameters and the state last asked for; with no state machine here, states have no length and never move on.</summary>
@@ -304,7 +233,6 @@ namespace UnityEngine
         private int mStateHash;
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
 
         /// <summary>A stable hash of a state or parameter name (CRC-32 of its UTF-8 bytes).</summary>
         public static int StringToHash(string name)
@@ -322,42 +250,10 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) { mFloats[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { mFloats[id] = value; }
-        public float GetFloat(string name) { float v; return mFloats.TryGetValue(StringToHash(name), out v) ? v : 0f; }
-        public float GetFloat(int id) { float v; return mFloats.TryGetValue(id, out v) ? v : 0f; }
 
         public void SetInteger(string name, int value) { mInts[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { mInts[id] = value; }
-        public int GetInteger(string name) { int v; return mInts.TryGetValue(StringToHash(name), out v) ? v : 0; }
-        public int GetInteger(int id) { int v; return mInts.TryGetValue(id, out v) ? v : 0; }
 
         public void SetBool(string name, bool value) { mBools[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { mBools[id] = value; }
-        public bool GetBool(string name) { bool v; return mBools.TryGetValue(StringToHash(name), out v) && v; }
-        public bool GetBool(int id) { bool v; return mBools.TryGetValue(id, out v) && v; }
-
-        public void SetTrigger(string name) { mBools[StringToHash(name)] = true; }
-        public void ResetTrigger(string name) { mBools[StringToHash(name)] = false; }
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
-        {
-            mStateHash = StringToHash(stateName);
-        }
-
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
-        {
-            mStateHash = stateNameHash;
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1)
-        {
-            mStateHash = StringToHash(stateName);
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1)
-        {
-            mStateHash = StringToHash(stateName);
-        }
 
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1)
         {

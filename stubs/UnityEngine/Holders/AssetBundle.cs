@@ -24,11 +24,6 @@ namespace UnityEngine
         {
             get { return mAsset; }
         }
-
-        public Object[] allAssets
-        {
-            get { return mAsset != null ? new[] { mAsset } : new Object[0]; }
-        }
     }
 
     public sealed class AssetBundle : Object
@@ -51,11 +46,6 @@ namespace UnityEngine
                 return null;
             }
             return LoadFromMemory(File.ReadAllBytes(path), path);
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return LoadFromMemory(binary, "memory");
         }
 
         private static AssetBundle LoadFromMemory(byte[] binary, string source)
@@ -99,22 +89,9 @@ namespace UnityEngine
             return request;
         }
 
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            AssetBundleCreateRequest request = new AssetBundleCreateRequest();
-            request.mBundle = LoadFromMemory(binary);
-            EngineLoop.QueueOperation(request);
-            return request;
-        }
-
         public string[] GetAllAssetNames()
         {
             return new List<string>(mEntries.Keys).ToArray();
-        }
-
-        public bool Contains(string name)
-        {
-            return FindEntry(name) != null;
         }
 
         /// <summary>The entry named by full path, or by file name with or without extension.</summary>
@@ -138,11 +115,6 @@ namespace UnityEngine
         public T LoadAsset<T>(string name) where T : Object
         {
             return LoadAsset(name, typeof(T)) as T;
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
         }
 
         /// <summary>Text assets from any entry; textures from PNG/JPG entries.</summary>
@@ -190,14 +162,6 @@ namespace UnityEngine
         {
             mEntries.Clear();
             sLoaded.Remove(this);
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in sLoaded.ToArray())
-            {
-                b.Unload(unloadAllObjects);
-            }
         }
     }
 }

@@ -21,40 +21,13 @@ namespace UnityEngine
     {
         private int mSamples;
         private int mFrequency = 44100;
-        private int mChannels = 1;
         private AudioDataLoadState mLoadState = AudioDataLoadState.Loaded;
 
         public AudioClipLoadType loadType { get; internal set; } = AudioClipLoadType.DecompressOnLoad;
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            clip.mSamples = lengthSamples;
-            clip.mChannels = channels;
-            clip.mFrequency = frequency;
-            clip.loadType = stream ? AudioClipLoadType.Streaming : AudioClipLoadType.DecompressOnLoad;
-            return clip;
-        }
-
         public float length
         {
             get { return mFrequency > 0 ? (float)mSamples / mFrequency : 0f; }
-        }
-
-        public int samples
-        {
-            get { return mSamples; }
-        }
-
-        public int frequency
-        {
-            get { return mFrequency; }
-        }
-
-        public int channels
-        {
-            get { return mChannels; }
         }
 
         public AudioDataLoadState loadState
@@ -88,13 +61,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public float panStereo { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public bool ignoreListenerPause { get; set; }
 
         private static float Now
         {
@@ -147,20 +113,6 @@ namespace UnityEngine
             mStartTime = Now;
         }
 
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            mStartTime += delay;
-        }
-
-        public void PlayOneShot(AudioClip oneShot)
-        {
-        }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
-        {
-        }
-
         public void Stop()
         {
             mPlaying = false;
@@ -175,20 +127,9 @@ namespace UnityEngine
                 mPausedAt = Now;
             }
         }
-
-        public void UnPause()
-        {
-            if (mPaused)
-            {
-                mStartTime += Now - mPausedAt;
-                mPaused = false;
-            }
-        }
     }
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -84,12 +84,6 @@ namespace UnityEngine
             set { mOrthographicSize = value; }
         }
 
-        public float fieldOfView
-        {
-            get { return mFieldOfView; }
-            set { mFieldOfView = value; }
-        }
-
         public float nearClipPlane
         {
             get { return mNearClipPlane; }
@@ -116,16 +110,6 @@ namespace UnityEngine
                 float h = targetTexture != null ? targetTexture.height : Screen.height;
                 return new Rect(mRect.x * w, mRect.y * h, mRect.width * w, mRect.height * h);
             }
-        }
-
-        public int pixelWidth
-        {
-            get { return (int)pixelRect.width; }
-        }
-
-        public int pixelHeight
-        {
-            get { return (int)pixelRect.height; }
         }
 
         public float aspect

@@ -70,11 +70,6 @@ namespace UnityEngine
             get { return (int)Math.Ceiling(fontSize * 1.15f); }
         }
 
-        public bool dynamic
-        {
-            get { return true; }
-        }
-
         /// <summary>Every character but control characters has a glyph.</summary>
         public bool HasCharacter(char c)
         {
@@ -157,16 +152,6 @@ namespace UnityEngine
                 size = fontSize;
             }
             return mGlyphs.TryGetValue((ch, size, style), out info);
-        }
-
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
-        {
-            return GetCharacterInfo(ch, out info, size, FontStyle.Normal);
-        }
-
-        public bool GetCharacterInfo(char ch, out CharacterInfo info)
-        {
-            return GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
         }
     }
 }

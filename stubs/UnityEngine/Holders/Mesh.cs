@@ -25,11 +25,6 @@ namespace UnityEngine
             set { mVertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         }
 
-        public int vertexCount
-        {
-            get { return mVertices.Length; }
-        }
-
         public Vector3[] normals
         {
             get { return (Vector3[])mNormals.Clone(); }
@@ -48,27 +43,6 @@ namespace UnityEngine
             set { mColors = value != null ? (Color[])value.Clone() : new Color[0]; }
         }
 
-        public Color32[] colors32
-        {
-            get
-            {
-                Color32[] result = new Color32[mColors.Length];
-                for (int i = 0; i < mColors.Length; i++)
-                {
-                    result[i] = mColors[i];
-                }
-                return result;
-            }
-            set
-            {
-                mColors = new Color[value != null ? value.Length : 0];
-                for (int i = 0; i < mColors.Length; i++)
-                {
-                    mColors[i] = value[i];
-                }
-            }
-        }
-
         public Vector2[] uv
         {
             get { return GetUVArray(0); }
@@ -79,18 +53,6 @@ namespace UnityEngine
         {
             get { return GetUVArray(1); }
             set { SetUVArray(1, value); }
-        }
-
-        public Vector2[] uv3
-        {
-            get { return GetUVArray(2); }
-            set { SetUVArray(2, value); }
-        }
-
-        public Vector2[] uv4
-        {
-            get { return GetUVArray(3); }
-            set { SetUVArray(3, value); }
         }
 
         private Vector2[] GetUVArray(int channel)
@@ -190,11 +152,6 @@ namespace UnityEngine
             mVertices = inVertices.ToArray();
         }
 
-        public void SetNormals(List<Vector3> inNormals)
-        {
-            mNormals = inNormals.ToArray();
-        }
-
         public void SetTangents(List<Vector4> inTangents)
         {
             mTangents = inTangents.ToArray();
@@ -213,12 +170,6 @@ namespace UnityEngine
         public void SetUVs(int channel, List<Vector4> uvs)
         {
             SetUVChannel(channel, uvs.ToArray());
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(GetUVArray(channel));
         }
 
         public void SetTriangles(int[] triangles, int submesh)
@@ -246,11 +197,6 @@ namespace UnityEngine
             SetTriangles(triangles.ToArray(), submesh, true);
         }
 
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds)
-        {
-            SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-        }
-
         public int[] GetTriangles(int submesh)
         {
             if (submesh < 0 || submesh >= mSubMeshes.Length)
@@ -275,26 +221,6 @@ namespace UnityEngine
                 max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
             }
             mBounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        public void RecalculateNormals()
-        {
-            Vector3[] normals = new Vector3[mVertices.Length];
-            foreach (int[] sub in mSubMeshes)
-            {
-                for (int i = 0; i + 2 < sub.Length; i += 3)
-                {
-                    Vector3 n = Vector3.Cross(mVertices[sub[i + 1]] - mVertices[sub[i]], mVertices[sub[i + 2]] - mVertices[sub[i]]);
-                    normals[sub[i]] += n;
-                    normals[sub[i + 1]] += n;
-                    normals[sub[i + 2]] += n;
-                }
-            }
-            for (int i = 0; i < normals.Length; i++)
-            {
-                normals[i] = normals[i].normalized;
-            }
-            mNormals = normals;
         }
 
     }

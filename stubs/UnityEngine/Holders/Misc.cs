@@ -30,11 +30,6 @@ namespace UnityEngine
             active = true;
         }
 
-        public static bool isSupported
-        {
-            get { return false; }
-        }
-
         public static bool visible
         {
             get { return false; }
@@ -49,24 +44,14 @@ namespace UnityEngine
         {
             return new TouchScreenKeyboard(text);
         }
-
-        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default)
-        {
-            return new TouchScreenKeyboard(text);
-        }
     }
 
     /// <summary>An argument for a raw JNI call.</summary>
     public struct jvalue
     {
-        public bool z;
         public sbyte b;
-        public char c;
         public short s;
         public int i;
-        public long j;
-        public float f;
-        public double d;
         public IntPtr l;
     }
 
@@ -80,25 +65,7 @@ namespace UnityEngine
 
         internal string ClassName { get; private set; }
 
-        public void Call(string methodName, params object[] args)
-        {
-        }
-
-        public T Call<T>(string methodName, params object[] args)
-        {
-            return default(T);
-        }
-
-        public void CallStatic(string methodName, params object[] args)
-        {
-        }
-
         public T CallStatic<T>(string methodName, params object[] args)
-        {
-            return default(T);
-        }
-
-        public T Get<T>(string fieldName)
         {
             return default(T);
         }
@@ -163,165 +130,5 @@ namespace UnityEngine
         {
             return IntPtr.Zero;
         }
-
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName)
-        {
-            return IntPtr.Zero;
-        }
-    }
-}
-
-namespace UnityEngine.Playables
-{
-    /// <summary>A graph of playables; nothing is evaluated here.</summary>
-    public struct PlayableGraph
-    {
-        public static PlayableGraph Create()
-        {
-            return new PlayableGraph();
-        }
-
-        public static PlayableGraph Create(string name)
-        {
-            return new PlayableGraph();
-        }
-    }
-
-    public interface IPlayableBehaviour
-    {
-    }
-
-    public class PlayableBehaviour : IPlayableBehaviour, ICloneable
-    {
-        public object Clone()
-        {
-            return MemberwiseClone();
-        }
-    }
-
-    public struct Playable
-    {
-        internal object mBehaviour;
-        internal int mInputCount;
-
-        public static Playable Null
-        {
-            get { return new Playable(); }
-        }
-
-        public bool IsNull()
-        {
-            return mBehaviour == null;
-        }
-
-        public int GetInputCount()
-        {
-            return mInputCount;
-        }
-    }
-
-    /// <summary>A playable driven by a behaviour: a copy of the template behaviour, as the engine makes.</summary>
-    public struct ScriptPlayable<T> where T : class, IPlayableBehaviour, new()
-    {
-        private T mBehaviour;
-        private int mInputCount;
-
-        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0)
-        {
-            ScriptPlayable<T> p = new ScriptPlayable<T>();
-            p.mBehaviour = new T();
-            p.mInputCount = inputCount;
-            return p;
-        }
-
-        public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
-        {
-            ScriptPlayable<T> p = new ScriptPlayable<T>();
-            ICloneable cloneable = template as ICloneable;
-            p.mBehaviour = template == null ? new T() : cloneable != null ? (T)cloneable.Clone() : template;
-            p.mInputCount = inputCount;
-            return p;
-        }
-
-        public T GetBehaviour()
-        {
-            return mBehaviour;
-        }
-
-        public static implicit operator Playable(ScriptPlayable<T> playable)
-        {
-            Playable p = new Playable();
-            p.mBehaviour = playable.mBehaviour;
-            p.mInputCount = playable.mInputCount;
-            return p;
-        }
-    }
-
-    public interface IPlayableAsset
-    {
-        Playable CreatePlayable(PlayableGraph graph, GameObject owner);
-    }
-
-    public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
-    {
-        public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
-
-        public virtual double duration
-        {
-            get { return double.PositiveInfinity; }
-        }
-    }
-}
-
-namespace UnityEngine.Timeline
-{
-    using UnityEngine.Playables;
-
-    [Flags]
-    public enum ClipCaps
-    {
-        None = 0,
-        Looping = 1,
-        Extrapolation = 2,
-        ClipIn = 4,
-        SpeedMultiplier = 8,
-        Blending = 16,
-        All = 31
-    }
-
-    public interface ITimelineClipAsset
-    {
-        ClipCaps clipCaps { get; }
-    }
-
-    /// <summary>A timeline track; its clips are made by the clip assets it is declared to take.</summary>
-    public abstract class TrackAsset : PlayableAsset
-    {
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
-        {
-            return Playable.Null;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class TrackColorAttribute : Attribute
-    {
-        public TrackColorAttribute(float r, float g, float b)
-        {
-            color = new Color(r, g, b);
-        }
-
-        public Color color { get; private set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class TrackClipTypeAttribute : Attribute
-    {
-        public TrackClipTypeAttribute(Type clipClass)
-        {
-            inspectedType = clipClass;
-        }
-
-        public Type inspectedType { get; private set; }
     }
 }

@@ -136,27 +136,6 @@ namespace UnityEngine.Networking
         /// <summary>Set once the request has delivered all its data.</summary>
         public bool isDone { get; internal set; }
 
-        public byte[] data
-        {
-            get { return GetData(); }
-        }
-
-        public string text
-        {
-            get { return GetText(); }
-        }
-
-        protected virtual byte[] GetData()
-        {
-            return null;
-        }
-
-        protected virtual string GetText()
-        {
-            byte[] bytes = GetData();
-            return bytes != null ? Encoding.UTF8.GetString(bytes) : null;
-        }
-
         protected virtual bool ReceiveData(byte[] data, int dataLength)
         {
             return true;
@@ -208,14 +187,6 @@ namespace UnityEngine.Networking
         protected override void ReceiveContentLength(int contentLength)
         {
             mLength = contentLength;
-        }
-
-        protected override byte[] GetData()
-        {
-            lock (mBuffer)
-            {
-                return mBuffer.ToArray();
-            }
         }
 
         protected override float GetProgress()
@@ -275,11 +246,6 @@ namespace UnityEngine.Networking
     {
         internal UnityWebRequest mRequest;
 
-        public UnityWebRequest webRequest
-        {
-            get { return mRequest; }
-        }
-
         public override bool isDone
         {
             get
@@ -301,20 +267,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
-
-        public enum Result
-        {
-            InProgress = 0,
-            Success = 1,
-            ConnectionError = 2,
-            ProtocolError = 3,
-            DataProcessingError = 4
-        }
 
         private readonly Dictionary<string, string> mHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly CancellationTokenSource mCancel = new CancellationTokenSource();
@@ -344,19 +297,9 @@ namespace UnityEngine.Networking
             this.uploadHandler = uploadHandler;
         }
 
-        public static UnityWebRequest Get(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
         public static UnityWebRequest Put(string uri, byte[] bodyData)
         {
             return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, Encoding.UTF8.GetBytes(bodyData));
         }
 
         public string url { get; set; }
@@ -387,23 +330,6 @@ namespace UnityEngine.Networking
             get { return mDone && mResponse != null && mResponse.NetworkError; }
         }
 
-        public bool isHttpError
-        {
-            get { return mDone && mResponse != null && !mResponse.NetworkError && mResponse.Code >= 400; }
-        }
-
-        public Result result
-        {
-            get
-            {
-                if (!mDone)
-                {
-                    return Result.InProgress;
-                }
-                return isNetworkError ? Result.ConnectionError : isHttpError ? Result.ProtocolError : Result.Success;
-            }
-        }
-
         public float downloadProgress
         {
             get
@@ -419,23 +345,6 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value)
         {
             mHeaders[name] = value;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return mHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            string v;
-            return mDone && mResponse != null && mResponse.Headers.TryGetValue(name, out v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return mDone && mResponse != null ? new Dictionary<string, string>(mResponse.Headers) : null;
         }
 
         /// <summary>Starts the request on a worker thread; the operation completes when the whole response has arrived.</summary>
@@ -475,11 +384,6 @@ namespace UnityEngine.Networking
             return mOperation;
         }
 
-        public AsyncOperation Send()
-        {
-            return SendWebRequest();
-        }
-
         public void Abort()
         {
             mCancel.Cancel();
@@ -499,41 +403,16 @@ namespace UnityEngine.Networking
         }
     }
 
-    // ---- UNET (the high-level multiplayer API): nothing is hosted or joined here, so servers and clients stay inactive. ----
-
-    public class NetworkMessage
-    {
-        public short msgType;
-        public NetworkConnection conn;
-        public NetworkReader reader;
-        public int channelId;
-    }
-
-    public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
-
     public class NetworkConnection
     {
         public int hostId { get; set; } = -1;
         public int connectionId { get; set; } = -1;
-        public bool isReady { get; set; }
     }
 
     public static class NetworkServer
     {
-        private static readonly Dictionary<short, NetworkMessageDelegate> sHandlers = new Dictionary<short, NetworkMessageDelegate>();
-
         public static bool active { get; internal set; }
         public static bool localClientActive { get; internal set; }
-
-        public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
-        {
-            sHandlers[msgType] = handler;
-        }
-
-        public static void UnregisterHandler(short msgType)
-        {
-            sHandlers.Remove(msgType);
-        }
     }
 
     public class NetworkClient
@@ -541,7 +420,6 @@ namespace UnityEngine.Networking
         public static bool active { get; internal set; }
 
         public NetworkConnection connection { get; internal set; } = new NetworkConnection();
-        public bool isConnected { get; internal set; }
     }
 
     public static class NetworkTransport
@@ -581,7 +459,6 @@ namespace UnityEngine.Networking
 
         public bool isServer { get; internal set; }
         public bool isClient { get; internal set; }
-        public bool isLocalPlayer { get; internal set; }
         public bool hasAuthority { get; internal set; }
 
         protected uint syncVarDirtyBits
@@ -592,11 +469,6 @@ namespace UnityEngine.Networking
         public void SetDirtyBit(uint dirtyBit)
         {
             mDirtyBits |= dirtyBit;
-        }
-
-        public void ClearAllDirtyBits()
-        {
-            mDirtyBits = 0;
         }
 
         public virtual void OnStartServer()
@@ -644,11 +516,7 @@ namespace UnityEngine.Networking
         }
 
         public void Write(int value) { mWriter.Write(value); }
-        public void Write(uint value) { mWriter.Write(value); }
-        public void Write(short value) { mWriter.Write(value); }
         public void Write(float value) { mWriter.Write(value); }
-        public void Write(bool value) { mWriter.Write(value); }
-        public void Write(byte value) { mWriter.Write(value); }
 
         public void Write(string value)
         {
@@ -656,33 +524,14 @@ namespace UnityEngine.Networking
             mWriter.Write((ushort)bytes.Length);
             mWriter.Write(bytes);
         }
-
-        public byte[] ToArray()
-        {
-            mWriter.Flush();
-            return mStream.ToArray();
-        }
     }
 
     public class NetworkReader
     {
         private readonly BinaryReader mReader;
 
-        public NetworkReader(byte[] buffer)
-        {
-            mReader = new BinaryReader(new MemoryStream(buffer), Encoding.UTF8);
-        }
-
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray())
-        {
-        }
-
         public int ReadInt32() { return mReader.ReadInt32(); }
-        public uint ReadUInt32() { return mReader.ReadUInt32(); }
-        public short ReadInt16() { return mReader.ReadInt16(); }
         public float ReadSingle() { return mReader.ReadSingle(); }
-        public bool ReadBoolean() { return mReader.ReadBoolean(); }
-        public byte ReadByte() { return mReader.ReadByte(); }
 
         public string ReadString()
         {
@@ -704,11 +553,6 @@ namespace UnityEngine
         public void AddField(string fieldName, string value)
         {
             mFields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
         }
 
         public byte[] data
@@ -795,21 +639,6 @@ namespace UnityEngine
             get { return mDone ? mError : null; }
         }
 
-        public float progress
-        {
-            get
-            {
-                if (mDone)
-                {
-                    return 1f;
-                }
-                lock (mBody)
-                {
-                    return mLength > 0 ? (float)mBody.Length / mLength : 0f;
-                }
-            }
-        }
-
         public byte[] bytes
         {
             get
@@ -856,11 +685,6 @@ namespace UnityEngine
         public static string EscapeURL(string s)
         {
             return System.Net.WebUtility.UrlEncode(s);
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return System.Net.WebUtility.UrlDecode(s);
         }
 
         public void Dispose()

@@ -11,18 +11,11 @@ namespace UnityEngine
         private float mDuration = 5f;
         private bool mLoop = true;
         private float mSimulationSpeed = 1f;
-        private float mStartLifetime = 5f;
-        private bool mPlayOnAwake = true;
 
         /// <summary>One particle's state, as Get/SetParticles hand them over.</summary>
         public struct Particle
         {
-            public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
             public float remainingLifetime { get; set; }
-            public float startLifetime { get; set; }
-            public float startSize { get; set; }
-            public Color32 startColor { get; set; }
         }
 
         /// <summary>The main settings, written through to the system they came from.</summary>
@@ -35,34 +28,10 @@ namespace UnityEngine
                 mSystem = system;
             }
 
-            public float duration
-            {
-                get { return mSystem.mDuration; }
-                set { mSystem.mDuration = value; }
-            }
-
-            public bool loop
-            {
-                get { return mSystem.mLoop; }
-                set { mSystem.mLoop = value; }
-            }
-
             public float simulationSpeed
             {
                 get { return mSystem.mSimulationSpeed; }
                 set { mSystem.mSimulationSpeed = value; }
-            }
-
-            public float startLifetimeMultiplier
-            {
-                get { return mSystem.mStartLifetime; }
-                set { mSystem.mStartLifetime = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return mSystem.mPlayOnAwake; }
-                set { mSystem.mPlayOnAwake = value; }
             }
         }
 
@@ -75,16 +44,6 @@ namespace UnityEngine
         public int particleCount
         {
             get { return 0; }
-        }
-
-        public bool isPaused
-        {
-            get { return mPaused; }
-        }
-
-        public bool isStopped
-        {
-            get { return !isPlaying && !mPaused; }
         }
 
         /// <summary>Playing from Play until Stop, or until its duration (at its speed) has passed when it does not loop.</summary>
@@ -112,11 +71,6 @@ namespace UnityEngine
         private ParticleSystem[] Targets(bool withChildren)
         {
             return withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
-        }
-
-        public void Play()
-        {
-            Play(true);
         }
 
         public void Play(bool withChildren)

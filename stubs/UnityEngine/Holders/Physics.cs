@@ -33,15 +33,6 @@ namespace UnityEngine
             set { mMask = value; }
         }
 
-        public static implicit operator int(LayerMask mask) { return mask.mMask; }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask mask;
-            mask.mMask = intVal;
-            return mask;
-        }
-
         private static string Key(string name)
         {
             return name.Replace(" ", "").ToLowerInvariant();
@@ -71,76 +62,25 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < sNames.Length ? sNames[layer] ?? "" : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider != null ? collider.attachedRigidbody : null; }
-        }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 1 << 2;
 
         private static readonly bool[,] sIgnoreLayers = new bool[32, 32];
         private static readonly HashSet<(Collider, Collider)> sIgnoredPairs = new HashSet<(Collider, Collider)>();
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
-        {
             return false;
         }
 
@@ -154,18 +94,6 @@ namespace UnityEngine
             return new RaycastHit[0];
         }
 
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
         {
             return new RaycastHit[0];
@@ -174,17 +102,6 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
             return new Collider[0];
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
-        {
-            return new Collider[0];
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            sIgnoreLayers[layer1, layer2] = ignore;
-            sIgnoreLayers[layer2, layer1] = ignore;
         }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
@@ -205,11 +122,6 @@ namespace UnityEngine
                 sIgnoredPairs.Remove((collider2, collider1));
             }
         }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return sIgnoredPairs.Contains((collider1, collider2));
-        }
     }
 
     /// <summary>A rigid body's settings and velocities: nothing moves it, forces are not integrated.</summary>
@@ -218,10 +130,6 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 centerOfMass { get; set; }
 
@@ -232,39 +140,11 @@ namespace UnityEngine
             get { return transform.TransformPoint(centerOfMass); }
         }
 
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { transform.rotation = value; }
-        }
-
         public void AddForce(Vector3 force) { }
         public void AddForce(Vector3 force, ForceMode mode) { }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeTorque(Vector3 torque) { }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) { }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { }
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) { }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode) { }
-
-        public void MovePosition(Vector3 position)
-        {
-            transform.position = position;
-        }
-
-        public void MoveRotation(Quaternion rot)
-        {
-            transform.rotation = rot;
-        }
 
         public void Sleep()
         {
@@ -274,11 +154,6 @@ namespace UnityEngine
         public void WakeUp()
         {
             mSleeping = false;
-        }
-
-        public bool IsSleeping()
-        {
-            return mSleeping;
         }
     }
 
@@ -288,38 +163,19 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public bool isKinematic { get; set; }
         public bool simulated { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public float gravityScale { get; set; } = 1f;
 
         private bool mSleeping;
 
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
-
         public void AddForce(Vector2 force) { }
-
-        public void Sleep()
-        {
-            mSleeping = true;
-        }
 
         public void WakeUp()
         {
             mSleeping = false;
         }
-
-        public bool IsSleeping()
-        {
-            return mSleeping;
-        }
     }
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
         public Rigidbody attachedRigidbody
@@ -398,7 +254,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         public override Bounds bounds
         {
@@ -433,8 +288,6 @@ namespace UnityEngine
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
-        public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
     }
 
     public class FixedJoint : Joint
@@ -480,23 +333,12 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; set; }
-        public Collider2D otherCollider { get; set; }
         public Vector2 relativeVelocity { get; set; }
         public ContactPoint2D[] contacts { get; set; } = new ContactPoint2D[0];
 
         public Rigidbody2D rigidbody
         {
             get { return collider != null ? collider.attachedRigidbody : null; }
-        }
-
-        public Transform transform
-        {
-            get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return transform != null ? transform.gameObject : null; }
         }
 
         public int GetContacts(ContactPoint2D[] into)
@@ -529,11 +371,6 @@ namespace UnityEngine
             {
                 return new Vector3(size.x / Math.Max(heightmapWidth - 1, 1), size.y, size.z / Math.Max(heightmapHeight - 1, 1));
             }
-        }
-
-        public void SetHeights(int xBase, int yBase, float[,] heights)
-        {
-            mHeights = (float[,])heights.Clone();
         }
 
         /// <summary>The height (world units) at heightmap sample (x, y).</summary>

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
-        public int maximumLOD { get; set; } = int.MaxValue;
-
         public static Shader Find(string name)
         {
             if (string.IsNullOrEmpty(name))
@@ -52,30 +50,9 @@ namespace UnityEngine
             sGlobals[PropertyToID(name)] = value;
         }
 
-        public static void SetGlobalFloat(int nameID, float value)
-        {
-            sGlobals[nameID] = value;
-        }
-
         public static void SetGlobalVector(string name, Vector4 value)
         {
             sGlobals[PropertyToID(name)] = value;
-        }
-
-        public static void SetGlobalVector(int nameID, Vector4 value)
-        {
-            sGlobals[nameID] = value;
-        }
-
-        public static void SetGlobalColor(string name, Color value)
-        {
-            sGlobals[PropertyToID(name)] = value;
-        }
-
-        public static float GetGlobalFloat(string name)
-        {
-            object v;
-            return sGlobals.TryGetValue(PropertyToID(name), out v) && v is float f ? f : 0f;
         }
     }
 
@@ -122,19 +99,8 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(mKeywords).ToArray(); }
-            set { mKeywords = new HashSet<string>(value ?? new string[0]); }
-        }
-
         /// <summary>Shaders have no property lists here: a material takes every property.</summary>
         public bool HasProperty(string name)
-        {
-            return true;
-        }
-
-        public bool HasProperty(int nameID)
         {
             return true;
         }
@@ -149,11 +115,6 @@ namespace UnityEngine
             mKeywords.Remove(keyword);
         }
 
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return mKeywords.Contains(keyword);
-        }
-
         private T Get<T>(int id, T fallback)
         {
             object v;
@@ -161,38 +122,18 @@ namespace UnityEngine
         }
 
         public void SetColor(string name, Color value) { mProperties[Shader.PropertyToID(name)] = value; }
-        public void SetColor(int nameID, Color value) { mProperties[nameID] = value; }
         public Color GetColor(string name) { return Get(Shader.PropertyToID(name), new Color(1f, 1f, 1f, 1f)); }
-        public Color GetColor(int nameID) { return Get(nameID, new Color(1f, 1f, 1f, 1f)); }
 
         public void SetFloat(string name, float value) { mProperties[Shader.PropertyToID(name)] = value; }
-        public void SetFloat(int nameID, float value) { mProperties[nameID] = value; }
-        public float GetFloat(string name) { return Get(Shader.PropertyToID(name), 0f); }
-        public float GetFloat(int nameID) { return Get(nameID, 0f); }
 
         public void SetInt(string name, int value) { mProperties[Shader.PropertyToID(name)] = (float)value; }
-        public void SetInt(int nameID, int value) { mProperties[nameID] = (float)value; }
-        public int GetInt(string name) { return (int)GetFloat(name); }
 
         public void SetVector(string name, Vector4 value) { mProperties[Shader.PropertyToID(name)] = value; }
-        public void SetVector(int nameID, Vector4 value) { mProperties[nameID] = value; }
-        public Vector4 GetVector(string name) { return Get(Shader.PropertyToID(name), new Vector4(0f, 0f, 0f, 0f)); }
 
         public void SetTexture(string name, Texture value) { mProperties[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(int nameID, Texture value) { mProperties[nameID] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name), null); }
-        public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
 
         public void SetTextureOffset(string name, Vector2 value) { mProperties[Shader.PropertyToID(name + "_ST_Offset")] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get(Shader.PropertyToID(name + "_ST_Offset"), new Vector2(0f, 0f)); }
-        public void SetTextureScale(string name, Vector2 value) { mProperties[Shader.PropertyToID(name + "_ST_Scale")] = value; }
-        public Vector2 GetTextureScale(string name) { return Get(Shader.PropertyToID(name + "_ST_Scale"), new Vector2(1f, 1f)); }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            mProperties = new Dictionary<int, object>(mat.mProperties);
-            mKeywords = new HashSet<string>(mat.mKeywords);
-        }
     }
 
     /// <summary>The base of everything that would draw: its materials and settings; it draws nothing.</summary>
@@ -207,14 +148,6 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-
-        /// <summary>Nothing is drawn, so nothing is seen.</summary>
-        public bool isVisible
-        {
-            get { return false; }
-        }
 
         /// <summary>World bounds: the mesh's bounds placed by the transform where there is a mesh, else a point at the position.</summary>
         public virtual Bounds bounds
@@ -337,7 +270,6 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
 
         internal override Mesh GetBoundsMesh()
         {
@@ -372,7 +304,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public bool autodestruct { get; set; }
-        public bool emitting { get; set; } = true;
 
         /// <summary>Forgets the trail drawn so far (none is drawn here).</summary>
         public void Clear()
@@ -385,9 +316,6 @@ namespace UnityEngine
         private Vector3[] mPositions = new Vector3[2];
 
         public float widthMultiplier { get; set; } = 1f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
 
         public int positionCount
         {
@@ -399,21 +327,10 @@ namespace UnityEngine
         {
             mPositions[index] = position;
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            return mPositions[index];
-        }
-
-        public void SetPositions(Vector3[] positions)
-        {
-            Array.Copy(positions, mPositions, Math.Min(positions.Length, mPositions.Length));
-        }
     }
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 
@@ -425,30 +342,19 @@ namespace UnityEngine
     {
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 
     public class Projector : Behaviour
     {
         public Material material { get; set; }
-        public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 10f;
-        public float nearClipPlane { get; set; } = 0.1f;
-        public float farClipPlane { get; set; } = 100f;
-        public float fieldOfView { get; set; } = 60f;
-        public float aspectRatio { get; set; } = 1f;
-        public int ignoreLayers { get; set; }
     }
 
     public static class Graphics
     {
         /// <summary>Copies source into destination through a material: no pixels are drawn here.</summary>
         public static void Blit(Texture source, RenderTexture dest, Material mat)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest)
         {
         }
     }
@@ -492,10 +398,6 @@ namespace UnityEngine
         }
 
         public static void DrawWireCube(Vector3 center, Vector3 size)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
     }
@@ -617,16 +519,8 @@ namespace UnityEngine.Rendering
             Texture = null;
         }
 
-        public RenderTargetIdentifier(Texture tex)
-        {
-            NameID = -1;
-            Type = BuiltinRenderTextureType.None;
-            Texture = tex;
-        }
-
         public static implicit operator RenderTargetIdentifier(int nameID) { return new RenderTargetIdentifier(nameID); }
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) { return new RenderTargetIdentifier(type); }
-        public static implicit operator RenderTargetIdentifier(Texture tex) { return new RenderTargetIdentifier(tex); }
 
         public override string ToString()
         {
@@ -640,11 +534,6 @@ namespace UnityEngine.Rendering
         private readonly List<string> mCommands = new List<string>();
 
         public string name { get; set; } = "";
-
-        public int sizeInBytes
-        {
-            get { return mCommands.Count; }
-        }
 
         public void Clear()
         {

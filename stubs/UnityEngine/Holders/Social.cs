@@ -15,7 +15,6 @@ namespace UnityEngine.SocialPlatforms
     public interface IAchievement
     {
         string id { get; set; }
-        double percentCompleted { get; set; }
         bool completed { get; }
     }
 
@@ -155,11 +154,6 @@ namespace UnityEngine
         public static ILocalUser localUser
         {
             get { return Active.localUser; }
-        }
-
-        public static void ReportScore(long score, string board, Action<bool> callback)
-        {
-            Active.ReportScore(score, board, callback);
         }
 
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback)

@@ -77,16 +77,6 @@ namespace UnityEngine
             return (Color32[])mPixels.Clone();
         }
 
-        public Color[] GetPixels()
-        {
-            Color[] result = new Color[mPixels.Length];
-            for (int i = 0; i < mPixels.Length; i++)
-            {
-                result[i] = mPixels[i];
-            }
-            return result;
-        }
-
         public void SetPixels32(Color32[] colors)
         {
             Array.Copy(colors, mPixels, Math.Min(colors.Length, mPixels.Length));
@@ -103,21 +93,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < mPixels.Length; i++)
-            {
-                mPixels[i] = colors[i];
-            }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Clamp(x, 0, mWidth - 1);
-            y = Math.Clamp(y, 0, mHeight - 1);
-            return mPixels[y * mWidth + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < mWidth && y < mHeight)
@@ -131,20 +106,8 @@ namespace UnityEngine
         {
         }
 
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
-        }
-
-        public bool Resize(int width, int height)
-        {
-            mWidth = width;
-            mHeight = height;
-            mPixels = new Color32[width * height];
-            return true;
         }
 
         /// <summary>Reads from the screen: nothing is drawn, so the pixels read are clear.</summary>
@@ -157,11 +120,6 @@ namespace UnityEngine
                     SetPixel(destX + col, destY + row, new Color(0f, 0f, 0f, 0f));
                 }
             }
-        }
-
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            ReadPixels(source, destX, destY, true);
         }
 
         /// <summary>The pixels in the texture's format: ARGB32 is A,R,G,B; RGBA32 is R,G,B,A; RGB24 is R,G,B.</summary>
@@ -283,55 +241,18 @@ namespace UnityEngine
         {
             return EncodeToPNG();
         }
-
-        public byte[] EncodeToJPG()
-        {
-            return EncodeToPNG();
-        }
     }
 
     public static class ImageConversion
     {
-        public static bool LoadImage(Texture2D tex, byte[] data, bool markNonReadable)
-        {
-            return tex.LoadImage(data, markNonReadable);
-        }
-
         public static bool LoadImage(Texture2D tex, byte[] data)
         {
             return tex.LoadImage(data, false);
-        }
-
-        public static byte[] EncodeToPNG(Texture2D tex)
-        {
-            return tex.EncodeToPNG();
         }
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
-        {
-            mWidth = width;
-            mHeight = height;
-        }
-
-        public static RenderTexture active { get; set; }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0)
-        {
-            return new RenderTexture(width, height, depthBuffer);
-        }
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
-        }
-    }
-
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
     }
 
     /// <summary>PNG reading (8-bit grey/RGB/palette/grey-alpha/RGBA, not interlaced) and writing (RGBA).</summary>

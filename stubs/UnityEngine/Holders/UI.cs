@@ -16,8 +16,6 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
     }
 }
 
@@ -30,12 +28,6 @@ namespace UnityEngine.EventSystems
     /// <summary>Routes pointer and key input to UI elements; there are none to route to here.</summary>
     public class EventSystem : UIBehaviour
     {
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
-        }
     }
 }
 
@@ -44,7 +36,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public Material material { get; set; }
 
         public RectTransform rectTransform
         {
@@ -58,26 +49,20 @@ namespace UnityEngine.UI
 
     public class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable

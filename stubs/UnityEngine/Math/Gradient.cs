@@ -32,74 +32,62 @@ namespace UnityEngine
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            mColorKeys = SortedCopy(colorKeys);
-            mAlphaKeys = SortedCopy(alphaKeys);
+            mColorKeys = SortedCopy(colorKeys, k => k.time);
+            mAlphaKeys = SortedCopy(alphaKeys, k => k.time);
         }
 
         // Linear blend between the keys around time; the ends hold.
         public Color Evaluate(float time)
         {
             Color c = Color.white;
-            int n = mColorKeys.Length;
-            if (n > 0)
+            int i, j;
+            float t;
+            if (Around(mColorKeys, k => k.time, time, out i, out j, out t))
             {
-                if (time <= mColorKeys[0].time)
-                {
-                    c = mColorKeys[0].color;
-                }
-                else if (time >= mColorKeys[n - 1].time)
-                {
-                    c = mColorKeys[n - 1].color;
-                }
-                else
-                {
-                    int i = 0;
-                    while (time > mColorKeys[i + 1].time)
-                    {
-                        i++;
-                    }
-                    float t = Mathf.InverseLerp(mColorKeys[i].time, mColorKeys[i + 1].time, time);
-                    c = Color.Lerp(mColorKeys[i].color, mColorKeys[i + 1].color, t);
-                }
+                c = i == j ? mColorKeys[i].color : Color.Lerp(mColorKeys[i].color, mColorKeys[j].color, t);
             }
             float a = 1f;
-            n = mAlphaKeys.Length;
-            if (n > 0)
+            if (Around(mAlphaKeys, k => k.time, time, out i, out j, out t))
             {
-                if (time <= mAlphaKeys[0].time)
-                {
-                    a = mAlphaKeys[0].alpha;
-                }
-                else if (time >= mAlphaKeys[n - 1].time)
-                {
-                    a = mAlphaKeys[n - 1].alpha;
-                }
-                else
-                {
-                    int i = 0;
-                    while (time > mAlphaKeys[i + 1].time)
-                    {
-                        i++;
-                    }
-                    float t = Mathf.InverseLerp(mAlphaKeys[i].time, mAlphaKeys[i + 1].time, time);
-                    a = Mathf.Lerp(mAlphaKeys[i].alpha, mAlphaKeys[i + 1].alpha, t);
-                }
+                a = i == j ? mAlphaKeys[i].alpha : Mathf.Lerp(mAlphaKeys[i].alpha, mAlphaKeys[j].alpha, t);
             }
             c.a = a;
             return c;
         }
 
-        private static GradientColorKey[] SortedCopy(GradientColorKey[] keys)
+        /// <summary>The keys i and j = i + 1 around time and the blend t between them; i == j at the ends, which hold. False when there is no key.</summary>
+        private static bool Around<T>(T[] keys, System.Func<T, float> timeOf, float time, out int i, out int j, out float t)
         {
-            var list = new System.Collections.Generic.List<GradientColorKey>(keys ?? new GradientColorKey[0]);
-            list.Sort((p, q) => p.time.CompareTo(q.time));
-            return list.ToArray();
+            int n = keys.Length;
+            i = 0;
+            j = 0;
+            t = 0f;
+            if (n == 0)
+            {
+                return false;
+            }
+            if (time <= timeOf(keys[0]))
+            {
+                return true;
+            }
+            if (time >= timeOf(keys[n - 1]))
+            {
+                i = j = n - 1;
+                return true;
+            }
+            while (time > timeOf(keys[i + 1]))
+            {
+                i++;
+            }
+            j = i + 1;
+            t = Mathf.InverseLerp(timeOf(keys[i]), timeOf(keys[j]), time);
+            return true;
         }
 
-        private static GradientAlphaKey[] SortedCopy(GradientAlphaKey[] keys)
+        private static T[] SortedCopy<T>(T[] keys, System.Func<T, float> timeOf)
         {
-            var list = new System.Collections.Generic.List<GradientAlphaKey>(keys ?? new GradientAlphaKey[0]);
-            list.Sort((p, q) => p.time.CompareTo(q.time));
+            var list = new System.Collections.Generic.List<T>(keys ?? new T[0]);
+            list.Sort((p, q) => timeOf(p).CompareTo(timeOf(q)));
             return list.ToArray();
         }
     }

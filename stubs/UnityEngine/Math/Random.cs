@@ -18,11 +18,5 @@ namespace UnityEngine
             }
             return min;
         }
-
-        // A float in [min, max].
-        public static float Range(float min, float max)
-        {
-            return min + (float)sRandom.NextDouble() * (max - min);
-        }
     }
 }

@@ -34,9 +34,6 @@ namespace UnityEngine
             mDistance = -Vector3.Dot(mNormal, inPoint);
         }
 
-        public Vector3 normal { get { return mNormal; } set { mNormal = value; } }
-        public float distance { get { return mDistance; } set { mDistance = value; } }
-
         public float GetDistanceToPoint(Vector3 point)
         {
             return Vector3.Dot(mNormal, point) + mDistance;
