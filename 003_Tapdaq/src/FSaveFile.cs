@@ -66,7 +66,7 @@ public class FSaveFile
         byte[] tmp1 = Encoding.ASCII.GetBytes(salt);
         for (int i = 0; i < tmp1.Length; i++)
         {
-            mSalt[i] ^= tmp1[i % tmp1.Length];
+            mSalt[i % mSalt.Length] ^= tmp1[i % tmp1.Length];
         }
 
         mXor = (byte[])cXor.Clone();
@@ -77,7 +77,7 @@ public class FSaveFile
         byte[] tmp2 = Encoding.ASCII.GetBytes(xor);
         for (int i = 0; i < tmp2.Length; i++)
         {
-            mXor[i] ^= tmp2[i % tmp2.Length];
+            mXor[i % mXor.Length] ^= tmp2[i % tmp2.Length];
         }
 
         if (!cycle)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources and TextAsset: text files under Assets/Resources and the host's prefab templates.
+// Stand-in for UnityEngine.Resources and TextAsset: text files under Assets/Resources, silent clips for the blank sound files there, and the host's prefab templates.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,6 +126,11 @@ namespace UnityEngine
                 {
                     return new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
                 }
+            }
+            if (systemTypeInstance == typeof(AudioClip) && FindFile(key) != null)
+            {
+                // sound files are blank placeholders: the clip is silent
+                return new AudioClip { name = Path.GetFileName(key) };
             }
             return null;
         }
