@@ -50,7 +50,7 @@ public static class HostProgram
                 seen = page;
                 quietFrames = 0;
             }
-            else if (++quietFrames == 10 && page != null && page != shown)
+            else if (++quietFrames == 3 && page != null && page != shown)
             {
                 Console.WriteLine(page);
                 shown = page;
@@ -60,7 +60,7 @@ public static class HostProgram
             if (lines.TryTake(out next, lines.IsCompleted ? 0 : 15))
             {
                 Feed(next);
-                quietFrames = 10;
+                quietFrames = 3;
             }
             else if (lines.IsCompleted)
             {
