@@ -121,9 +121,6 @@ public class FHUD : MonoBehaviour
 
     void Start()
     {
-        // Don't show FPS by default
-        ShowFPS(false);
-
         // Create and cache the UIStage
         mUIStage = Futile.GetStage("UI");
         mDebugStage = Futile.GetStage("Debug");
@@ -131,6 +128,9 @@ public class FHUD : MonoBehaviour
         // Create all UI Pages
         CreateUIPages();
         CreateDebugPages();
+
+        // Don't show FPS by default
+        ShowFPS(false);
         Futile.Screen.AddSignalResize(RelayoutStackedPages);
         mInitialized = true;
     }

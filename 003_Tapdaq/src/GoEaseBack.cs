@@ -17,16 +17,4 @@ public static class GoEaseBack
         t = t / d - 1.0f;
         return c * (t * t * ((cOvershoot + 1.0f) * t + cOvershoot) + 1.0f) + b;
     }
-
-    public static float EaseInOut(float t, float b, float c, float d)
-    {
-        float s = cOvershoot * 1.525f;
-        t /= d / 2.0f;
-        if (t < 1.0f)
-        {
-            return c / 2.0f * (t * t * ((s + 1.0f) * t - s)) + b;
-        }
-        t -= 2.0f;
-        return c / 2.0f * (t * t * ((s + 1.0f) * t + s) + 2.0f) + b;
-    }
 }

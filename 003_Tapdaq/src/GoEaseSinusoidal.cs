@@ -12,11 +12,6 @@ public static class GoEaseSinusoidal
         return -c * (float)Math.Cos(t / d * cHalfPi) + c + b;
     }
 
-    public static float EaseOut(float t, float b, float c, float d)
-    {
-        return c * (float)Math.Sin(t / d * cHalfPi) + b;
-    }
-
     public static float EaseInOut(float t, float b, float c, float d)
     {
         return -c / 2.0f * ((float)Math.Cos(Math.PI * t / d) - 1.0f) + b;

@@ -207,7 +207,7 @@ public class PlayTests
             Assert.Equal(FHookWorld.eWorldState.GameOverLose, world.State);
             Assert.Equal(losses + 1, FApp.PlayerData.GetSalsaMapLoseCount("Map001"));
             WaitForGameOver(world);
-            Assert.DoesNotContain(HostProgram.FindButtons(world.PageGameOver), b => b.Text == "PageHookGameOver.NextButton");
+            Assert.DoesNotContain(HostProgram.FindButtons(world.PageGameOver), b => b.Name == "ButtonButton_PageHookGameOver.NextButton");
         });
     }
 
@@ -218,20 +218,20 @@ public class PlayTests
         {
             StartPlaying();
             mWin.OnTriggerEnter2D(UnitCollider(world));
-            TapOn(WaitForGameOver(world).PageGameOver, "PageHookGameOver.NextButton");
+            TapOn(WaitForGameOver(world).PageGameOver, "ButtonButton_PageHookGameOver.NextButton");
             FHookWorld next = WaitForPregame();
             Assert.Equal("Map002", next.MapName);
 
             StartPlaying();
             mLose.OnTriggerEnter2D(UnitCollider(next));
-            TapOn(WaitForGameOver(next).PageGameOver, "PageHookGameOver.RetryButton");
+            TapOn(WaitForGameOver(next).PageGameOver, "ButtonButton_PageHookGameOver.RetryButton");
             FHookWorld retry = WaitForPregame();
             Assert.NotSame(next, retry);
             Assert.Equal("Map002", retry.MapName);
 
             StartPlaying();
             mLose.OnTriggerEnter2D(UnitCollider(retry));
-            TapOn(WaitForGameOver(retry).PageGameOver, "PageHookGameOver.MainMenuButton");
+            TapOn(WaitForGameOver(retry).PageGameOver, "ButtonButton_PageHookGameOver.MainMenuButton");
             WaitForQuit();
             Assert.Same(FApp.HUD.PageMapPicker, FApp.HUD.TopPage);
         });
@@ -254,14 +254,14 @@ public class PlayTests
 
             TapOn(FApp.PageHookWorld, "ButtonPageHookWorld.MenuButton");
             GameFixture.Step(30);
-            TapOn(FApp.HUD.PagePause, "PagePause.RestartButton");
+            TapOn(FApp.HUD.PagePause, "ButtonButton_PagePause.RestartButton");
             FHookWorld restarted = WaitForPregame();
             Assert.NotSame(world, restarted);
             Assert.Equal("Map001", restarted.MapName);
 
             TapOn(FApp.PageHookWorld, "ButtonPageHookWorld.MenuButton");
             GameFixture.Step(30);
-            TapOn(FApp.HUD.PagePause, "PagePause.MainMenuButton");
+            TapOn(FApp.HUD.PagePause, "ButtonButton_PagePause.MainMenuButton");
             WaitForQuit();
             Assert.Same(FApp.HUD.PageMapPicker, FApp.HUD.TopPage);
         });

@@ -99,7 +99,7 @@ public class ServicesTests
 
             Tap(FApp.PageHookWorld, "ButtonPageHookWorld.MenuButton");
             GameFixture.Step(30);
-            List<string> log = WithLog(() => Tap(FApp.HUD.PagePause, "PagePause.RestartButton"));
+            List<string> log = WithLog(() => Tap(FApp.HUD.PagePause, "ButtonButton_PagePause.RestartButton"));
 
             Assert.Contains(log, l => l.StartsWith("[Tapdaq] showed INTERSTITIAL"));
             Assert.False(FApp.TapDaq.IsShowingAd);
