@@ -208,6 +208,67 @@ public class ServicesTests
         }
     }
 
+    // The bug report page, filled through taps on its entries and the on-screen keyboard, submits only with details.
+    [Theory]
+    [InlineData("The rope slips")]
+    [InlineData(null)]
+    public void TheBugReportPageIsFilledThroughTheOnScreenKeyboardAndSubmitsOnlyWithDetails(string details)
+    {
+        string[] zipsBefore = Files("BugReport-*.zip");
+        string oldName = FApp.PlayerData.BugReportName;
+        FApp.PlayerData.BugReportName = string.Empty;
+        FUIPage page = FApp.HUD.PageBugReport;
+        FTextEntry name = null, detailsEntry = null;
+        List<string> log;
+        try
+        {
+            log = WithLog(() =>
+            {
+                FPluginRelay.ReportBug();
+                WaitUntil(() => FApp.HUD.TopPage == page && !page.TransitionInInProgress);
+                name = FindNode<FTextEntry>(page, "PageBugReport.NameNode.TextEntry");
+                detailsEntry = FindNode<FTextEntry>(page, "PageBugReport.DetailsNode.TextEntry");
+                TypeInto(name, "Tester");
+                if (details != null) TypeInto(detailsEntry, details);
+                Tap(page, "ButtonPageBugReport.SubmitButton");
+                if (details != null) WaitUntil(() => Files("BugReport-*.zip").Length > zipsBefore.Length);
+                GameFixture.Step(30);
+            });
+            Assert.Equal("Tester", name.Text);
+            Assert.Equal(details ?? "", detailsEntry.Text);
+        }
+        finally
+        {
+            if (details == null) Tap(page, "ButtonPageBugReport.TitleBar.CloseButton");
+            GameFixture.StepUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMainMenu);
+            FApp.PlayerData.BugReportName = oldName;
+        }
+        Assert.DoesNotContain(log, l => l.Contains("Exception"));
+        Assert.Equal(details == null ? 0 : 1, Files("BugReport-*.zip").Except(zipsBefore).Count());
+    }
+
+    // Taps the entry where it shows, and types the line the way the host does; Return finishes the keyboard.
+    static void TypeInto(FTextEntry entry, string text)
+    {
+        Vector2 c = entry.LocalToScreen(Vector2.zero);
+        HostProgram.Feed("{Click " + c.x + " " + c.y + "}");
+        WaitUntil(() => FApp.HUD.TopPage == FApp.HUD.PageKeyboard && !FApp.HUD.PageKeyboard.TransitionInInProgress);
+        HostProgram.Feed(text);
+        GameFixture.StepUntil(() => FApp.HUD.TopPage != FApp.HUD.PageKeyboard);
+        GameFixture.Step(10);
+    }
+
+    static T FindNode<T>(FNode node, string name) where T : FNode
+    {
+        for (int i = 0; i < node.GetChildCount(); i++)
+        {
+            FNode child = node.GetChildAt(i);
+            T found = child.Name == name ? child as T : FindNode<T>(child, name);
+            if (found != null) return found;
+        }
+        return null;
+    }
+
     [Fact]
     public void AnAssertReportIsZippedAndMailedAndACrashReportIsWritten()
     {

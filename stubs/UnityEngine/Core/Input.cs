@@ -112,17 +112,28 @@ namespace UnityEngine
 
         // ---- stand-in calls for the host ----
 
-        /// <summary>Presses and releases 'key' during the next frame (KeyDown and KeyUp GUI events; GetKeyDown/GetKey then, GetKeyUp the frame after).</summary>
+        /// <summary>Presses and releases 'key' during the next frame (KeyDown and KeyUp GUI events; GetKeyDown/GetKey then, GetKeyUp the frame after); Return and Escape go to an open on-screen keyboard.</summary>
         public static void FeedKey(KeyCode key, EventModifiers modifiers = EventModifiers.None)
         {
+            TouchScreenKeyboard keyboard = TouchScreenKeyboard.Typing;
+            if (keyboard != null && keyboard.TakeKey(key))
+            {
+                return;
+            }
             sFedKeys.Add(new KeyValuePair<KeyCode, EventModifiers>(key, modifiers));
             sFedEvents.Add(new Event { type = EventType.KeyDown, keyCode = key, modifiers = modifiers, mousePosition = GuiMouse() });
             sFedEvents.Add(new Event { type = EventType.KeyUp, keyCode = key, modifiers = modifiers, mousePosition = GuiMouse() });
         }
 
-        /// <summary>Types the characters during the next frame (one KeyDown GUI event per character, keyCode None).</summary>
+        /// <summary>Types the characters during the next frame (one KeyDown GUI event per character, keyCode None), or into an open on-screen keyboard.</summary>
         public static void FeedText(string text)
         {
+            TouchScreenKeyboard keyboard = TouchScreenKeyboard.Typing;
+            if (keyboard != null)
+            {
+                keyboard.text += text;
+                return;
+            }
             foreach (char c in text)
             {
                 sFedEvents.Add(new Event { type = EventType.KeyDown, keyCode = KeyCode.None, character = c, mousePosition = GuiMouse() });

@@ -1,4 +1,4 @@
-// Stand-in for the remaining engine holders: the on-screen keyboard (desktop: none shown), Android Java bridge (calls return defaults), Playables and Timeline.
+// Stand-in for the remaining engine holders: the on-screen keyboard (takes the host's typing while open), Android Java bridge (calls do nothing and return defaults), Playables and Timeline.
 using System;
 
 namespace UnityEngine
@@ -21,13 +21,32 @@ namespace UnityEngine
         OneTimeCode = 12
     }
 
-    /// <summary>The mobile on-screen keyboard: a desktop has none, so it is never shown; an opened one keeps its text.</summary>
+    /// <summary>
+    /// The mobile on-screen keyboard. While the last one opened is active, the host's typed characters go to its text,
+    /// Return makes it done and Escape makes it canceled (Input hands them on), as a phone's keyboard does.
+    /// </summary>
     public class TouchScreenKeyboard
     {
+        private static TouchScreenKeyboard sOpened;
+
         private TouchScreenKeyboard(string text)
         {
             this.text = text ?? "";
             active = true;
+        }
+
+        /// <summary>The keyboard that takes typing now, or null.</summary>
+        internal static TouchScreenKeyboard Typing
+        {
+            get { return sOpened != null && sOpened.active && !sOpened.done && !sOpened.wasCanceled ? sOpened : null; }
+        }
+
+        /// <summary>Return finishes the text, Escape cancels it; other keys are not the keyboard's.</summary>
+        internal bool TakeKey(KeyCode key)
+        {
+            done = key == KeyCode.Return;
+            wasCanceled = key == KeyCode.Escape;
+            return done || wasCanceled;
         }
 
         public static bool visible
@@ -42,7 +61,8 @@ namespace UnityEngine
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
         {
-            return new TouchScreenKeyboard(text);
+            sOpened = new TouchScreenKeyboard(text);
+            return sOpened;
         }
     }
 
@@ -55,7 +75,7 @@ namespace UnityEngine
         public IntPtr l;
     }
 
-    /// <summary>A Java object on Android; there is no Java here, so calls do nothing and return defaults.</summary>
+    /// <summary>A Java object on Android; there is no Java here, so calls do nothing and return defaults (an object field: a plain object, handles of zero).</summary>
     public class AndroidJavaObject : IDisposable
     {
         public AndroidJavaObject(string className, params object[] args)
@@ -72,6 +92,10 @@ namespace UnityEngine
 
         public T GetStatic<T>(string fieldName)
         {
+            if (typeof(T) == typeof(AndroidJavaObject))
+            {
+                return (T)(object)new AndroidJavaObject(fieldName);
+            }
             return default(T);
         }
 
