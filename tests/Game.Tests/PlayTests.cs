@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
@@ -68,13 +70,13 @@ public class PlayTests
         return world.ControlUnit.GetComponent<Collider2D>();
     }
 
-    // Plays Map001 with the built level from its pregame, and leaves the game on the main menu.
-    void Play(Action<FHookWorld> body)
+    // Plays the map (Map001 unless named) with the built level from its pregame, and leaves the game on the main menu.
+    void Play(Action<FHookWorld> body, string map = "Map001")
     {
         SceneManager.sceneLoaded += BuildLevel;
         try
         {
-            FApp.StartLocalGameHook("Map001");
+            FApp.StartLocalGameHook(map);
             body(WaitForPregame());
         }
         finally
@@ -265,6 +267,73 @@ public class PlayTests
             WaitForQuit();
             Assert.Same(FApp.HUD.PageMapPicker, FApp.HUD.TopPage);
         });
+    }
+
+    // A win on the campaign's sixth map (GetNthMap(6) counts from one), for a player to whom no ad is due, brings the
+    // rating page over the game-over page. Five stars and OK lead to the store page, whose OK opens the store; fewer
+    // stars ask for a message, which OK mails to support. Either way the page squelches itself for the session.
+    [Theory]
+    [InlineData(5)]
+    [InlineData(2)]
+    public void AWinOnTheSixthMapBringsTheRatingPageWhoseOkButtonOpensTheStoreOrMailsFeedback(int stars)
+    {
+        FPlayerData data = FApp.PlayerData;
+        bool unlocked = data.GetSalsaMapUnlocked("Map006"), adDue = data.ShouldShowAd;
+        int plays = data.PlaysSinceAd, rated = data.LastRatedMajorVersion;
+        data.SetSalsaMapUnlocked("Map006");
+        FPlayerData.FSalsaMapProgress progress = data.GetSalsaMapProgress("Map006");
+        int best = progress.BestScore;
+        data.PlaysSinceAd = 0;
+        data.ShouldShowAd = false;
+        data.LastRatedMajorVersion = -1;
+        data.RatingPageSquelchSessionCounter = 0;
+        List<string> log = new List<string>();
+        Application.LogCallback onLog = (text, stackTrace, type) => log.Add(text);
+        Application.logMessageReceived += onLog;
+        string outbox = Path.Combine(Application.persistentDataPath, "Outbox");
+        string[] sent = Directory.Exists(outbox) ? Directory.GetFiles(outbox) : new string[0];
+        try
+        {
+            Play(world =>
+            {
+                StartPlaying();
+                mWin.OnTriggerEnter2D(UnitCollider(world));
+                WaitForGameOver(world);
+                GameFixture.StepUntil(() => FApp.HUD.TopPage is FPageRating);
+                GameFixture.Step(30);
+                FUIPage rating = FApp.HUD.TopPage;
+                TapOn(rating, "ButtonStarButton_" + (stars - 1));
+                TapOn(rating, "ButtonSubmit");
+                if (stars == 5)
+                {
+                    TapOn(rating, "ButtonSubmit");
+                    Assert.Contains("OpenURL " + FPageRating.cAppStoreURL, log);
+                }
+                else
+                {
+                    Vector2 entry = rating.FindNodeOfType<FTextEntry>().LocalToScreen(Vector2.zero);
+                    HostProgram.Feed("{Click " + entry.x + " " + entry.y + "}");
+                    HostProgram.Feed("Too hard{Escape}");
+                    GameFixture.StepUntil(() => FApp.HUD.TopPage == rating);
+                    TapOn(rating, "ButtonSubmit");
+                    string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(outbox).Except(sent)));
+                    Assert.Contains("To: " + FConfig.SupportEmail, mail);
+                    Assert.Contains("Rating: 2 / 5", mail);
+                    Assert.Contains("Too hard", mail);
+                }
+                GameFixture.StepUntil(() => FApp.HUD.TopPage == world.PageGameOver);
+                Assert.Equal(10, data.RatingPageSquelchSessionCounter);
+            }, "Map006");
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
+            progress.Unlocked = unlocked;
+            progress.BestScore = best;
+            data.PlaysSinceAd = plays;
+            data.ShouldShowAd = adDue;
+            data.LastRatedMajorVersion = rated;
+        }
     }
 
     [Fact]
