@@ -269,20 +269,23 @@ public class PlayTests
         });
     }
 
-    // A win on the campaign's sixth map (GetNthMap(6) counts from one), for a player to whom no ad is due, brings the
-    // rating page over the game-over page. Five stars and OK lead to the store page, whose OK opens the store; fewer
-    // stars ask for a message, which OK mails to support. Either way the page squelches itself for the session.
+    // The rating rule asks for a won sixth map (GetNthMap counts from one): a win on Map007 after it, for a player to
+    // whom no ad is due, brings the rating page over the game-over page. Five stars and OK lead to the store page, whose
+    // OK opens the store; fewer stars ask for a message, which OK mails to support. Either way the page squelches itself
+    // for the session.
     [Theory]
     [InlineData(5)]
     [InlineData(2)]
-    public void AWinOnTheSixthMapBringsTheRatingPageWhoseOkButtonOpensTheStoreOrMailsFeedback(int stars)
+    public void AWinOnTheSeventhMapBringsTheRatingPageWhoseOkButtonOpensTheStoreOrMailsFeedback(int stars)
     {
         FPlayerData data = FApp.PlayerData;
-        bool unlocked = data.GetSalsaMapUnlocked("Map006"), adDue = data.ShouldShowAd;
+        bool adDue = data.ShouldShowAd, sixthOpen = data.GetSalsaMapUnlocked("Map006"), seventhOpen = data.GetSalsaMapUnlocked("Map007");
         int plays = data.PlaysSinceAd, rated = data.LastRatedMajorVersion;
         data.SetSalsaMapUnlocked("Map006");
-        FPlayerData.FSalsaMapProgress progress = data.GetSalsaMapProgress("Map006");
-        int best = progress.BestScore;
+        data.SetSalsaMapUnlocked("Map007");
+        FPlayerData.FSalsaMapProgress sixth = data.GetSalsaMapProgress("Map006"), seventh = data.GetSalsaMapProgress("Map007");
+        int sixthWins = sixth.WinCount, best = seventh.BestScore;
+        sixth.WinCount = Math.Max(1, sixthWins);
         data.PlaysSinceAd = 0;
         data.ShouldShowAd = false;
         data.LastRatedMajorVersion = -1;
@@ -311,9 +314,12 @@ public class PlayTests
                 }
                 else
                 {
+                    // The feedback entry is filled through the on-screen keyboard, as the host types a line.
                     Vector2 entry = rating.FindNodeOfType<FTextEntry>().LocalToScreen(Vector2.zero);
                     HostProgram.Feed("{Click " + entry.x + " " + entry.y + "}");
-                    HostProgram.Feed("Too hard{Escape}");
+                    GameFixture.StepUntil(() => FApp.HUD.TopPage == FApp.HUD.PageKeyboard);
+                    GameFixture.Step(30);
+                    HostProgram.Feed("Too hard");
                     GameFixture.StepUntil(() => FApp.HUD.TopPage == rating);
                     TapOn(rating, "ButtonSubmit");
                     string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(outbox).Except(sent)));
@@ -323,13 +329,15 @@ public class PlayTests
                 }
                 GameFixture.StepUntil(() => FApp.HUD.TopPage == world.PageGameOver);
                 Assert.Equal(10, data.RatingPageSquelchSessionCounter);
-            }, "Map006");
+            }, "Map007");
         }
         finally
         {
             Application.logMessageReceived -= onLog;
-            progress.Unlocked = unlocked;
-            progress.BestScore = best;
+            sixth.WinCount = sixthWins;
+            sixth.Unlocked = sixthOpen;
+            seventh.Unlocked = seventhOpen;
+            seventh.BestScore = best;
             data.PlaysSinceAd = plays;
             data.ShouldShowAd = adDue;
             data.LastRatedMajorVersion = rated;
