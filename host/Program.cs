@@ -1,7 +1,7 @@
 // The host: plays the engine's part for the game. It builds the scene's objects in code (the bootstrap
 // object with FBootstrap, the prefab templates the code asks the prefab pool for), runs the frame loop,
-// feeds standard input to the stand-in keyboard and mouse, and prints the page on top of the HUD each
-// time it changes. Usage: dotnet run --project host [-- --data DIR]
+// feeds standard input to the stand-in keyboard and mouse (keys, typed lines, taps and drags), and prints
+// the page on top of the HUD each time it changes. Usage: dotnet run --project host [-- --data DIR]
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ using UnityEngine;
 public static class HostProgram
 {
     const float FrameTime = 1.0f / 60.0f;
+    const int DragFrames = 6;
 
     public static int Main(string[] args)
     {
@@ -134,7 +135,13 @@ public static class HostProgram
         return found;
     }
 
-    // A line is typed as its characters followed by Return; {Key} presses a key, {Click X Y} taps the screen.
+    static Vector2 Point(string[] parts, int at)
+    {
+        return new Vector2(float.Parse(parts[at]), float.Parse(parts[at + 1]));
+    }
+
+    // A line is typed as its characters followed by Return; {Key} presses a key, {Click X Y} taps the screen,
+    // {Drag X1 Y1 X2 Y2} presses at X1,Y1, moves to X2,Y2 over a few frames and releases there.
     public static void Feed(string line)
     {
         bool typed = false;
@@ -151,10 +158,21 @@ public static class HostProgram
             KeyCode key;
             if (parts.Length == 3 && parts[0] == "Click")
             {
-                Vector2 p = new Vector2(float.Parse(parts[1]), float.Parse(parts[2]));
+                Vector2 p = Point(parts, 1);
                 Input.FeedMouse(p, true);
                 EngineLoop.Step(FrameTime);
                 Input.FeedMouse(p, false);
+                EngineLoop.Step(FrameTime);
+            }
+            else if (parts.Length == 5 && parts[0] == "Drag")
+            {
+                Vector2 from = Point(parts, 1), to = Point(parts, 3);
+                for (int i = 0; i <= DragFrames; i++)
+                {
+                    Input.FeedMouse(Vector2.Lerp(from, to, (float)i / DragFrames), true);
+                    EngineLoop.Step(FrameTime);
+                }
+                Input.FeedMouse(to, false);
                 EngineLoop.Step(FrameTime);
             }
             else if (parts.Length == 1 && Enum.TryParse(parts[0], out key))

@@ -32,7 +32,7 @@ public class FUISliderBar : FDimNode
 	// For gamepad handling.
 	protected Vector2 mNav = Vector2.zero;
 
-	public FUISliderBar(string name) : base()
+	public FUISliderBar(string name) : base(name)
 	{
 		mSliderButtonColor = Color.white;
 		mValue = 0;
