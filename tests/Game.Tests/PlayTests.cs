@@ -358,7 +358,7 @@ public class PlayTests
         }
         try
         {
-            GameFixture.Tap(GameFixture.Button(FApp.HUD.PageMainMenu, "PLAY"));
+            GameFixture.Tap(GameFixture.Button(FApp.HUD.PageMainMenu, "ButtonMainMenu.PlayHookButton"));
             Assert.Same(FApp.HUD.PageLoad, FApp.HUD.TopPage);
             GameFixture.StepUntil(() => FApp.HookWorld != null && FApp.HUD.TopPage == FApp.PageHookWorld);
             Assert.Equal("Map001", FApp.HookWorld.MapName);

@@ -44,7 +44,7 @@ public class ServicesTests
             Assert.True(FApp.PlayerData.NoAds);
             Tap(FApp.HUD.TopPage, "OK");
             GameFixture.StepUntil(() => FApp.HUD.TopPage == FApp.HUD.PageMainMenu);
-            Assert.DoesNotContain(HostProgram.FindButtons(FApp.HUD.PageMainMenu), b => b.Text == "Remove Ads");
+            Assert.DoesNotContain(HostProgram.FindButtons(FApp.HUD.PageMainMenu), b => b.Name == "ButtonMainMenu.RemoveAdsButton");
             Assert.Contains(log, l => l.StartsWith("[Flurry] logEvent Flurry.purchase") && l.Contains("fl.ProductID=noads_b"));
             Assert.Contains(log, l => l.StartsWith("[Adjust] trackEvent") && l.Contains("transaction"));
             Assert.Contains(log, l => l.StartsWith("[Facebook] LogAppEvent fb_mobile_purchase"));
@@ -54,7 +54,7 @@ public class ServicesTests
             FApp.PlayerData.NoAds = false;
             Tap(FApp.HUD.PageMainMenu, "ButtonMainMenu.OptionsButton");
             FUIPage options = FApp.HUD.TopPage;
-            Tap(options, "Restore Purchases");
+            Tap(options, "ButtonButton_RestorePurchases");
             GameFixture.Step(30);
             Assert.False(FApp.PlayerData.NoAds);
             CloseOptions();
@@ -67,13 +67,13 @@ public class ServicesTests
             FApp.HandleNoAdsPurchased();
             GameFixture.Step(30);
         }
-        Assert.Contains(HostProgram.FindButtons(FApp.HUD.PageMainMenu), b => b.Text == "Remove Ads");
+        Assert.Contains(HostProgram.FindButtons(FApp.HUD.PageMainMenu), b => b.Name == "ButtonMainMenu.RemoveAdsButton");
     }
 
     // Remove Ads -> Yes; the purchase starts half a second after the wait dialog opens and the store's answer closes it.
     static void BuyNoAdsFromTheMainMenu()
     {
-        Tap(FApp.HUD.PageMainMenu, "Remove Ads");
+        Tap(FApp.HUD.PageMainMenu, "ButtonMainMenu.RemoveAdsButton");
         FUIPage dialog = FApp.HUD.TopPage;
         Assert.NotSame(FApp.HUD.PageMainMenu, dialog);
         Tap(dialog, "Yes");
@@ -128,7 +128,7 @@ public class ServicesTests
         {
             Tap(FApp.HUD.PageMainMenu, "ButtonMainMenu.LeaderboardsButton");
             Tap(FApp.HUD.PageMainMenu, "ButtonMainMenu.OptionsButton");
-            Tap(FApp.HUD.TopPage, "Achievements");
+            Tap(FApp.HUD.TopPage, "ButtonButton_ShowAchievements");
         });
         CloseOptions();
         Assert.Contains(log, l => l.StartsWith("[Social] leaderboards"));
