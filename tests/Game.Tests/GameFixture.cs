@@ -68,4 +68,15 @@ public class GameFixture
         HostProgram.Feed("{Click " + c.x + " " + c.y + "}");
         Step(2);
     }
+
+    // Taps the text entry where it shows and types the line the way the host does; Return finishes the keyboard.
+    public static void TypeInto(FTextEntry entry, string text)
+    {
+        Vector2 c = entry.LocalToScreen(Vector2.zero);
+        HostProgram.Feed("{Click " + c.x + " " + c.y + "}");
+        StepUntil(() => FApp.HUD.TopPage == FApp.HUD.PageKeyboard);
+        HostProgram.Feed(text);
+        StepUntil(() => FApp.HUD.TopPage != FApp.HUD.PageKeyboard);
+        Step(10);
+    }
 }

@@ -315,12 +315,7 @@ public class PlayTests
                 else
                 {
                     // The feedback entry is filled through the on-screen keyboard, as the host types a line.
-                    Vector2 entry = rating.FindNodeOfType<FTextEntry>().LocalToScreen(Vector2.zero);
-                    HostProgram.Feed("{Click " + entry.x + " " + entry.y + "}");
-                    GameFixture.StepUntil(() => FApp.HUD.TopPage == FApp.HUD.PageKeyboard);
-                    GameFixture.Step(30);
-                    HostProgram.Feed("Too hard");
-                    GameFixture.StepUntil(() => FApp.HUD.TopPage == rating);
+                    GameFixture.TypeInto(rating.FindNodeOfType<FTextEntry>(), "Too hard");
                     TapOn(rating, "ButtonSubmit");
                     string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(outbox).Except(sent)));
                     Assert.Contains("To: " + FConfig.SupportEmail, mail);

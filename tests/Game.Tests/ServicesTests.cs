@@ -226,10 +226,10 @@ public class ServicesTests
             {
                 FPluginRelay.ReportBug();
                 WaitUntil(() => FApp.HUD.TopPage == page && !page.TransitionInInProgress);
-                name = FindNode<FTextEntry>(page, "PageBugReport.NameNode.TextEntry");
-                detailsEntry = FindNode<FTextEntry>(page, "PageBugReport.DetailsNode.TextEntry");
-                TypeInto(name, "Tester");
-                if (details != null) TypeInto(detailsEntry, details);
+                name = (FTextEntry)page.FindChildWithName("PageBugReport.NameNode.TextEntry", true);
+                detailsEntry = (FTextEntry)page.FindChildWithName("PageBugReport.DetailsNode.TextEntry", true);
+                GameFixture.TypeInto(name, "Tester");
+                if (details != null) GameFixture.TypeInto(detailsEntry, details);
                 Tap(page, "ButtonPageBugReport.SubmitButton");
                 if (details != null) WaitUntil(() => Files("BugReport-*.zip").Length > zipsBefore.Length);
                 GameFixture.Step(30);
@@ -245,28 +245,6 @@ public class ServicesTests
         }
         Assert.DoesNotContain(log, l => l.Contains("Exception"));
         Assert.Equal(details == null ? 0 : 1, Files("BugReport-*.zip").Except(zipsBefore).Count());
-    }
-
-    // Taps the entry where it shows, and types the line the way the host does; Return finishes the keyboard.
-    static void TypeInto(FTextEntry entry, string text)
-    {
-        Vector2 c = entry.LocalToScreen(Vector2.zero);
-        HostProgram.Feed("{Click " + c.x + " " + c.y + "}");
-        WaitUntil(() => FApp.HUD.TopPage == FApp.HUD.PageKeyboard && !FApp.HUD.PageKeyboard.TransitionInInProgress);
-        HostProgram.Feed(text);
-        GameFixture.StepUntil(() => FApp.HUD.TopPage != FApp.HUD.PageKeyboard);
-        GameFixture.Step(10);
-    }
-
-    static T FindNode<T>(FNode node, string name) where T : FNode
-    {
-        for (int i = 0; i < node.GetChildCount(); i++)
-        {
-            FNode child = node.GetChildAt(i);
-            T found = child.Name == name ? child as T : FindNode<T>(child, name);
-            if (found != null) return found;
-        }
-        return null;
     }
 
     [Fact]
