@@ -544,11 +544,11 @@ public class FApp
             FAtlasManager.CompressedAtlasesEnabled = true;
         }
 
+        FAtlasManager.CompressedAtlasesEnabled = true;
+
         // Finally, Allow config overrides.
         if (!FConfigCore.AtlasUnloading) FAtlasManager.AtlasUnloadingEnabled = false;
         if (!FConfigCore.CompressedAtlases) FAtlasManager.CompressedAtlasesEnabled = false;
-
-        FAtlasManager.CompressedAtlasesEnabled = true;
 
         // Unload any loaded bundles if memory starved. This will invalidate some of the assets
         // we just loaded, but can't be helped because we've exceed our budget
@@ -842,8 +842,10 @@ public class FApp
         {
             try
             {
-                StreamReader configReader = new StreamReader(UserConfigFilename);
-                FConfigSystem.ProcessString(configReader.ReadToEnd());
+                using (StreamReader configReader = new StreamReader(UserConfigFilename))
+                {
+                    FConfigSystem.ProcessString(configReader.ReadToEnd());
+                }
             }
             catch (System.IO.IOException)
             {
@@ -861,8 +863,10 @@ public class FApp
 
         if (File.Exists(UserCommandsFilename))
         {
-            StreamReader fileReader = new StreamReader(UserCommandsFilename);
-            FConsoleCore.Execute(fileReader.ReadToEnd());
+            using (StreamReader fileReader = new StreamReader(UserCommandsFilename))
+            {
+                FConsoleCore.Execute(fileReader.ReadToEnd());
+            }
         }
     }
 
@@ -1013,8 +1017,10 @@ public class FApp
                 if (System.IO.File.Exists(filename))
                 {
                     string filenameInZip = Path.GetFileName(filename);
-                    FileStream fileStream = new System.IO.FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    zip.AddStream(ZipStorer.Compression.Store, filenameInZip, fileStream, DateTime.Now, string.Empty);
+                    using (FileStream fileStream = new System.IO.FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        zip.AddStream(ZipStorer.Compression.Store, filenameInZip, fileStream, DateTime.Now, string.Empty);
+                    }
                 }
             }
         }
@@ -1805,6 +1811,7 @@ public class FApp
 
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
+			doc.PreserveWhitespace = preserveWhitespace;
 
 			try
 			{
@@ -1835,7 +1842,7 @@ public class FApp
 	/// </summary>
 	public static XmlElement LoadDataXmlAsset(string filename, out byte[] hash, bool preserveWhitespace = false)
 	{        
-		XmlDocument doc = LoadDataXmlAssetDoc(filename, out hash, false);
+		XmlDocument doc = LoadDataXmlAssetDoc(filename, out hash, preserveWhitespace);
 		if (doc == null)
 		{
 			return null;
