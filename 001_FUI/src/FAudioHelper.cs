@@ -109,6 +109,9 @@ public class FAudioHelper : MonoBehaviour
 
 			yield return null;
 		}
+
+		GetComponent<AudioSource>().volume = targetVolume;
+		mBaseVolume = targetVolume;
 	}
 
 
@@ -298,7 +301,9 @@ public class FAudioHelper : MonoBehaviour
 	/// </summary>
 	protected IEnumerator WaitThenRelease()
 	{
-		float waitTime = GetComponent<AudioSource>().clip.length + 0.1f;
+		float pitch = Mathf.Abs(GetComponent<AudioSource>().pitch);
+		float clipLength = GetComponent<AudioSource>().clip.length;
+		float waitTime = (pitch > 0.0f ? clipLength / pitch : clipLength) + 0.1f;
 		yield return new WaitForSeconds(waitTime);
 
 		Release();
@@ -438,7 +443,7 @@ public class FAudioHelper : MonoBehaviour
 			return "null";
 		}
 
-		string output = string.Format("{0} vol: {1:N2}", src.clip.name, src.volume);
+		string output = string.Format("{0} vol: {1:N2}", (src.clip != null ? src.clip.name : "null"), src.volume);
 		if (src.isPlaying)
 		{
 			output += string.Format(" playing {0:N1}/{1:N1}", src.time, src.clip.length);
