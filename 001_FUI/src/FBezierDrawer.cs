@@ -120,6 +120,8 @@ public class FBezierDrawer : MonoBehaviour
 		mStartTime = time;
 		mTimer = time;
 		mSegmentsToShow = 1;
+
+		mEndPointTracker = null;
 	}
 
 
