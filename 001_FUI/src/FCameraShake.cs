@@ -120,6 +120,7 @@ public class FCameraShake : MonoBehaviour
         {
             mEntries.Remove(entry);
         }
+        mEntriesToRemove.Clear();
     }
 
     public void StartShakePerlin(Vector3 position, float duration, float frequency, float magnitude)
@@ -172,6 +173,10 @@ public class FCameraShake : MonoBehaviour
     {
         fade = 1.0f;
         pan = 0.0f;
+        if (mCamera == null)
+        {
+            mCamera = GetComponent<Camera>();
+        }
         Vector3 realCoords = FUtil.WorldToCenteredViewportPoint(mCamera, pos);
         float edge = Mathf.Max(Mathf.Abs(realCoords.x), Mathf.Abs(realCoords.y));
 
