@@ -40,12 +40,14 @@ public static class FCircle
         else if (t1 >= 0.0f)
         {
             intersects[0] = rayStart + (dp * t1);
+            return 1;
         }
         else if (t2 >= 0.0f)
         {
             intersects[0] = rayStart + (dp * t2);
+            return 1;
         }
-        return 1;
+        return 0;
     }
 
     public static bool IsInside(Vector2 center, float radius, Vector2 point)
