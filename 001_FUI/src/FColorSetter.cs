@@ -10,6 +10,7 @@ public class FColorSetter : MonoBehaviour
 {
 	public Color Color;
 	protected Color mColor;
+	private Color mDisplayedColor;
 	
 	public float TweenTime = 1.0f;
 	protected Coroutine mRoutine;
@@ -29,7 +30,7 @@ public class FColorSetter : MonoBehaviour
 	
 	protected void SyncColor()
 	{
-		Color prevColor = mColor;
+		Color prevColor = mDisplayedColor;
 		mColor = Color;
 		
 		if (mRoutine != null)
@@ -42,12 +43,16 @@ public class FColorSetter : MonoBehaviour
 	protected IEnumerator DoColorChange(Color startColor)
 	{
 		float time = 0;
+		mDisplayedColor = startColor;
 		this.gameObject.SetColorRecursive(Color.Lerp(startColor, mColor, 0.0f));
 		while (time < TweenTime)
 		{
 			yield return 0;
 			time += Time.deltaTime;
-			this.gameObject.SetColorRecursive(Color.Lerp(startColor, mColor, time / TweenTime));
+			mDisplayedColor = Color.Lerp(startColor, mColor, time / TweenTime);
+			this.gameObject.SetColorRecursive(mDisplayedColor);
 		}
+		mDisplayedColor = mColor;
+		this.gameObject.SetColorRecursive(mColor);
 	}
 }
