@@ -13,6 +13,13 @@ public class FDebugFileEditor
         jvalue[] jniArgs = new jvalue[2];
         jniArgs[0].l = AndroidJNI.NewStringUTF(filename);
         jniArgs[1].l = AndroidJNI.NewStringUTF(saveMethod);
-        AndroidJNI.CallBooleanMethod(activity.GetRawObject(), methodId, jniArgs);
+        var result = AndroidJNI.CallObjectMethod(activity.GetRawObject(), methodId, jniArgs);
+        if (result != System.IntPtr.Zero)
+            AndroidJNI.DeleteLocalRef(result);
+        AndroidJNI.DeleteLocalRef(jniArgs[0].l);
+        if (jniArgs[1].l != System.IntPtr.Zero)
+            AndroidJNI.DeleteLocalRef(jniArgs[1].l);
+        activity.Dispose();
+        objClazz.Dispose();
     }
 }

@@ -146,6 +146,15 @@ namespace UnityEngine
         {
             return false;
         }
+
+        public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args)
+        {
+            return IntPtr.Zero;
+        }
+
+        public static void DeleteLocalRef(IntPtr obj)
+        {
+        }
     }
 
     public static class AndroidJNIHelper
