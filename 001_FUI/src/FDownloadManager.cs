@@ -45,7 +45,7 @@ public class FDownloadEntry : MonoBehaviour
     {
         get
         {
-            return mDownloader.url;
+            return FromCache ? mDownloader.url : mOriginalURL;
         }
     }
 
@@ -286,7 +286,10 @@ public class FDownloadCacheEntry
         }
         Created = DateTime.FromFileTimeUtc(timeTicks);
 
-        TTL = FParse.ParseLong(root.GetAttribute("TTL"), -1);
+        if (!float.TryParse(root.GetAttribute("TTL"), out TTL))
+        {
+            TTL = -1;
+        }
 
         // success
         return true;
