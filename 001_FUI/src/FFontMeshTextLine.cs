@@ -4,6 +4,7 @@ using UnityEngine;
 public class FFontMeshTextLine:MonoBehaviour {
 	
 	protected Mesh mMesh;
+	protected List<Material> mMaterials;
     
     protected MeshFilter mMeshFilter;
     protected MeshRenderer mMeshRenderer;
@@ -19,6 +20,14 @@ public class FFontMeshTextLine:MonoBehaviour {
         mMeshFilter.sharedMesh=mMesh;
         mMesh.Clear();
         
+        List<Vector3> allVertices=new List<Vector3>();
+        List<Color> allColors=new List<Color>();
+        List<Vector2> allUvs=new List<Vector2>();
+        List<int[]> allTriangles=new List<int[]>();
+        if(mMaterials==null) {
+            mMaterials=new List<Material>();
+            }
+        
         for(int i=0; i<line.LetterQuadGroups.Count; i+=1) {
             FLetterQuadGroup group=line.LetterQuadGroups[i];
             
@@ -30,9 +39,11 @@ public class FFontMeshTextLine:MonoBehaviour {
             
             Color groupColor=group.Color;
 			FAtlas atlas=group.Atlas;
-			Material material=new Material(Shader.Find("DordeLin/IXTENORUnlitAlphaVertexColor"));
+			if(allTriangles.Count>=mMaterials.Count) {
+				mMaterials.Add(new Material(Shader.Find("DordeLin/IXTENORUnlitAlphaVertexColor")));
+				}
+			Material material=mMaterials[allTriangles.Count];
 			material.mainTexture=atlas.Texture;
-			mMeshRenderer.material=material;
 			
             int vertexCount=quadCount*4;
             Vector3[] vertices=new Vector3[vertexCount];
@@ -76,10 +87,34 @@ public class FFontMeshTextLine:MonoBehaviour {
                 triangles.Add(q*4+3);
                 }
             
-            mMesh.vertices=vertices;
-            mMesh.colors=colors;
-            mMesh.uv=uvs;
-            mMesh.SetTriangles(triangles.ToArray(), 0);
+            int baseVertex=allVertices.Count;
+            for(int t=0; t<triangles.Count; ++t) {
+                triangles[t]+=baseVertex;
+                }
+            allVertices.AddRange(vertices);
+            allColors.AddRange(colors);
+            allUvs.AddRange(uvs);
+            allTriangles.Add(triangles.ToArray());
+            }
+        
+        mMesh.vertices=allVertices.ToArray();
+        mMesh.colors=allColors.ToArray();
+        mMesh.uv=allUvs.ToArray();
+        mMesh.subMeshCount=Mathf.Max(1, allTriangles.Count);
+        for(int s=0; s<allTriangles.Count; ++s) {
+            mMesh.SetTriangles(allTriangles[s], s);
+            }
+        mMeshRenderer.sharedMaterials=mMaterials.GetRange(0, allTriangles.Count).ToArray();
+        }
+    
+    private void OnDestroy() {
+        if(mMesh!=null) {
+            Destroy(mMesh);
+            }
+        if(mMaterials!=null) {
+            for(int m=0; m<mMaterials.Count; ++m) {
+                Destroy(mMaterials[m]);
+                }
             }
         }
 	}
