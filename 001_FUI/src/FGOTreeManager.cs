@@ -65,6 +65,10 @@ public partial class FGOTreeManager
 		}
 		catch (Exception ex)
 		{
+			Debug.LogException(ex);
+			mEnumerationMode = false;
+			mEnumeratedPrefabs.Clear();
+			mEnumeratedAnimDefs.Clear();
 		}
 	}
 
@@ -153,6 +157,7 @@ public partial class FGOTreeManager
 	{
 		if (mEnumerationMode)
 		{
+			mEnumeratedPrefabs.Add(attachmentName);
 			return null;
 		}
 		return mTempTreeInstance.NonHolderBase.AddAttachment(attachPointName, attachmentName, mTempTreeInstance.BasePrefab, false);
@@ -162,6 +167,7 @@ public partial class FGOTreeManager
 	{
 		if (mEnumerationMode)
 		{
+			mEnumeratedPrefabs.Add(attachmentName);
 			return null;
 		}
 		if (mAttachmentPhase)
@@ -181,7 +187,11 @@ public partial class FGOTreeManager
 			mEnumeratedPrefabs.Add(attachmentName);
 			return null;
 		}
-		return Base(attachmentName);
+		if (mAttachmentPhase)
+		{
+			return SkinnedAttachment(attachmentName, attachToMeshName);
+		}
+		return Base(attachmentName, false, attachToMeshName);
 	}
 
 	public static GameObject SkinnedAttachment(string attachmentName, string attachToMeshName, params string[] tags)
@@ -423,6 +433,28 @@ public partial class FGOTreeManager
 		}
 		catch (Exception ex)
 		{
+			Debug.LogException(ex);
+			if (mTempTreeInstance != null && mTempTreeInstance.Base != null)
+			{
+				if (Application.isPlaying)
+				{
+					UnityEngine.Object.Destroy(mTempTreeInstance.Base);
+				}
+				else
+				{
+					UnityEngine.Object.DestroyImmediate(mTempTreeInstance.Base);
+				}
+			}
+			mTempReplaceMaterials.Clear();
+			mTempReplaceTextures.Clear();
+			mTempTransformColors.Clear();
+			mTempTreeInstance = null;
+			mTempItem = null;
+			mTempItemRandom = null;
+			mDefaultMeshName = null;
+			mBaseSlotName = null;
+			mAttachmentPhase = false;
+			mSlotPerGameObject.Clear();
 			return null;
 		}
 		FGOTreeInstance retInstance = mTempTreeInstance;
