@@ -187,6 +187,6 @@ public class FGibInfo
 		}
 		Vector3 gibCenter=basePos.position;
 		gibCenter+=GibCenterOffset;
-		Gizmos.DrawWireCube(gibCenter,GibStartRadius);
+		Gizmos.DrawWireCube(gibCenter,GibStartRadius*2.0f);
 	}
 }
