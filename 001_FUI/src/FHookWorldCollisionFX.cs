@@ -31,7 +31,7 @@ public class FHookWorldCollisionFX : MonoBehaviour
         const int maxContacts = 1;
         ContactPoint2D[] contacts = new ContactPoint2D[ maxContacts ];
         int numContacts = collision.GetContacts( contacts );
-        if( numContacts < 0 )
+        if( numContacts <= 0 )
             return;
 
         // So spawn our little effect!
