@@ -176,7 +176,8 @@ public class FImpactEffect
                 else
                 {
                     FVisObject obj = ProcessSpawnTag( spawn, pos, Quaternion.identity );
-                    obj.GO.transform.SetParent( firstObj.GO.transform );
+                    if( obj != null )
+                        obj.GO.transform.SetParent( firstObj.GO.transform );
                 }                
             }
         }
@@ -200,7 +201,8 @@ public class FImpactEffect
                 else
                 {
                     FVisObject obj = ProcessSpawnTag( spawn, pos, rotation );
-                    obj.GO.transform.SetParent( firstObj.GO.transform );
+                    if( obj != null )
+                        obj.GO.transform.SetParent( firstObj.GO.transform );
                 }
             }
         }
@@ -230,12 +232,13 @@ public class FImpactEffect
                 if( topObj == null )
                 {
                     firstSpawnTag = spawnTag;                    
-                    topObj = ProcessSpawnTag( spawnTag, source, target );
+                    topObj = ProcessSpawnTag( spawnTag, source, target, SpawnAtOverride );
                 }
                 else
                 {
-                    FVisObject childObj = ProcessSpawnTag( spawnTag, source, target );
-                    childObj.GO.transform.SetParent( topObj.GO.transform );
+                    FVisObject childObj = ProcessSpawnTag( spawnTag, source, target, SpawnAtOverride );
+                    if( childObj != null )
+                        childObj.GO.transform.SetParent( topObj.GO.transform );
                 }
             }
         }
@@ -275,6 +278,8 @@ public class FImpactEffect
             if( spawn.GOTree != null )
             {
                 FGOTreeInstance instance = FGOTreeManager.Build( spawn.GOTree, null, FRandom.Generic, new Vector3(), 0, 0.0f );
+                if( instance == null )
+                    continue;
                 obj = new PelmeVioObjectNode( instance.Base, false, instance.BasePrefab );
                 obj.Anchor = instance.AnchorOffset;
                 obj.CanonicalSize = instance.CanonicalSize;
@@ -478,6 +483,9 @@ public class FImpactEffectManager
             bool success = newEffect.LoadXml( node as XmlElement );
 
             if( !success )
+                continue;
+
+            if( string.IsNullOrEmpty( newEffect.Name ) || mImpactEffects.ContainsKey( newEffect.Name ) )
                 continue;
 
             mImpactEffects.Add( newEffect.Name, newEffect );
