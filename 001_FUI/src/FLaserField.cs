@@ -24,7 +24,7 @@ public class FLaserField : MonoBehaviour
 	
 	public void Update()
 	{
-		if(!Application.isPlaying && UpdateInEditor)
+		if(!Application.isPlaying && UpdateInEditor && Box != null)
 		{
 			if(mLastBoxOffset != Box.offset ||
 				mLastBoxSize != Box.size)
