@@ -78,6 +78,7 @@ public class FLightLightning : MonoBehaviour
 		//Start at zero on
 		float curveTime = 0.1f;
 		float curveValue = 0;
+		curveKeys[0] = new Keyframe(0, 0);
 		for(int i = 0; i < numSubstrikes; ++i)
 		{
 			curveKeys[i * 3 + 1] = new Keyframe(curveTime, curveValue);
@@ -108,6 +109,7 @@ public class FLightLightning : MonoBehaviour
 			curveKeys[i * 3 + 3] = new Keyframe(curveTime, curveValue);
 			curveTime += FRandom.Generic.RangeFloat(0, 0.1f);
 		}
+		curveKeys[numFrames - 1] = new Keyframe(curveTime, 0);
 		
 		//play sound
 		if(FApp.SoundManager != null && FRandom.Generic.RangeFloat(0, 1) < 0.1f)
