@@ -423,7 +423,7 @@ public class FLineRendererNoBillboard : MonoBehaviour {
         }
 
         float DeathAge = this.GetCurrentTime() - this.mSegments[this.mSegments.Count - 2].StartTime;
-        if (DeathAge > this.Lifetime) {
+        if (this.Lifetime > FMath.Epsilon && DeathAge > this.Lifetime) {
             return true;
         }
 
