@@ -134,10 +134,10 @@ public class FObjectManager : MonoBehaviour {
 			if (position != null) {
 				obj.transform.position = position.Value;
 			}
-			// use a kinematic instead of setting active: isKinematic = false;
+			// use a kinematic instead of setting active: restore the prefab's isKinematic;
 			Rigidbody rb = obj.transform.GetComponent<Rigidbody>();
 			if(rb != null) {
-				rb.isKinematic = false;
+				rb.isKinematic = pool.IsKinematic;
 			}
 		}
 		
