@@ -33,6 +33,7 @@ public class FPageDebug : FUIPage
 		mConsole = new FPanelConsole();
 		mConsole.SetParent(this, false);
 		mConsole.DockInside(this, InnerDock.TM, mConsole.Size, 0.0f, 0.0f);
+		mConsole.Unparent();
 	}
 	
 	public FPanelConsole Console
@@ -53,12 +54,16 @@ public class FPageDebug : FUIPage
 		mFPSText.DockInside(mFPSDisplay, InnerDock.Center, cFpsDisplaySize, 0.0f, 0.0f);
 			
 		FFPSGraph.PageDebugInit (this);
+		bool consoleOpen = mConsole.HasParent;
 		
 		mConsole.SetParent(this, false);
 			
 		MarkDirtyRecursive();
 		
-		mConsole.Unparent();
+		if(!consoleOpen)
+		{
+			mConsole.Unparent();
+		}
 	}
 
 	public override void HandleAddedToStage()
