@@ -95,10 +95,12 @@ public class FPageKeyboard : FUIPage
 				mEntryText.Text = FCoreUtil.StripEmoji(mKeyboard.text);
 			}
 
-			AndroidJavaClass unityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			AndroidJavaObject unityActivity = unityClass.GetStatic<AndroidJavaObject>("currentActivity");
-			System.IntPtr methodID = AndroidJNIHelper.GetMethodID (unityActivity.GetRawClass (), "enableImmersiveSticky", "()");
-			AndroidJNI.CallVoidMethod (unityActivity.GetRawObject (), methodID, new jvalue[0]);
+			using (AndroidJavaClass unityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (AndroidJavaObject unityActivity = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				System.IntPtr methodID = AndroidJNIHelper.GetMethodID (unityActivity.GetRawClass (), "enableImmersiveSticky", "()V");
+				AndroidJNI.CallVoidMethod (unityActivity.GetRawObject (), methodID, new jvalue[0]);
+			}
 		}
 	}
 
@@ -175,7 +177,7 @@ public class FPageKeyboard : FUIPage
 
 	public override bool HandleBackKey()
 	{
-		TransitionOut();
+		FinishKeyboard(false);
 		return true;
 	}
 
