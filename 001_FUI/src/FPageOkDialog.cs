@@ -170,7 +170,7 @@ public class FPageOkDialog : FUIPage
 			mButton0Press += press0;
 		}
 		// Button 1
-		mButton1 = new FUIButton(this.Name + ".Button0");
+		mButton1 = new FUIButton(this.Name + ".Button1");
 		mButton1.SetBackground(buttonBackgroundName1);
 		mButton1.SetForegroundColor(buttonForegroundColor1);
 		mButton1.SetText(buttonText1, "DefaultStyleStroke", 64.0f, 8.0f);
