@@ -233,7 +233,7 @@ public class FPageRating : FUIPage {
 		mOkayButton.SetText (FLoc.GetString("Rating.OkayButton."+suffix));
 		mCancelButton.SetText (FLoc.GetString("Rating.CancelButton."+suffix));
 		mInstructionsLabel.Text = FLoc.GetString("Rating.Instructions."+suffix);
-		mTitle.Text = FLoc.GetString("Raing.Title."+suffix);
+		mTitle.Text = FLoc.GetString("Rating.Title."+suffix);
 		
 		LayoutPage();
 	}
