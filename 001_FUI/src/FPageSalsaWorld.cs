@@ -104,7 +104,10 @@ public class FPageSalsaWorld : FUIPage
         mRightMenuStack.ClearStack(false);
         for (int i = 0; i < mRightMenuButtons.Count; ++i)
         {
-            mRightMenuStack.StackChild(mRightMenuButtons[i], buttonSize);
+            if (mRightMenuButtons[i].Enabled == true)
+            {
+                mRightMenuStack.StackChild(mRightMenuButtons[i], buttonSize);
+            }
         }
 
         mFirstInit = false;
