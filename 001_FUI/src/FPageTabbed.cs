@@ -326,7 +326,7 @@ public class FPageTabbed : FPageShell
 			return false;
 
 		//We are already in the mode we wanted.
-		if (mMode == id)
+		if (mMode == id && !force)
 			return true;
 
 		//Set the mode immediately if requested, otherwise on the next add to the stage.
@@ -435,11 +435,9 @@ public class FPageTabbed : FPageShell
 		float Duration = 0.2f;
 		
 		//Create the tween based on the previous
-		GoTween transitionTween = Go.to(mWholeNode, Duration, new GoTweenConfig().setDelay(Duration).vector2Prop("Position", mWholeNodePosition, false)
-			.setEaseType(GoEaseType.BackIn));
-
 		//Destroy Tween & Set Last Dialog if we're finishing up
-		OnCompleteTransitionIn(transitionTween);
+		GoTween transitionTween = Go.to(mWholeNode, Duration, new GoTweenConfig().setDelay(Duration).vector2Prop("Position", mWholeNodePosition, false)
+			.setEaseType(GoEaseType.BackIn).onComplete(OnCompleteTransitionIn));
 
 		FApp.SoundManager.PlaySoundSet("UI.PanelSlide");
 		
