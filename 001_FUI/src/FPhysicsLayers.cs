@@ -51,7 +51,7 @@ public class FPhysicsLayers {
 		int lLayerCount = lLayerNames.Length;
 		mLayerIndices = new int[lLayerCount];
 		for (int i = 0; i < lLayerCount; ++i) {
-			mLayerIndices[i] = LayerMask.NameToLayer(lLayerNames[i]);
+			mLayerIndices[i] = LayerMask.NameToLayer(lLayerNames[i] == Layers.IgnoreRaycast.ToString() ? "Ignore Raycast" : lLayerNames[i]);
 		}
 		
 		// Cache ignore collisions masks
