@@ -754,6 +754,8 @@ public class FPlayerData
 		rootNode.AddChild( "LastRatedMajorVersion", LastRatedMajorVersion );
 		rootNode.AddChild( "RatingPageSquelchSessionCounter", RatingPageSquelchSessionCounter );
 		
+		SaveConsoleCommands( rootNode );
+
 		SaveSalsaMapProgress( rootNode );
 
 		if( toBackupFilename == null )
