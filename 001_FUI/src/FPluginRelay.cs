@@ -344,7 +344,7 @@ public class FPluginRelay : MonoBehaviour
 						if (File.Exists( filename ) )
 						{
 							string entryName = Path.GetFileName(filename);
-							FileStream stream = new FileStream( filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite );
+							using (FileStream stream = new FileStream( filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ))
 							zip.AddStream( ZipStorer.Compression.Store, entryName, stream, DateTime.Now, string.Empty );
 						}
 					}
