@@ -53,8 +53,12 @@ public class FProfileManager
 			List<string> sorted = new List<string>(sProfiles.Keys);
 			sorted.Sort((a, b) =>
 			{
+				if (a == b)
+					return 0;
 				if (a == sDefaultProfileName)
 					return -1;
+				if (b == sDefaultProfileName)
+					return 1;
 
 				return a.CompareTo(b);
 			});
@@ -167,6 +171,8 @@ public class FProfileManager
 			}
 			catch (System.Exception)
 			{
+				sProfiles.Clear();
+				PopulateDefault();
 			}
 		}
 	}
@@ -409,14 +415,14 @@ public class FProfileManager
 
 			if (Online)
 			{
-				profileXml.AddChild("Online", string.Empty, "Emulate", false);
+				profileXml.AddChild("Online", string.Empty, "Emulate", mEmulatedOnline);
 			}
 			else
 			{
 				profileXml.AddChild("Offline", string.Empty);
 			}
 
-			profileXml.AddChild("SaveTime", XmlConvert.ToString(System.DateTime.Now, XmlDateTimeSerializationMode.Local));
+			profileXml.AddChild("SaveTime", XmlConvert.ToString(mSaveTime, XmlDateTimeSerializationMode.Local));
 			profileXml.AddChild("LocalFilename", mLocalFilename);
 			profileXml.AddChild("MetaFilename", mMetaFilename);
 			return profileXml;
