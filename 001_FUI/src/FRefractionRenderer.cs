@@ -37,6 +37,8 @@ public class FRefractionRenderer : MonoBehaviour
 				kp.Key.RemoveCommandBuffer(cCameraEvent, kp.Value.Capture);
 				kp.Key.RemoveCommandBuffer(cCameraEvent, kp.Value.Render);
 			}
+			kp.Value.Capture.Release();
+			kp.Value.Render.Release();
 		}
 
 		mCameras.Clear();
@@ -167,5 +169,8 @@ public class FRefractionRenderer : MonoBehaviour
 				}
 			}
 		}
+
+		RefractHelpers.ExceptWith( mHelpersToRemove );
+		mHelpersToRemove.Clear();
 	}
 }
