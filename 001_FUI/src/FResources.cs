@@ -106,13 +106,6 @@ public class FResourceBucket
         for(int i =0; i < FApp.ResourceManager.ResourceTypes.Count; ++i)
         {
 
-            // amount
-            Fix64 amount = root.GetAttrib(FApp.ResourceManager.ResourceTypes[i].Name, Fix64.Zero);
-
-            // 0 is not a valid amount of resources so don't load it
-            if (amount > 0)
-                SetAmount(i, amount);
-
             Fix64 max = root.GetAttrib(FApp.ResourceManager.ResourceTypes[i].Name + "Max", (Fix64) (-1f));
 
             // Only set the maximum amount of this resource if it was saved, some resources have
@@ -120,6 +113,13 @@ public class FResourceBucket
             // overwrite them
             if (max >= 0)
                 SetMaximum(i, max);
+
+            // amount
+            Fix64 amount = root.GetAttrib(FApp.ResourceManager.ResourceTypes[i].Name, Fix64.Zero);
+
+            // 0 is not a valid amount of resources so don't load it
+            if (amount > 0)
+                SetAmount(i, amount);
         }
     }
 
@@ -626,6 +626,11 @@ public class FResourceBucketSerializer : JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
+        if(reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         FResourceBucket ret = new FResourceBucket();
         ret.Initialize();
 
