@@ -243,5 +243,10 @@ public class FSoundSet
 
             entry.Unload();
         }
+
+        foreach (var pair in Intensities)
+        {
+            pair.Value.Unload();
+        }
     }
 }
