@@ -27,7 +27,7 @@ public class FSoundSetEntry
 
     private void LoadIfNeeded()
     {
-        if (FConfigCore.LoadOnDemandSound == false)
+        if (FConfigCore.LoadOnDemandSound == false && mLoadOnDemand == string.Empty)
         {
             return;
         }
@@ -53,7 +53,7 @@ public class FSoundSetEntry
             }
         }
 
-        if (mClip.loadState == AudioDataLoadState.Unloaded)
+        if (mClip != null && mClip.loadState == AudioDataLoadState.Unloaded)
         {
             mClip.LoadAudioData();
         }
@@ -72,7 +72,7 @@ public class FSoundSetEntry
     public bool LoadXml(XmlElement xmlRoot)
     {
         string soundName = xmlRoot.GetAttribute("Name");
-        if(soundName == null) 
+        if(string.IsNullOrEmpty(soundName)) 
         {
             return false;
         }
