@@ -7,6 +7,10 @@ public class FStatItemCounterInt : FStatItemCounter<int>
 	public override void Add(int amount)
 	{
 		mCurrent += amount;
+		if(mCurrent > mSessionLevelMax)
+		{
+			mSessionLevelMax = mCurrent;
+		}
 		if(mCurrent > mLifetimeLevelMax)
 		{
 			mLifetimeLevelMax = mCurrent;
