@@ -211,7 +211,6 @@ public class FPageStringPicker : FUIPage
 			mEntryList.AddItem(newEntry);
 			newEntry.DockInside(mEntryList, InnerDock.Center, mEntrySize, 0f, 0f);
 
-			mEntryList.AddItem(newEntry);
 			mEntries.Add(newEntry);
 		}
 
@@ -274,11 +273,11 @@ public class FPageStringPicker : FUIPage
 		FApp.SoundManager.PlaySoundSet("UIButton");
 
 		//Fall back to the default choice unless a valid slot is picked;  bail if that slot isn't selectable.
+		if (slotIndex >= 0 && slotIndex < mChoices.Count && !mChoices[slotIndex].Selectable)
+			return;
 		mCurrentChoice = mDefaultChoice;
 		if (slotIndex >= 0 && slotIndex < mChoices.Count)
 		{
-			if (!mChoices[slotIndex].Selectable)
-				return;
 			mCurrentChoice = mChoices[slotIndex].Name;
 		}
 
