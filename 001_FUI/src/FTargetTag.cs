@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -65,7 +66,7 @@ public class FTargetTag : ISaveRef, IBinReadWrite
 			{
 				float f = 0f;
 				tag = tag.Replace(",", ".");
-				if(float.TryParse(tag, out f))
+				if(float.TryParse(tag, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f))
 				{
 					Data = f;
 				}
@@ -169,6 +170,7 @@ public class FTargetTag : ISaveRef, IBinReadWrite
 				break;
 			}
 			case TagTypes.Int:
+			case TagTypes.Alliance:
 			{
 				Data = reader.ReadInt();
 				break;
