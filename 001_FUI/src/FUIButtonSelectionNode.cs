@@ -158,6 +158,7 @@ public class FUIButtonSelectionNode : FNode
 
 		if (mSelectedButton < 0 || mSelectedButton >= num)
 		{
+			SetSelectedButton(0);
 			return;
 		}
 
@@ -171,7 +172,7 @@ public class FUIButtonSelectionNode : FNode
 			fnode = ((buttonSelectionInterface.GetParent() != null) ? buttonSelectionInterface.GetParent() : buttonSelectionInterface.GetNode());
 			Vector2 vector = fnode.LocalToScreen((Vector2)buttonSelectionInterface.GetPosition());
 			Vector2 vector2 = vector - a;
-			if (Vector2.Dot(vector2, dir) >= 0.75f && num2 > vector2.magnitude)
+			if (Vector2.Dot(vector2.normalized, dir.normalized) >= 0.75f && num2 > vector2.magnitude)
 			{
 				num2 = vector2.magnitude;
 				num3 = num4;
@@ -204,10 +205,10 @@ public class FUIButtonSelectionNode : FNode
 
 	public void ClearSelectableNodes(bool clearSelectedButton)
 	{
-		mSelectableButtons.Clear();
 		if (clearSelectedButton)
 		{
 			ClearSelectedButton();
 		}
+		mSelectableButtons.Clear();
 	}
 }
