@@ -405,6 +405,7 @@ public class FUIPage : FNode
 
 		if (dialog == null)
 		{
+			OnCompleteTransitionIn(null);
 			return;
 		}
 		
@@ -454,6 +455,11 @@ public class FUIPage : FNode
 				}
 				break;
 			}
+			default:
+			{
+				OnCompleteTransitionIn(null);
+				break;
+			}
 		}
 	}
 
@@ -478,6 +484,12 @@ public class FUIPage : FNode
 		TransitionOutInProgress = true;
 		
 		Vector2 outPosition = GetTransitionOutPosition(dialog, transitionStyle);
+		
+		if (dialog == null)
+		{
+			OnCompleteTransitionOut(null);
+			return;
+		}
 		
 		switch (transitionStyle)
 		{
@@ -516,6 +528,11 @@ public class FUIPage : FNode
 				{
 					Go.to(dialog, dialogTime, new GoTweenConfig().vector2Prop("Position", outPosition, false).floatProp("Scale", 0, false).setEaseType(TransitionDialogOutEaseType).onComplete(OnCompleteTransitionOut));
 				}
+				break;
+			}
+			default:
+			{
+				OnCompleteTransitionOut(null);
 				break;
 			}
 		}
@@ -748,7 +765,7 @@ public class FUIPage : FNode
 				foreach (var activeFlyoff in mActiveFlyoffs)
 				{
 					var activeLabel = activeFlyoff.Label;
-					mBoundsB.Set(activeLabel.Position.x, activeLabel.Position.y, activeLabel.TextWidth, activeLabel.TextHeight);
+					mBoundsB.Set(activeLabel.Position.x - activeLabel.TextWidth / 2, activeLabel.Position.y - activeLabel.TextHeight / 2, activeLabel.TextWidth, activeLabel.TextHeight);
 					if (mBoundsA.Overlaps(mBoundsB) == true)
 					{
 						mInstersectingFlyoffs.Add(new FTuple<FFlyoffString, FFlyoffString>(flyoffString, activeFlyoff));
