@@ -115,6 +115,8 @@ public class FUIPinballText : FLabel
         {
             if (!string.IsNullOrEmpty(this.FormatString))
             {
+                this.mFormatValueArray = null;
+
                 if (this.mFormatValueArray == null)
                 {
                     List<object> l = new List<object>(this.FormatValues);
