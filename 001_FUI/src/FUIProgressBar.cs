@@ -192,12 +192,12 @@ public class FUIProgressBar : FNode
                 new FEntityActionTweenPropertyToColor(
                 duration / 2.0f,
                 "Color",
-                Color.white,
+                color,
                 GoEaseType.Linear),
                 new FEntityActionTweenPropertyToColor(
                 duration / 2.0f,
                 "Color",
-                Color.red,
+                this.mForeground.Color,
                 GoEaseType.Linear));
         this.mForeground.AddAction(seq);
     }
