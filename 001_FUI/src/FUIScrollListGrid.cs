@@ -283,7 +283,7 @@ public class FUIScrollListGrid : FUIScrollList
                             {
                                 // Bootstrap a new row, using the next item size
                                 layoutOffset.x += colWidth; // Here is where item margin...
-                                layoutOffset.y = 0.0f;
+                                layoutOffset.y = pageOffsetY;
                                 colWidth = 0.0f;
                             }
                         }
@@ -327,9 +327,9 @@ public class FUIScrollListGrid : FUIScrollList
                         // Still room to fit more rows
                         if (mLineBreaks.Contains(i))
                         {
-                            layoutOffset.x = 0;
-                            layoutOffset.y -= ItemMargin.y + rowHeight;
-                            rowHeight = 0;
+                            layoutOffset.x += colWidth;
+                            layoutOffset.y = pageOffsetY;
+                            colWidth = 0.0f;
                         }
                         else
                         {
@@ -443,7 +443,7 @@ public class FUIScrollListGrid : FUIScrollList
                     {
                         if (mLineBreaks.Contains(i))
                         {
-                            layoutOffset.x = 0;
+                            layoutOffset.x = pageOffsetX;
                             layoutOffset.y -= ItemMargin.y + rowHeight;
                             rowHeight = 0;
                         }
@@ -831,7 +831,7 @@ public class FUIScrollListGrid : FUIScrollList
                 Vector2 delta = touch.Position - mTapStartPos;
                 if (delta.magnitude > DragThreshold)
                 {
-                    if (delta.x > 0)
+                    if ((IsVertical ? -delta.y : delta.x) > 0)
                     {
                         ScrollToPreviousPage(true);
                     }
@@ -907,7 +907,7 @@ public class FUIScrollListGrid : FUIScrollList
         if (mScrollbar != null)
         {
             mScrollbar.ShouldBeVisible = !mScrollbar.MobileScrollbarStyle ||
-                (mDragging || Mathf.Abs(mVelocity.y) > cBeginFadeoutMinGlideVelocity);
+                (mDragging || Mathf.Abs(IsVertical ? mVelocity.y : mVelocity.x) > cBeginFadeoutMinGlideVelocity);
         }
     }
 }
