@@ -61,9 +61,7 @@ public class FUIStarDisplay : FNode
         for( int i = 0; i < starPercentages.Count; ++i ) {
             mStarPercentages.Add( starPercentages[ i ] );
         }
-        if( mStarPercentages.Count > 0 ) {
-            mNextStarIndex = 0;
-        }
+        mNextStarIndex = 0;
 		mStarAnimationTime = starAnimationTime;
     }
 
