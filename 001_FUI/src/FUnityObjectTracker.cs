@@ -123,7 +123,7 @@ public class FUnityObjectTracker
 		{
 			FUnityObjectSample.StringBuilder.AppendFormat(" - {0}", comment);
 		}
-		mCurrentSample.Sample(FUnityObjectSample.StringBuilder.ToString(), true, true, true, true, true, true, true, true);
+		mCurrentSample.Sample(FUnityObjectSample.StringBuilder.ToString(), sampleAnimClip, sampleGameObject, sampleMaterial, sampleMesh, sampleParticleSystem, sampleShader, sampleTexture2D, sampleTransform);
 	}
 
 	public void DiffSamples()
