@@ -70,7 +70,12 @@ public class FVersionInfo
 		{
 			string[] versionNumberStringParts = VersionNumberString.Split(new char[] { '.' });
 			if (versionNumberStringParts.Length >= 2 && int.TryParse(versionNumberStringParts[0], out mMajorVersionNumber))
-				int.TryParse(versionNumberStringParts[1], out mMinorVersionNumber);
+			{
+				if (!int.TryParse(versionNumberStringParts[1], out mMinorVersionNumber))
+					mMinorVersionNumber = -1;
+			}
+			else
+				mMajorVersionNumber = -1;
 		}
 
 		string branchString = FApp.LoadDataTextAsset("Branch.txt");
