@@ -48,8 +48,11 @@ public class FVisLootTableManager : ILootTableManager<FWorld, string>, IRequirem
 		if (root == null)
 			return false;
 
-		LoadXml(root);
-		return true;
+		Dictionary<string, FVisLootTable> previous = new Dictionary<string, FVisLootTable>(mLootTables);
+		bool result = LoadXml(root);
+		foreach (KeyValuePair<string, FVisLootTable> pair in previous)
+			mLootTables[pair.Key] = pair.Value;
+		return result;
 	}
 
 	public bool LoadXml(XmlElement root)
