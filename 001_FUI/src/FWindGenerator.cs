@@ -82,12 +82,13 @@ public class FWindGenerator : MonoBehaviour
 		mTransitionToSpeed = CurrentSpeed;
 		
 		mChangeTimer = FRandom.Generic.RangeFloat(MinTimeBeforeVariation, MaxTimeBeforeVariation);
-		mGustTimer = FRandom.Generic.RangeFloat(MinGustTime, MaxGustTime);
+		mGustTimer = FRandom.Generic.RangeFloat(MinTimeBeforeGust, MaxTimeBeforeGust);
 	}
 
 	public void OnDestroy()
 	{
-		mInstance = null;
+		if (mInstance == this)
+			mInstance = null;
 	}
 
 	protected void TransitionToSpeed(float newSpeed)
