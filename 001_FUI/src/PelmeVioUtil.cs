@@ -118,7 +118,7 @@ public class PelmeVioUtil
 		timestamp=timestamp.Replace("-",string.Empty);
 		timestamp=timestamp.Replace(":",string.Empty);
 
-		string canonicalUri="/"+filename;
+		string canonicalUri="/"+Uri.EscapeDataString(filename).Replace("%2F","/");
 		string payloadHash=FCoreUtil.HexString(FCoreUtil.SHA256Hash(fileContents));
 		string canonicalRequest="PUT\n"+canonicalUri+"\n";
 		canonicalRequest+="\n"; //empty query string
@@ -129,14 +129,14 @@ public class PelmeVioUtil
 		canonicalRequest+="host;x-amz-content-sha256;x-amz-date\n";
 		canonicalRequest+=payloadHash;
 		
-		string signDate=utcNow.ToString("yyyyMMdd");
+		string signDate=utcNow.ToString("yyyyMMdd",CultureInfo.InvariantCulture);
 		string scope=signDate+"/"+awsRegion+"/s3/aws4_request";
 		string stringToSign="AWS4-HMAC-SHA256\n"+timestamp+"\n"+scope+"\n"+FCoreUtil.HexString(FCoreUtil.SHA256Hash(canonicalRequest));
 		
 		byte[] key=FCoreUtil.HMAC256(FCoreUtil.HMAC256(FCoreUtil.HMAC256(FCoreUtil.HMAC256("AWS4"+secretAccessKey,signDate),awsRegion),"s3"),"aws4_request");
 		string signature=FCoreUtil.HexString(FCoreUtil.HMAC256(key,stringToSign));
 		
-		UnityWebRequest request=UnityWebRequest.Put("https://"+bucketName+".s3.amazonaws.com/"+filename,fileContents);
+		UnityWebRequest request=UnityWebRequest.Put("https://"+bucketName+".s3.amazonaws.com"+canonicalUri,fileContents);
 		request.SetRequestHeader("x-amz-date",timestamp);
 		request.SetRequestHeader("x-amz-content-sha256",payloadHash);
 		request.SetRequestHeader("Authorization","AWS4-HMAC-SHA256 Credential="+appKey+"/"+scope+",SignedHeaders=host;x-amz-content-sha256;x-amz-date, Signature="+signature);
@@ -272,11 +272,11 @@ public class PelmeVioUtil
 				}
 				if(intervalCounter<numIntervals)
 				{
-					int seconds=(int)Math.Ceiling(timeInSeconds);
+					int seconds=(smallerThanOneSecond && showSubSecondInterval)?0:(int)Math.Ceiling(timeInSeconds);
 					seconds=Math.Max(seconds,0);
 					if(seconds>=1)
 					{
-						if(minutes>=1)
+						if(minutes>=1 || hours>=1)
 						{
 							value+=" ";
 						}
