@@ -390,13 +390,15 @@ public class FBinReader : IDisposable {
 	}
 
 	public byte[] ReadRawBytes(int count) {
-		byte[] retval = new byte[count];
-		mReader.Read(retval, 0, count);
+		byte[] retval = mReader.ReadBytes(count);
+		if (retval.Length < count) {
+			throw new EndOfStreamException();
+		}
 		return retval;
 	}
 
 	public void ReadRawBytes(byte[] buff, int index, int count) {
-		mReader.Read(buff, index, count);
+		Buffer.BlockCopy(ReadRawBytes(count), 0, buff, index, count);
 	}
 
 	public Guid ReadGuid()
@@ -803,7 +805,9 @@ public class FBinReader : IDisposable {
 					throw new InvalidDataException("Invalid uncompressed data size: " + actualDataSize);
 				}
 				ms.SetLength(actualDataSize);
-				ls.Read(ms.GetBuffer(), 0, (int)actualDataSize);
+				if (ls.Read(ms.GetBuffer(), 0, (int)actualDataSize) < actualDataSize) {
+					throw new EndOfStreamException();
+				}
 			} else {
 				byte[] buff = new byte[1024];
 				int actualRead;
