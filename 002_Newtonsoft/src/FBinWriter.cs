@@ -35,7 +35,9 @@ public class FBinWriter : IDisposable
     /** Small helper to construct a BinaryWriter that writes into a file */
     public static FBinWriter CreateForFile(string filename)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(filename));
+        string directory = Path.GetDirectoryName(filename);
+        if(!string.IsNullOrEmpty(directory))
+            Directory.CreateDirectory(directory);
         
         FileStream fs = new FileStream(filename, FileMode.Create,
                 FileAccess.ReadWrite, FileShare.Read);
@@ -610,6 +612,12 @@ public class FBinWriter : IDisposable
         if(mChunkStack == null || mChunkStack.Count < 1)
         {
             //No chunk is currently active
+            return false;
+        }
+        
+        if(mChunkStack.Peek().TagCrc != FCRC32.CalculateDigest(tag))
+        {
+            //The last started chunk does not have this tag
             return false;
         }
         
