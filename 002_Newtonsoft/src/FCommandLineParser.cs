@@ -34,6 +34,13 @@ public class FCommandLineParser
 
                 // Processing a var with the name in val [0] - previous var without data becomes a flag.
                 case 2:
+                    if (lastParameter != null && paramParts[0].Length > 0)
+                    {
+                        Add(Parameters, lastParameter, mRemover.Replace(param, "$1"), lowerParams);
+                        lastParameter = null;
+                        break;
+                    }
+
                     if (lastParameter != null)
                         Add(Parameters, lastParameter, defaultValue, lowerParams);
 
@@ -42,6 +49,9 @@ public class FCommandLineParser
 
                 // Processing a full var with data in [2].
                 case 3:
+                    if (lastParameter != null && paramParts[0].Length > 0)
+                        goto case 2;
+
                     if (lastParameter != null)
                         Add(Parameters, lastParameter, defaultValue, lowerParams);
 
