@@ -137,7 +137,7 @@ public class FConfigSystem
             if (valStr[0] == '"')
             {
                 int quoteTrimLen;
-                if (valStr[valStr.Length - 1] == '"')
+                if (valStr.Length >= 2 && valStr[valStr.Length - 1] == '"')
                     quoteTrimLen = valStr.Length - 2;
                 else
                     quoteTrimLen = valStr.Length - 1;
@@ -177,7 +177,7 @@ public class FConfigSystem
 
         FCoreUtil.Error("Config for '" + name + "' is the wrong type. " + typeof(T) + ", should be " + entry.ConfigType);
 
-        return true;
+        return false;
     }
 
     /** Get a string of a given config variable */
