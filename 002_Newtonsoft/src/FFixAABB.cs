@@ -188,11 +188,14 @@ public class FFixAABB
   /// <returns></returns>
   public Fix64 GetMaxOverlapArea(FFixAABB b)
   {
-    // Each value is the overlap length along one axis, clamped at zero. The result is the largest
-    // of the three lengths.
-    Fix64 wh = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.x, Max.x) - Fix64.Max(b.Min.x, Min.x));
-    Fix64 hd = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.y, Max.y) - Fix64.Max(b.Min.y, Min.y));
-    Fix64 dw = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.z, Max.z) - Fix64.Max(b.Min.z, Min.z));
+    // Each length is the overlap along one axis, clamped at zero. The result is the largest
+    // of the three face areas.
+    Fix64 w = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.x, Max.x) - Fix64.Max(b.Min.x, Min.x));
+    Fix64 h = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.y, Max.y) - Fix64.Max(b.Min.y, Min.y));
+    Fix64 d = Fix64.Max(Fix64.Zero, Fix64.Min(b.Max.z, Max.z) - Fix64.Max(b.Min.z, Min.z));
+    Fix64 wh = w * h;
+    Fix64 hd = h * d;
+    Fix64 dw = d * w;
 
     return Fix64.Max(Fix64.Max(wh, hd), dw);
   }
