@@ -165,7 +165,8 @@ public class FFixHermiteSpline<T> where T : IFixSplineInterp<T>
 
             // first curve
             {
-                FFixHermiteCurve<T> curve = FFixHermiteCurve<T>.MakeTCB(keys[beforeIndex], keys[0], keys[1], keys[2], times[beforeIndex], times[0], times[1], times[2], tensions[0], continuities[0], biases[0], tensions[1], continuities[1], biases[1]);
+                Fix64 beforeT = loopTangents ? times[beforeIndex] - (times[curveCount] - times[0]) : times[beforeIndex];
+                FFixHermiteCurve<T> curve = FFixHermiteCurve<T>.MakeTCB(keys[beforeIndex], keys[0], keys[1], keys[2], beforeT, times[0], times[1], times[2], tensions[0], continuities[0], biases[0], tensions[1], continuities[1], biases[1]);
                 mCurves.Add(curve);
             }
 
@@ -179,7 +180,8 @@ public class FFixHermiteSpline<T> where T : IFixSplineInterp<T>
             // last curve
             {
                 int i = curveCount - 1;
-                FFixHermiteCurve<T> curve = FFixHermiteCurve<T>.MakeTCB(keys[i - 1], keys[i], keys[i + 1], keys[afterIndex], times[i - 1], times[i], times[i + 1], times[afterIndex], tensions[i], continuities[i], biases[i], tensions[i + 1], continuities[i + 1], biases[i + 1]);
+                Fix64 afterT = loopTangents ? times[afterIndex] + (times[curveCount] - times[0]) : times[afterIndex];
+                FFixHermiteCurve<T> curve = FFixHermiteCurve<T>.MakeTCB(keys[i - 1], keys[i], keys[i + 1], keys[afterIndex], times[i - 1], times[i], times[i + 1], afterT, tensions[i], continuities[i], biases[i], tensions[i + 1], continuities[i + 1], biases[i + 1]);
                 mCurves.Add(curve);
             }
         }
