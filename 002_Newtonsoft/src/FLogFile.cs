@@ -53,25 +53,34 @@ public class FLogFile
 
     public void Close()
     {
-        mStream.Close();
-        mStream = null;
+        lock (mLock)
+        {
+            mStream.Close();
+            mStream = null;
+        }
     }
 
     public void AddUpdateLogHandler(UpdateLog handler, bool endOfList)
     {
-        if (endOfList)
+        lock (mLock)
         {
-            mUpdateLogHandlers.Add(handler);
-        }
-        else
-        {
-            mUpdateLogHandlers.Insert(0, handler);
+            if (endOfList)
+            {
+                mUpdateLogHandlers.Add(handler);
+            }
+            else
+            {
+                mUpdateLogHandlers.Insert(0, handler);
+            }
         }
     }
 
     public void RemoveUpdateLogHandler(UpdateLog handler)
     {
-        mUpdateLogHandlers.Remove(handler);
+        lock (mLock)
+        {
+            mUpdateLogHandlers.Remove(handler);
+        }
     }
 
     protected void UpdateLogMessage(ref string text)
