@@ -117,7 +117,10 @@ public abstract class FLootNode<ContextType, ResultType> where ResultType : clas
                 XmlElement childElement = childNode as XmlElement;
                 if (childElement != null)
                 {
-                    ParseXmlElement(childElement);
+                    if (!ParseXmlElement(childElement) && childElement.Name == "Require")
+                    {
+                        good = false;
+                    }
                 }
             }
         }
@@ -178,7 +181,10 @@ public class FLootNodeResult<ContextType, ResultType> : FLootNode<ContextType, R
 
     public override bool LoadXml(XmlElement root)
     {
-        base.LoadXml(root);
+        if (!base.LoadXml(root))
+        {
+            return false;
+        }
 
         Result = mManager.GetResultForXmlElement(root);
         if (Result == null)
@@ -282,9 +288,7 @@ public class FLootNodeAnd<ContextType, ResultType> : FLootNodeList<ContextType, 
 
     public override bool LoadXml(XmlElement root)
     {
-        base.LoadXml(root);
-
-        return true;
+        return base.LoadXml(root);
     }
 
     protected override void EvaluateOnce(ContextType context, List<ResultType> resultItems, FRandom random)
@@ -317,9 +321,7 @@ public class FLootNodeOr<ContextType, ResultType> : FLootNodeList<ContextType, R
 
     public override bool LoadXml(XmlElement root)
     {
-        base.LoadXml(root);
-
-        return true;
+        return base.LoadXml(root);
     }
 
     protected override void EvaluateOnce(ContextType context, List<ResultType> resultItems, FRandom random)
@@ -389,10 +391,13 @@ public class FLootNodeInclude<ContextType, ResultType> : FLootNode<ContextType, 
 
     public override bool LoadXml(XmlElement root)
     {
-        base.LoadXml(root);
+        if (!base.LoadXml(root))
+        {
+            return false;
+        }
 
         IncludeName = root.GetAttribute("LootTable");
-        if (IncludeName == null)
+        if (string.IsNullOrEmpty(IncludeName))
         {
             return false;
         }
@@ -423,7 +428,10 @@ public class FLootNodeScript<ContextType, ResultType> : FLootNodeAnd<ContextType
 
     public override bool LoadXml(XmlElement root)
     {
-        base.LoadXml(root);
+        if (!base.LoadXml(root))
+        {
+            return false;
+        }
 
         Type[] types = mManager.GetType().GetNestedTypes();
         string scriptName = root.GetAttrib("ScriptName", "");
