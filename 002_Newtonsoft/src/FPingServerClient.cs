@@ -20,6 +20,8 @@ public class FPingServerClient
 
     protected EventWaitHandle  mStopHandle           = new EventWaitHandle(false, EventResetMode.ManualReset);
 
+    private volatile TcpClient mTcpClient;
+
     /// <summary>Builds and automatically runs the ping client on a separate thread</summary>
     /// <param name="hostname">Hostname of server</param>
     /// <param name="port">Port of server</param>
@@ -33,6 +35,12 @@ public class FPingServerClient
     public void Stop()
     {
         mStopWorker = true;
+        mStopHandle.Set();
+        TcpClient client = mTcpClient;
+        if (client != null)
+        {
+            client.Close();
+        }
         mThread.Join();
     }
 
@@ -48,7 +56,16 @@ public class FPingServerClient
             try
             {
                 FCoreUtil.Log("Connecting to ping server: " + hostname + ":" + port);
+                if (tcpClient != null)
+                {
+                    tcpClient.Close();
+                }
                 tcpClient = new TcpClient(hostname, port);
+                mTcpClient = tcpClient;
+                if (mStopWorker)
+                {
+                    break;
+                }
 
                 DoPing(tcpClient);
             }
