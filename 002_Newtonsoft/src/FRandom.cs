@@ -239,7 +239,7 @@ public class FRandom
     /// <summary>Returns a random 64 bit integer.</summary>
     public ulong NextUInt64()
     {
-        return NextUInt32() + (ulong)NextUInt32();
+        return ((ulong)NextUInt32() << 32) | NextUInt32();
     }
 
     /// <summary>Returns a 16bit random unsigned integer number.</summary>
