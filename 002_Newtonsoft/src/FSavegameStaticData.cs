@@ -17,7 +17,7 @@ public static class FSavegameStaticData
                         
         foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
 		{
-			foreach (var type in assembly.GetTypes())
+			foreach (var type in GetLoadableTypes(assembly))
 			{
 				if (type.IsEnum)
 				{
@@ -36,6 +36,18 @@ public static class FSavegameStaticData
 				}
 		    }
 		}
+    }
+
+    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException e)
+        {
+            return Array.FindAll(e.Types, t => t != null);
+        }
     }
 
     public static int GetCurrentVersion(Type type)
