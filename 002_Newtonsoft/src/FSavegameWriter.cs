@@ -77,7 +77,11 @@ public class FSavegameWriter : IDisposable
     public FSavegameWriter(string filename, string fileTag, FSavegameCompressionMode compressionMode)
     {
         // Creates any missing directories on the path before the file is opened.
-        Directory.CreateDirectory(Path.GetDirectoryName(filename));
+        string directory = Path.GetDirectoryName(filename);
+        if(string.IsNullOrEmpty(directory) == false)
+        {
+            Directory.CreateDirectory(directory);
+        }
         mOutputWriter = FBinWriter.CreateForFile(filename);
         mDisposeWriter = true;
         mCompressionMode = compressionMode;
