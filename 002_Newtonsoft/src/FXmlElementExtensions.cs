@@ -505,7 +505,7 @@ public static class FXmlElementExtensions
 
   public static System.Xml.XmlElement AddChild(this System.Xml.XmlElement element, string childName, float childValue, params object[] attributePairs)
   {
-    return element.AddChild(childName, childValue.ToString("R"), attributePairs);
+    return element.AddChild(childName, childValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture), attributePairs);
   }
   
   public static System.Xml.XmlElement AddChild(this System.Xml.XmlElement element, string childName, int childValue, params object[] attributePairs)
@@ -532,7 +532,7 @@ public static class FXmlElementExtensions
   {
     XmlElement child = element.AddChild(childName);
     foreach (KeyValuePair<string, float> pair in dict)
-      child.AddChild(entryName, null, keyName, pair.Key, valueName, pair.Value);
+      child.AddChild(entryName, null, keyName, pair.Key, valueName, pair.Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
     return child;
   }
 
@@ -623,6 +623,8 @@ public static class FXmlElementExtensions
       throw new System.ArgumentException("Attributes params must be in name, value pairs");
     for (int attribIndex = 0; attribIndex < attributePairs.Length; attribIndex += 2)
     {
+      if (attributePairs[attribIndex + 1] == null)
+        continue;
       XmlAttribute attrib = element.OwnerDocument.CreateAttribute(attributePairs[attribIndex] as System.String);
       attrib.Value = attributePairs[attribIndex + 1].ToString();
       element.Attributes.Append(attrib);
@@ -655,7 +657,7 @@ public static class FXmlElementExtensions
 
   public static System.Xml.XmlAttribute AddAttribute(this System.Xml.XmlElement element, string attribName, float attribValue)
   {
-    return element.AddAttribute(attribName,attribValue.ToString("R") );
+    return element.AddAttribute(attribName,attribValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture) );
   }
   
   public static System.Xml.XmlAttribute AddAttribute(this System.Xml.XmlElement element, string attribName, DateTime attribValue)
