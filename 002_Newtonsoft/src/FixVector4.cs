@@ -288,7 +288,7 @@ public struct FixVector4 : IEquatable<FixVector4>, IFormattable
 	{
 		var delta = target - current;
 		var len = delta.magnitude;
-		if (len < maxDistanceDelta)
+		if (len <= maxDistanceDelta)
 		{
 			return target;
 		}
