@@ -212,7 +212,7 @@ public class F3DTracker : MonoBehaviour
                 child.Destroy();
             }
         }
-        this.RenderLayersDestroyed = true;
+        tracker.RenderLayersDestroyed = true;
         for (int i = 0; i < tracker.ChildTrackers.Count; i++)
         {
             var child = tracker.ChildTrackers[i];
