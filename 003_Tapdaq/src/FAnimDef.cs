@@ -339,7 +339,7 @@ public class FAnimDefManager
 			
 			// This is ok, the game can run without the prototype assets.
 			if( root == null )
-				return false;
+				continue;
 				
 		 	bool success = LoadXml( root );
 			if( !success )
