@@ -70,7 +70,7 @@ public class FAnimRunner : MonoBehaviour
 	
 	public int GetCurrentAnimTypeID()
 	{
-		Animator animatorComp = gameObject.GetComponent<Animator>();
+		Animator animatorComp = gameObject.GetComponentInChildren<Animator>();
 
 		if(animatorComp != null)
 		{
@@ -201,7 +201,7 @@ public class FAnimRunner : MonoBehaviour
 	
 	public void Update()
 	{
-		Animator animatorComp = gameObject.GetComponent<Animator>();
+		Animator animatorComp = gameObject.GetComponentInChildren<Animator>();
 		if(animatorComp != null)
 		{
 			UpdateAnimator(animatorComp);
@@ -381,8 +381,19 @@ public class FAnimRunner : MonoBehaviour
 		{
 			if( AnimEntry != null )
 			{
-				AnimEntry.EvaluateTags( (Fix64)mLastUpdateAnimTime, (Fix64)mAnimationState.length, (Fix64)mAnimationState.length, mCurrentAnimActionID, TagResponder  );
-				mLastUpdateAnimTime = mAnimationState.length; // So we don' exec the tags twice.
+				float length = mLastUpdateAnimTime;
+				if( mAnimationState != null )
+				{
+					length = mAnimationState.length;
+				}
+				else
+				{
+					Animator animatorComp = gameObject.GetComponentInChildren<Animator>();
+					if( animatorComp != null )
+						length = animatorComp.IsInTransition(0) ? animatorComp.GetNextAnimatorStateInfo(0).length : animatorComp.GetCurrentAnimatorStateInfo(0).length;
+				}
+				AnimEntry.EvaluateTags( (Fix64)mLastUpdateAnimTime, (Fix64)length, (Fix64)length, mCurrentAnimActionID, TagResponder  );
+				mLastUpdateAnimTime = length; // So we don' exec the tags twice.
 				if( mFiredEndTag == false )
 				{
 					mFiredEndTag = true;
