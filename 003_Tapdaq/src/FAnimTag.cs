@@ -184,7 +184,7 @@ public class FAnimTagData : FAnimTag
 		if( !mDataName.Valid() )
 			return false;
 		
-		mDataFloat = root.GetAttrib( "DataFloat", -Fix64.MinusOne );
+		mDataFloat = root.GetAttrib( "DataFloat", Fix64.MinusOne );
 		mDataInt = root.GetAttrib( "DataInt", -1 );
 		
 		return true;
