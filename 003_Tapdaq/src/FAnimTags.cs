@@ -85,7 +85,8 @@ public class FAnimTagSpawn : FAnimTag
 
 	public override bool LoadXml(XmlElement root)
 	{
-		base.LoadXml(root);
+		if (!base.LoadXml(root))
+			return false;
 		bool loadOnDemand = FConfigCore.LoadOnDemandFX;
 		string prefabName = FXmlElementExtensions.GetAttrib(root, "Prefab");
 		if (prefabName != null)
@@ -114,7 +115,7 @@ public class FAnimTagSpawn : FAnimTag
 			mPrefabName = prefabName;
 		}
 		mGOTree = FXmlElementExtensions.GetAttrib(root, "GOTree");
-		if (mPrefab == null && !loadOnDemand && mGOTree == null)
+		if (mPrefab == null && !loadOnDemand && mLoadOnDemand == string.Empty && mGOTree == null)
 			return false;
 		mLifespan = FXmlElementExtensions.GetAttrib(root, "Lifespan", mLifespan);
 		mLifespanFadeTime = FXmlElementExtensions.GetAttrib(root, "LifespanFadeTime", mLifespanFadeTime);
