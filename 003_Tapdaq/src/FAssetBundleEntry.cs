@@ -83,8 +83,12 @@ public class FAssetBundleEntry
 			if (mBundleRequest.isDone)
 			{
 				Bundle = mBundleRequest.assetBundle;
+				mBundleRequest = null;
 			}
-			mBundleRequest = null;
+			else
+			{
+				return false;
+			}
 		}
 		
 		
