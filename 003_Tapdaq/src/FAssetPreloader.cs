@@ -97,6 +97,7 @@ public class FQueuedAssetReqest
 			}
 			else 
 			{
+				State = eState.NotRequested;
 				Retries--;
 				if (Retries <= 0)
 				{
@@ -111,6 +112,14 @@ public class FQueuedAssetReqest
 			{
 				LoadResultUnion.mLoadResult = result;
 				State = eState.Finished;
+			}
+			else
+			{
+				Retries--;
+				if (Retries <= 0)
+				{
+					State = eState.Failed;
+				}
 			}
 		}
 	}		
@@ -211,7 +220,13 @@ public class FQueuedAssetReqest
 	private bool Retry()
 	{
 		LoadResultUnion = new FAssetLoadResultUnion();
-		MakeRequest();
+		if (BundleOnly && BundleEntry != null)
+		{
+			BundleEntry.mBundleRequest = null;
+			LoadResultUnion.mAssetBundleCreateRequest = BundleEntry.PreLoadBundleFromLocalFileAsync();
+		}
+		else
+			MakeRequest();
 		Retries--;
 		if (Retries == 0)
 		{
