@@ -70,7 +70,7 @@ public class FAttachPositionOnly : MonoBehaviour
         foreach (FAttachPositionOnly instance in sCameraOffsetInstances)
         {
             int instanceBit = 1 << instance.gameObject.layer;
-            if ((camera.cullingMask & instanceBit) == 0)
+            if ((camera.cullingMask & instanceBit) == 0 || instance.AttachTo == null)
             {
                 continue;
             }
