@@ -48,7 +48,7 @@ public class FBeamRenderer : MonoBehaviour
 	protected Mesh mMesh;
 	protected MeshFilter mMeshFilter;
 	protected MeshRenderer mMeshRenderer;
-	protected static float mTotalLength;	// total length of the beam
+	protected float mTotalLength;	// total length of the beam
 	protected int mCurrentTextureSheetFrameU;
 	protected int mCurrentTextureSheetFrameV;
 	
@@ -94,6 +94,7 @@ public class FBeamRenderer : MonoBehaviour
 			mMeshRenderer.receiveShadows = false;
 			mMeshRenderer.material = Material;
 		}
+		DestroyMesh();
 		mMesh = new Mesh();
 		mMeshFilter.sharedMesh = mMesh;
 		mMesh.MarkDynamic();
@@ -422,6 +423,24 @@ public class FBeamRenderer : MonoBehaviour
 	public void OnDestroy()
 	{
 		OnDisable();
+		DestroyMesh();
+	}
+	
+	private void DestroyMesh()
+	{
+		if (mMesh == null)
+		{
+			return;
+		}
+		if (Application.isPlaying)
+		{
+			Destroy(mMesh);
+		}
+		else
+		{
+			DestroyImmediate(mMesh);
+		}
+		mMesh = null;
 	}
 	
 	public void OnPointsChanged()
