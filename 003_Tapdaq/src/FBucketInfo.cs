@@ -2,6 +2,7 @@ using UnityEngine;
 
  using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public class FBucketInfo
 {
@@ -25,7 +26,7 @@ public class FBucketInfo
 			{
 				float f;
 				string val = e.GetAttribute("Value");
-				if (!float.TryParse(val, out f))
+				if (!float.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
 				{
 					Debug.LogError("invalid bucket threshold value");
 					continue;
@@ -36,21 +37,21 @@ public class FBucketInfo
 			{
 				// get the start
 				float start;
-				if (!float.TryParse(e.GetAttribute("Start"), out start))
+				if (!float.TryParse(e.GetAttribute("Start"), NumberStyles.Float, CultureInfo.InvariantCulture, out start))
 				{
 					continue;
 				}
 				
 				// get the end
 				float end;
-				if (!float.TryParse(e.GetAttribute("End"), out end))
+				if (!float.TryParse(e.GetAttribute("End"), NumberStyles.Float, CultureInfo.InvariantCulture, out end))
 				{
 					continue;
 				}
 
 				// get the step
 				float step;
-				if (!float.TryParse(e.GetAttribute("Increment"), out step))
+				if (!float.TryParse(e.GetAttribute("Increment"), NumberStyles.Float, CultureInfo.InvariantCulture, out step))
 				{
 					continue;
 				}
