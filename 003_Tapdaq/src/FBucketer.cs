@@ -32,7 +32,7 @@ public class FBucketer
 			}
 
 			string name = xmlBucketInfo.GetAttribute("Name");
-			if (name == null)
+			if (string.IsNullOrEmpty(name))
 			{
 				continue;
 			}
@@ -44,7 +44,7 @@ public class FBucketer
 				continue;
 			}
 			
-			mBucketInfos.Add(name, info);
+			mBucketInfos[name] = info;
 		}
 	}
 	
