@@ -24,7 +24,8 @@ public class FDownloadHandlerFile : DownloadHandlerScript
         }
         catch(Exception)
         {
-            mFileStream = null;
+            Dispose();
+            throw;
         }
     }
 

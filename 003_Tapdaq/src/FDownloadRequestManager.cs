@@ -34,7 +34,16 @@ public class FDownloadRequestManager : MonoBehaviour
             return -1;
         }
 
-        int instanceID = BXP_StartDownloadRequest(request.Url, request.DestFilename);
+        int instanceID;
+        try
+        {
+            instanceID = BXP_StartDownloadRequest(request.Url, request.DestFilename);
+        }
+        catch(System.Exception e)
+        {
+            request.SetError(e.Message);
+            return -1;
+        }
 
         if(mPendingDownloadRequests.ContainsKey(instanceID))
         {
