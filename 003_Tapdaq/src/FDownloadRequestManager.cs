@@ -151,6 +151,8 @@ public class FDownloadRequestManager : MonoBehaviour
 
     protected static IEnumerator UnityDownloadCoroutine(FUnityDownloadEntry entry)
     {
+        yield return null;
+
         entry.WebRequest.SendWebRequest();
 
         while (true)
@@ -201,7 +203,7 @@ public class FDownloadRequestManager : MonoBehaviour
         FUnityDownloadEntry entry = mUnityDownloadEntries.Get(instanceID);
         if(entry == null)
         {
-            return 0;
+            return -1;
         }
 
         FDownloadHandlerFile dh = entry.WebRequest.downloadHandler as FDownloadHandlerFile;
