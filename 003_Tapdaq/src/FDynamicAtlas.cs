@@ -229,6 +229,7 @@ public class FDynamicAtlas : FAtlas
 		}
 
 		string pathToImage = mRootPath + "/" + entry.Name;
+		bool imageLoaded = true;
 
 		try
 		{
@@ -236,20 +237,20 @@ public class FDynamicAtlas : FAtlas
 			{
 				WWW imageLoader = new WWW(pathToImage);
 				while (!imageLoader.isDone) {}
-				mCellTexture = imageLoader.texture;
+				imageLoaded = ImageConversion.LoadImage(mCellTexture, imageLoader.bytes);
 			}
 			else
 			{
 				byte[] imageBytes = System.IO.File.ReadAllBytes(pathToImage);
-                ImageConversion.LoadImage(mCellTexture, imageBytes);
+                imageLoaded = ImageConversion.LoadImage(mCellTexture, imageBytes);
 			}
 		}
 		catch(Exception)
 		{
-			mCellTexture = new Texture2D(4,4);
+			imageLoaded = false;
 		}
 
-		mCellBuffer = mCellTexture.GetPixels32();
+		mCellBuffer = imageLoaded ? mCellTexture.GetPixels32() : mClearBuffer;
 
 		((Texture2D)mTexture).SetPixels32(
 			cacheX * mCellWidth,
@@ -369,6 +370,12 @@ public class FDynamicAtlas : FAtlas
 		{
 			//Whole thing is full, so we have to kick out the LRU.
 			LinkedListNode<FDynamicAtlasEntry> node = mCachedEntriesInMRUOrder.Last;
+			if (node == null)
+			{
+				x = -1;
+				y = -1;
+				return;
+			}
 			// The list tail is the entry drawn longest ago; its cell is reused, and the entry is
 			// marked non-resident so that its next Redraw loads it again.
 			FDynamicAtlasEntry LRUEntry = node.Value;
