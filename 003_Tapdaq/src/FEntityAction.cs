@@ -405,6 +405,8 @@ public class FEntityActionSequence : FEntityActionContainer
         {
             action.Finish();
         }
+
+        Stop();
     }
 }
 
