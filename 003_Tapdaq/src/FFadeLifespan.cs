@@ -40,6 +40,7 @@ public class FFadeLifespan : MonoBehaviour
             if( FGlobalsBackFromMainGameHack.Paused )
             {
                 yield return null;
+                continue;
             }
 
             float prevTimeLeft = timeLeft;
