@@ -46,12 +46,15 @@ public class FFastList<T>
 
 		if (mDictionary.TryGetValue(value, out node) && node != null)
 		{
-			if (IsEnumerating && Current != null)
+			if (IsEnumerating)
 			{
 				// Removing the item being read moves Current to its successor, which Node already
 				// holds.
 				if (node == Current)
 					Current = Current.Next;
+				// Removing the item to visit next moves Node on to its successor.
+				if (node == Node)
+					Node = Node.Next;
 			}
 
 			mDictionary.Remove(value);
