@@ -83,7 +83,7 @@ public class FFont
     public static string DynamicMax_HUDNumbers = "DynamicMax_" + HUDNumbers;
     public static string DefaultDynamicMax = "DynamicMax_" + DefaultStyle;
 
-    private static Dictionary<int, UnityCharacterFontTracking> mFontTracking2 = new Dictionary<int, UnityCharacterFontTracking>();
+    private static Dictionary<long, UnityCharacterFontTracking> mFontTracking2 = new Dictionary<long, UnityCharacterFontTracking>();
     private static Dictionary<Font, int> sFontKeys = new Dictionary<Font, int>();
     public List<UnityCharacterFontTracking> mThisFontsTrackers = new List<UnityCharacterFontTracking>();
     private static List<UnityCharacterFontTracking> m3DBoundTrackers = new List<UnityCharacterFontTracking>();
@@ -402,7 +402,7 @@ public class FFont
 
     public static UnityCharacterFontTracking GetTracking(Font font, int size, FontStyle unityFontStyle, string trackingName)
     {
-        int trackingkey = UnityFontKey(font) + size * 100 + ((int)unityFontStyle) * 10000;
+        long trackingkey = ((long)UnityFontKey(font) << 40) | ((long)(uint)size << 8) | (long)(byte)unityFontStyle;
         UnityCharacterFontTracking tracking;
         if (!mFontTracking2.TryGetValue(trackingkey, out tracking))
         {
