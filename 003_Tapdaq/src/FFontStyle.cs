@@ -211,8 +211,8 @@ public class FFontStyle {
 			}
 		}
 
-		// If there is no larger size, return the largest size you have.
-		return mFontEntries[0].PointSize;
+		// If every size is larger, return the smallest size you have.
+		return mFontEntries[mFontEntries.Count - 1].PointSize;
 	}
 
 	public int GetNextSmallerPointSize(int startPointSize) {
@@ -226,8 +226,8 @@ public class FFontStyle {
 				return mFontEntries[n + 1].PointSize;
 			}
 		}
-		// If there is no smaller size, return the smallest size you have.
-		return mFontEntries[mFontEntries.Count - 1].PointSize;
+		// If every size is smaller, return the largest size you have.
+		return mFontEntries[0].PointSize;
 	}
 
 	public List<int> GetAvailableSizes() {
