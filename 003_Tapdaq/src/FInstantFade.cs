@@ -8,8 +8,7 @@ public class FInstantFade : MonoBehaviour {
 	public void HandleInstantFade() {
 		if (InstantFadeLights) {
 			if (IncludeChildren) {
-				Light lightComp = GetComponent<Light>();
-				if (lightComp != null) {
+				foreach (Light lightComp in GetComponentsInChildren<Light>()) {
 					lightComp.enabled = false;
 				}					
 			} else {
