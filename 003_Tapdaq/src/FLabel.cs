@@ -1152,12 +1152,12 @@ public class FLabel : FNode
 			if(! RootMotionUpdateFMatrix.SameScaleRotation(curMatrixValue)) {
 				Vector3 finalScale = CalcRootScale();
 				float finalRot = CalcRootRotation();
+				if( finalRot != 0.0f ) finalRot = 57.29578f * finalRot;
 				
 				// for loop
 				for(int i = 0; i < mLastRenderLayers.Count; ++i) {
 					FRenderLayer rl = mLastRenderLayers[i];
 					rl.SetRootScale(finalScale);
-					if( finalRot != 0.0f ) finalRot = 57.29578f * finalRot;
 					rl.SetRootRotation(finalRot); // Unused unless Billboarding is enabled.
 				}
 				changedAMatrixFlag = true;
@@ -1604,6 +1604,7 @@ public class FLabel : FNode
                 NewRLTracking(layer, layer.vertices.Count, layer.indexCount, (quadsCount * 2), (quadsCount * 4));
             } else {
                 mStage.Renderer.Get3DFacetRenderLayer(out layer, atlas, shader, quadsCount, mIsDynamic, RecycleRef, RecycleCounter);   
+				RecycleCounter ++;
 				tempRenderLayers.Add(layer);
             }
             int vertexCounterForTriangles = layer.vertices.Count;// local 0-3
