@@ -31,6 +31,7 @@ public class FLineNode : FFacetNode
         set
         {
             mLineWidth = value;
+            mAreLocalVerticesDirty = true;
         }
     }
     
@@ -265,5 +266,6 @@ public class FLineNode : FFacetNode
     {
         Points.Add(p);
         Colors.Add(c);
+        mAreLocalVerticesDirty = true;
     }
 }
