@@ -435,6 +435,7 @@ public class FLoc
         // Returns false at the first table that is missing, so success means every registered
         // table loaded from this one folder; an empty table list counts as success.
         mStrings.Clear();
+        mRemaps.Clear();
         if (mLanguageDirectoryStem == null)
         {
             return false;
@@ -478,8 +479,10 @@ public class FLoc
         reader.MoveToContent();
  
         // Loop through Xml node.
-        while(reader.Read())
+        bool advanced = false;
+        while(advanced || reader.Read())
         {
+            advanced = false;
             // Only check the element node.
             if (reader.NodeType == XmlNodeType.Element)
             {
@@ -503,6 +506,7 @@ public class FLoc
                     // Keeps any markup inside the element as text, so "<b>Hi</b>" is stored with
                     // its tags.
                     string val = reader.ReadInnerXml();
+                    advanced = true;
                     if (escape)
                     {
                         val = Regex.Unescape(val);
@@ -692,8 +696,10 @@ public class FLoc
             }
  
             // Handling the xml reading/writing.
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 // Only the declaration, elements, end tags and comments are copied; whitespace is
                 // dropped and replaced by explicit newlines.
                 if (reader.NodeType == XmlNodeType.XmlDeclaration)
@@ -721,6 +727,7 @@ public class FLoc
                         // ReadInnerXml also consumes the end tag, so the loop never sees this
                         // element's EndElement, and it is closed here.
                         string val = reader.ReadInnerXml();
+                        advanced = true;
                         val.Replace("&lt;", "<");
                         val.Replace("&gt;", ">"); 
                         val.Replace("&quot;", "\"");
@@ -732,7 +739,13 @@ public class FLoc
                     else
                     {
                         // Write all other elements.
+                        bool isEmpty = reader.IsEmptyElement;
                         writer.WriteStartElement(reader.Name);
+                        writer.WriteAttributes(reader, true);
+                        if (isEmpty)
+                        {
+                            writer.WriteEndElement();
+                        }
  
                     }
                     writer.WriteRaw("\n");
