@@ -267,16 +267,27 @@ public class FLog
                 }
                 StreamWriter sw = null;
                 if( os != null ) {
-                        for( int i = mKeepOldCount; i >= 2; --i ) {
-                                string oldSource = GetOldFilename( i - 1 );
-                                if( !File.Exists( oldSource ) ) {
-                                        continue;
+                        try {
+                                for( int i = mKeepOldCount; i >= 2; --i ) {
+                                        string oldSource = GetOldFilename( i - 1 );
+                                        if( !File.Exists( oldSource ) ) {
+                                                continue;
+                                        }
+                                        string oldDest = GetOldFilename( i );
+                                        File.Copy( oldSource, oldDest, true );
                                 }
-                                string oldDest = GetOldFilename( i );
-                                File.Copy( oldSource, oldDest, true );
+                                if( mKeepOldCount > 0 ) {
+                                        using( FileStream oldFile = new FileStream( GetOldFilename( 1 ), FileMode.Create, FileAccess.Write ) ) {
+                                                byte[] buffer = new byte[4096];
+                                                int read;
+                                                while( ( read = os.Read( buffer, 0, buffer.Length ) ) > 0 ) {
+                                                        oldFile.Write( buffer, 0, read );
+                                                }
+                                        }
+                                }
                         }
-                        if( mKeepOldCount > 0 ) {
-                                File.Copy( mFilename, GetOldFilename( 1 ), true );
+                        catch( Exception e ) {
+                                UnityEngine.Debug.LogWarning( "Could not keep old log files: " + e.Message );
                         }
 
                         sw = new StreamWriter( os );
