@@ -61,9 +61,9 @@ public class FNetworkAnimation : NetworkBehaviour
 
                                 for( int i = 0; i < mServerAnimationNameOrder.Length; ++i ) {
                                                 AnimationState a = mAnimation[mServerAnimationNameOrder[i]];
-                                                a.normalizedTime = a.normalizedTime % 1.0f;
+                                                float normalizedTime = a.normalizedTime % 1.0f;
 
-                                                writer.Write( a.normalizedTime );
+                                                writer.Write( normalizedTime );
                                                 writer.Write( a.weight );
                                 }
                                 return true;
