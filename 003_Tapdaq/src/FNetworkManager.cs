@@ -19,5 +19,10 @@ public class FNetworkManager : NetworkManager
 	{
 		NetworkServer.RegisterHandler(MsgType.FLocalPlayerTransform, FNetworkTransform.HandleTransform);
 	}
+	public override void OnStartServer()
+	{
+		base.OnStartServer();
+		NetworkServer.RegisterHandler(MsgType.FLocalPlayerTransform, FNetworkTransform.HandleTransform);
+	}
 	#endregion Functions
 }
