@@ -274,6 +274,9 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		if (mVisible != value) {
 			mVisible = value;
 			AlphaIsDirty = true;
+			if (!mVisible) {
+				mChangedToInvis = true;
+			}
 		}
 
 		int count = mChildNodes.Count;
@@ -750,7 +753,11 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		if(mNeedSpecialMatrices) {
 			mInverseConcatenatedMatrix.InvertAndCopyValues(mConcatenatedMatrix);
 			
-			mScreenConcatenatedMatrix.ConcatAndCopyValues(mConcatenatedMatrix, mStage.ScreenConcatenatedMatrix);
+			if (mStage != null) {
+				mScreenConcatenatedMatrix.ConcatAndCopyValues(mConcatenatedMatrix, mStage.ScreenConcatenatedMatrix);
+			} else {
+				mScreenConcatenatedMatrix.CopyValues(mConcatenatedMatrix);
+			}
 			mScreenInverseConcatenatedMatrix.InvertAndCopyValues(mScreenConcatenatedMatrix);
 		}
 		
@@ -1016,10 +1023,10 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 			} else if ((list1 != null) && (list2 == null)) {
 				return false;
 			} else if ((list1 == null) && (list2 == null)) {
-				break;//all the way to the stage and its recycle signatures match 
+				return true;//all the way to the stage and its recycle signatures match 
 			}
 		}
-		return true;
+		return false;
 	}
 
 	public bool HasSameRecycleSignature(List<int> recycleAddress) {
@@ -1070,6 +1077,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		mMaking3D = true;
 		
 		if (mStage == null && checkForNullStage) {
+			mMaking3D = false;
 			return null;
 		}
 		
@@ -1383,7 +1391,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		if (node != null && node != this) {
 			node.AddChild(this);
 			if (moveToBottom) {
-				node.MoveToBottom();
+				MoveToBottom();
 			}
 		}
 	}
@@ -1393,7 +1401,6 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		{
 			node.Unparent();
 		}
-		else
 		{
 			int oldIndex = mChildNodes.IndexOf(node);
 			
@@ -1439,7 +1446,6 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		{
 			node.Unparent();
 		}
-		else
 		{
 			int oldIndex = mChildNodes.IndexOf(node);
 			
@@ -1562,9 +1568,13 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		// redundant for many cases (i.e. multiple paths to the same node). Option 1
 		// should be effective and not too hard to implement.
 		MarkDirtyQueue.Clear();
+		MarkDirtyVisited.Clear();
 		MarkDirtyQueue.Enqueue(this);
 		while (MarkDirtyQueue.Count > 0) {
 			FNode node = MarkDirtyQueue.Dequeue();
+			if (!MarkDirtyVisited.Add(node)) {
+				continue;
+			}
 			if (node.HasConstraintChildren()) {
 				List<FNode> nodes = node.ConstraintChildren;
 				for (int i = 0; i < nodes.Count; ++i) {
@@ -1653,6 +1663,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 		
 		int parentCount = 0;
 		FNode[] parentNodes = node.mScratchNode4;
+		System.Array.Clear(parentNodes, 0, parentNodes.Length);
 		if(node.mLeftConstraint != null && node.mLeftConstraint.Constraint != null && !FastExists(parentNodes, node.mLeftConstraint.Constraint)) { parentNodes[parentCount++] = node.mLeftConstraint.Constraint; }
 		if(node.mRightConstraint != null && node.mRightConstraint.Constraint != null && !FastExists(parentNodes, node.mRightConstraint.Constraint)) { parentNodes[parentCount++] = node.mRightConstraint.Constraint; }
 		if(node.mTopConstraint != null && node.mTopConstraint.Constraint != null && !FastExists(parentNodes, node.mTopConstraint.Constraint)) { parentNodes[parentCount++] = node.mTopConstraint.Constraint; }
@@ -1694,6 +1705,7 @@ public partial class FNode : IDisposable, IDelayedDispose, IEntity, FInputHandle
 	}
 	
 	private static Queue<FNode> MarkDirtyQueue = new Queue<FNode>();
+	private static HashSet<FNode> MarkDirtyVisited = new HashSet<FNode>();
 
 	private void AddConstraintInternal(Constraint side, FNode refNode, Sides refSide, float offset = 0) {
 		if (refNode != null) {
