@@ -33,7 +33,7 @@ public class FOutlineHelper : MonoBehaviour
 			{
 				FOutlineRenderer.RemoveHelper(this);
 			}
-			else
+			else if (isActiveAndEnabled)
 			{
 				FOutlineRenderer.AddHelper(this);
 			}
@@ -81,6 +81,7 @@ public class FOutlineRenderer : MonoBehaviour
 			if (kvp.Key) {
 				kvp.Key.RemoveCommandBuffer(cCameraEvent, kvp.Value);
 			}
+			kvp.Value.Release();
 		}
 		mCameras.Clear();
 	}

@@ -129,6 +129,11 @@ namespace UnityEngine
             }
         }
 
+        public bool isActiveAndEnabled
+        {
+            get { return mEnabled && gameObject.activeInHierarchy; }
+        }
+
         internal virtual void OnEnabledChanged()
         {
         }

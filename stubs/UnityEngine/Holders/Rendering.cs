@@ -610,6 +610,11 @@ namespace UnityEngine.Rendering
             SetGlobalTexture(Shader.PropertyToID(name), value);
         }
 
+        public void Release()
+        {
+            mCommands.Clear();
+        }
+
         public void Dispose()
         {
             mCommands.Clear();
