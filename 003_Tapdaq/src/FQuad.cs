@@ -37,7 +37,8 @@ public class FQuad : MonoBehaviour
 		mMeshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 		mMeshRenderer.receiveShadows = true;
 
-		mMesh = new Mesh();
+		if (mMesh == null)
+			mMesh = new Mesh();
 		mMeshFilter.sharedMesh = mMesh;
 
 		UpdateMesh();
