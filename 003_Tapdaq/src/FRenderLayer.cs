@@ -216,6 +216,7 @@ public class FRenderLayer                                                       
            
 
             renderGO.transform.localScale = new Vector3 (scale.x, scale.y,1);
+            renderGO.transform.localRotation = Quaternion.Euler(0, 0, rotation);
 
             RootMotionPosition = pos;
         }
