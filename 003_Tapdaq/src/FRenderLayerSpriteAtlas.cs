@@ -75,7 +75,9 @@ public class FRenderLayerSpriteAtlas : FRenderLayer                             
         }
         mMeshRenderer.GetComponent<Renderer>().sharedMaterial = material;              //Set Unity to use the new material
 
-        mTrackedMaterials.Add(material);
+        if (updateTexture) {
+            mTrackedMaterials.Add(material);
+        }
 
 
         UpdateTransform();
@@ -286,6 +288,10 @@ public class FRenderLayerSpriteAtlas : FRenderLayer                             
         Material newMaterial = new Material(mShader.Shader);
         mTrackedMaterials.Add(newMaterial);
         newMaterial.mainTexture = mAtlas.GetOrLoadTexture(out firstLoad);                            //The bound material uses the texture of the atlas
+
+        if (!mTrackedMaterials.Contains(material)) {
+            UnityEngine.Object.Destroy(material);
+        }
 
         mMeshRenderer.GetComponent<Renderer>().sharedMaterial = newMaterial;
 
