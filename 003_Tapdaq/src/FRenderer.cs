@@ -92,6 +92,7 @@ public class FRenderer
         mPreviousLiveLayers.Clear();
 
         mCachedLayers.Clear();
+        mOldLayers.Clear();
     }
 
     public void UpdateLayerTransforms()
