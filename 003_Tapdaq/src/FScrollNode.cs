@@ -1805,8 +1805,8 @@ public class FScrollNode : FNode
             xOverFactor = Mathf.Abs(restoreFactor.x) / Width;
             yOverFactor = Mathf.Abs(restoreFactor.y) / Height;
 
-            xOverFactor = 1.0f - Mathf.Exp(-xOverFactor * cRestoreExponent);
-            yOverFactor = 1.0f - Mathf.Exp(-yOverFactor * cRestoreExponent);
+            xOverFactor = cMinRestoreFactor * Mathf.Exp(xOverFactor * cRestoreExponent);
+            yOverFactor = cMinRestoreFactor * Mathf.Exp(yOverFactor * cRestoreExponent);
 
             if (xOverFactor < cMinRestoreFactor)
             {
@@ -2223,8 +2223,9 @@ public class FScrollNode : FNode
         if (ScrollCompleteAction != null)
         {
             // We must stop animating first, or our next scroll to location thinks it will restart the animation.
-            ScrollCompleteAction();
+            Action completeAction = ScrollCompleteAction;
             ScrollCompleteAction = null;
+            completeAction();
         }
     }
 
