@@ -208,9 +208,10 @@ public class FSkeletonRemapTracker : MonoBehaviour
             MeshFilter mf = skinObj.AddComponent<MeshFilter>();
             mf.mesh = bakedMesh;
             skinObj.transform.localScale = new Vector3(1f / transform.lossyScale.x, 1f / transform.lossyScale.y, 1f / transform.lossyScale.z);
+            Material[] skinMaterials = remapSkin.Skin.materials;
+            UnityEngine.Object.DestroyImmediate(remapSkin.Skin);
             MeshRenderer mr = skinObj.AddComponent<MeshRenderer>();
-            mr.materials = remapSkin.Skin.materials;
-            UnityEngine.Object.Destroy(remapSkin.Skin);
+            mr.materials = skinMaterials;
         }
 
         // be sure rigid body is not kinematic
