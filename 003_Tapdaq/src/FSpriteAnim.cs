@@ -94,9 +94,9 @@ public class FSpriteAnim {
     }
 
 	public int GetFrameIndexForWrappedTime(float wrappedTime) {
-		// Frame indices are spread across the cycle and rounded. For example, with Duration 1 and
-		// 5 frames, time 0.6 gives 0.6 * 4 = 2.4, so frame 2.
-		return (int)Mathf.Round(wrappedTime * this.mRecipDuration * (this.Frames.Count - 1));
+		// Each frame gets an equal share of the cycle. For example, with Duration 1 and
+		// 5 frames, time 0.5 gives 0.5 * 5 = 2.5, so frame 2.
+		return Mathf.Min(Mathf.FloorToInt(wrappedTime * this.mRecipDuration * this.Frames.Count), this.Frames.Count - 1);
 	}
 
 	public FSpriteAnimFrame GetFrameForTime(float t) {
