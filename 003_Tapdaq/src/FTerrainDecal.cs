@@ -19,6 +19,21 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
     }
 
 
+    public void OnEnable()
+    {
+        if (mMesh == null)
+        {
+            RestoreReferences();
+        }
+    }
+
+
+    public void OnDestroy()
+    {
+        DestroyMesh();
+    }
+
+
     public void Update()
     {
         if (transform.hasChanged || !Application.isPlaying)
@@ -41,6 +56,7 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
         mMeshRenderer = FUtil.GetOrCreateComponent<MeshRenderer>(gameObject);
         mMeshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         mMeshRenderer.receiveShadows = true;
+        DestroyMesh();
         mMesh = new Mesh();
         mMeshFilter.sharedMesh = mMesh;
         mMesh.MarkDynamic();
@@ -221,6 +237,31 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
 
     public void OnAfterDeserialize()
     {
+    }
+
+    #endregion
+
+
+    private void DestroyMesh()
+    {
+        if (mMesh == null)
+        {
+            return;
+        }
+        if (Application.isPlaying)
+        {
+            Destroy(mMesh);
+        }
+        else
+        {
+            DestroyImmediate(mMesh);
+        }
+        mMesh = null;
+    }
+
+
+    private void RestoreReferences()
+    {
         mMeshFilter = gameObject.GetComponent<MeshFilter>();
         mMeshRenderer = gameObject.GetComponent<MeshRenderer>();
         if (mMeshFilter != null)
@@ -232,6 +273,4 @@ public class FTerrainDecal : MonoBehaviour, ISerializationCallbackReceiver
             mMesh = null;
         }
     }
-
-    #endregion
 }
