@@ -339,9 +339,8 @@ public class FTextEntry : FDimNode
 
 		if (TouchScreenKeyboard.visible)
 		{
-			mTextString = input;
-			this.SyncDisplay();
-			return;
+			mTextString = string.Empty;
+			dirty = true;
 		}
 
         for ( var i =0; i<input.Length; i++ ) {
