@@ -411,7 +411,7 @@ public class FUIButton : FDimNode
         bool extentsDirty = base.CalculateExtents();
         if ( mLabel != null )
         {
-			extentsDirty &= mLabel.CalculateExtents();
+			extentsDirty |= mLabel.CalculateExtents();
         }
         return extentsDirty;
     }
