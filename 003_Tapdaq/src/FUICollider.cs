@@ -297,10 +297,12 @@ public class FUICollider : FNode, FSingleTouchableInterface
         // This will allow us to limit the hit rect to the collider.
         if (mParentContainerCollider != null && ignoreTouchable != mParentContainerCollider)
         {
-            // A collider with a parent container only reports a hit when the caller passes that
-            // parent as ignoreTouchable; every other call, including the default null, reports a
-            // miss.
-            return false;
+            // A collider with a parent container only reports a hit when the point is also
+            // inside that parent, unless the caller passes that parent as ignoreTouchable.
+            if (!mParentContainerCollider.ContainsPoint(point, ignoreTouchable))
+            {
+                return false;
+            }
         }
 
         // Rect.Contains includes the min edge and excludes the max edge: with a 100x40 centred
