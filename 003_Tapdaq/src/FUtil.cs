@@ -59,7 +59,7 @@ public static class FUtil
         if (lines <= 1) { return input; }
 
         int length = input.Length;
-        int lineLength = Mathf.CeilToInt(length / lines);
+        int lineLength = Mathf.CeilToInt((float)length / lines);
 
         string output = string.Empty;
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -237,23 +237,27 @@ public static class FUtil
     {
         // determine closest point on line segment
         float minDistance = DistanceToLineSegment(point, rect.MinXMinZ, rect.MinXMaxZ, out closestPoint);
+        Vector3 edgePoint;
 
-        float result = DistanceToLineSegment(point, rect.MinXMaxZ, rect.MaxXMaxZ, out closestPoint);
+        float result = DistanceToLineSegment(point, rect.MinXMaxZ, rect.MaxXMaxZ, out edgePoint);
         if (result < minDistance) 
 		{ 
 			minDistance = result; 
+			closestPoint = edgePoint;
 		}
 
-        result = DistanceToLineSegment(point, rect.MaxXMaxZ, rect.MaxXMinZ, out closestPoint);
+        result = DistanceToLineSegment(point, rect.MaxXMaxZ, rect.MaxXMinZ, out edgePoint);
         if (result < minDistance) 
 		{ 
 			minDistance = result; 
+			closestPoint = edgePoint;
 		}
 
-        result = DistanceToLineSegment(point, rect.MaxXMinZ, rect.MinXMinZ, out closestPoint);
+        result = DistanceToLineSegment(point, rect.MaxXMinZ, rect.MinXMinZ, out edgePoint);
         if (result < minDistance) 
 		{ 
 			minDistance = result; 
+			closestPoint = edgePoint;
 		}
 
         return (minDistance >= 0 ? minDistance : 0);
@@ -899,6 +903,8 @@ public static class FUtil
     public static bool IntersectMeshRecursive(GameObject gameObject, Ray ray, out float intersectDist)
     {
         MeshFilter[] components = gameObject.GetComponentsInChildren<MeshFilter>();
+        bool hit = false;
+        float bestDist = float.MaxValue;
         foreach (MeshFilter mf in components)
         {
             if (mf == null) { continue; }
@@ -922,13 +928,14 @@ public static class FUtil
                 p1 = mf.transform.TransformPoint(p1);
                 p2 = mf.transform.TransformPoint(p2);
 
-                // Test ray:  if a ray intersects the triangle then we are done.
-                if (FUtil.IntersectRayTriangle(ray, p0, p1, p2, out intersectDist)) { return true; }
+                // Test ray:  keep the nearest triangle the ray intersects.
+                float dist;
+                if (FUtil.IntersectRayTriangle(ray, p0, p1, p2, out dist) && dist < bestDist) { bestDist = dist; hit = true; }
             }
         }
 
-        intersectDist = float.MaxValue;
-        return false;
+        intersectDist = bestDist;
+        return hit;
     }
 
     /// <summary>
@@ -1239,6 +1246,7 @@ public static class FUtil
         {
             // The loaded data is not in the format we need for ARGB32.  Perhaps it is a .JPG file?
             // This is not supported.
+            GameObject.DestroyImmediate(tex);
             return false;
         }
 
@@ -1246,6 +1254,7 @@ public static class FUtil
         if (imgdata == null)
         {
             // No image data?  Not a PNG?
+            GameObject.DestroyImmediate(tex);
             return false;
         }
 
@@ -1253,6 +1262,7 @@ public static class FUtil
         if (imgdata.Length != expectedByteCount)
         {
             // Did not read the correct number of bytes?  Either the file was corrupt or you didn't check the format first/
+            GameObject.DestroyImmediate(tex);
             return false;
         }
 
@@ -1263,6 +1273,7 @@ public static class FUtil
         tex.LoadRawTextureData(imgdata);
         tex.Apply();
         byte[] outdata = tex.EncodeToPNG();
+        GameObject.DestroyImmediate(tex);
         try
         {
             System.IO.File.WriteAllBytes(outputFilename, outdata);
