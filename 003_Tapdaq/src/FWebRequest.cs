@@ -122,9 +122,12 @@ public class FWebRequest
 
     public bool Update()
     {
-        if (!string.IsNullOrEmpty(mWWW.error)) { mStatus = Statuses.Error; }
-        else if (mWWW.isDone) { mStatus = Statuses.Success; }
-        else if (TimedOut) { mStatus = Statuses.TimedOut; }
+        if (Status == Statuses.Waiting)
+        {
+            if (!string.IsNullOrEmpty(mWWW.error)) { mStatus = Statuses.Error; }
+            else if (mWWW.isDone) { mStatus = Statuses.Success; }
+            else if (TimedOut) { mStatus = Statuses.TimedOut; }
+        }
 
         if (Status != Statuses.Waiting)
         {
