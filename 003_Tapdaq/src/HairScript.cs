@@ -13,6 +13,7 @@ public class HairScript : MonoBehaviour
     void Awake()
     {
         thisParent = this.transform.parent;
+        parentPosLastFrame = thisParent.position;
         thisRigidbody = GetComponent<Rigidbody>();
     }
 
