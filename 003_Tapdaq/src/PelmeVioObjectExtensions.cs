@@ -99,7 +99,7 @@ public static class PelmeVioObjectExtensions
             }
         }
 
-        for( int i = 0; i < obj.transform.childCount; ++i )
+        for( int i = obj.transform.childCount - 1; i >= 0; --i )
         {
             GameObject child = obj.transform.GetChild(i).gameObject;
             StopParticleSystemsAndTrailsRecursive( child, capParticleLifetime );
@@ -574,7 +574,7 @@ public static class PelmeVioObjectExtensions
             renderer.materials = prefab.GetComponent<Renderer>().sharedMaterials;
         }
 
-        for( int i = 0; i < obj.transform.childCount; ++i )
+        for( int i = 0; i < obj.transform.childCount && i < prefab.transform.childCount; ++i )
         {
             GameObject child = obj.transform.GetChild(i).gameObject;
             GameObject prefabPart = prefab.transform.GetChild(i).gameObject;
@@ -911,6 +911,7 @@ public static class PelmeVioObjectExtensions
 
         if( attachTo == null )
         {
+            GameObject.Destroy( attachment );
             return null;
         }
 
