@@ -246,7 +246,14 @@ public class PelmeVioObjectNode : FNode {
 			
 			// Set the visual state
 			
-			SetMaterialMisc(mRenderQueue, this.mMainColor, this.mTintColor, mLayer);
+			for (int i = 0; i < mObjects.Count; i++) {
+				mObjects [i].layer = mLayer;
+			}
+			for (int i = 0; i < mMaterials.Count; i++) {
+				mMaterials [i].renderQueue = mRenderQueue;
+				mMaterials [i].color = this.mMainColor;
+				mMaterials [i].SetColor ("_AdditiveTintColor", this.mTintColor);
+			}
 			
 			mHolderObject.SetupForUILighting();
 		}
@@ -590,6 +597,8 @@ public class PelmeVioObjectNode : FNode {
 		if (newLayer >= 0 && newLayer != mLayer) {
 			int objectCount = mObjects.Count;
 			for (int i = 0; i < objectCount; i ++) {
+				if (mObjects [i] == null)
+					continue;
 				mObjects [i].layer = newLayer;
 			}
 			
