@@ -153,6 +153,11 @@ public static class FTextBuilder
                                 // Cache it in our color stack
                                 colorStack.Push(color);
                             }
+                            else
+                            {
+                                // Keep the current color so the closing tag has something to revert
+                                colorStack.Push(colorStack.Peek());
+                            }
                         }
                     }
                     else if ((child2 as System.Xml.XmlElement).Name == "image")
@@ -827,7 +832,7 @@ public static class FTextBuilder
                                     {
                                         var letterQuadGroup = letterQuadGroups[j];
                                         var quads = letterQuadGroup.Quads;
-                                        for (int k = quads.Count - 1; k > 0; k--)
+                                        for (int k = quads.Count - 1; k >= 0; k--)
                                         {
                                             var quad = quads[k];
                                             curX = quad.rect.xMax;
@@ -889,6 +894,7 @@ public static class FTextBuilder
                         curLine.AddLetterQuad(span.Atlas, color, curQuad.shader, curQuad);
                         curLine.Bounds = new Rect(curMinX, boundsMinY, curMaxX - curMinX, boundsMaxY - boundsMinY);
                         lines.Add(curLine);
+                        curLine = null;
 
                         break;
                     }
