@@ -79,13 +79,15 @@ public class FHermiteSpline<T>
             int beforeIndex = loopTangents ? curveCount - 1 : 0;
             int afterIndex = loopTangents ? 1 : curveCount;
 
-            mCurves.Add(MakeCatmullRomCurve(keys[beforeIndex], keys[0], keys[1], keys[2], times[beforeIndex], times[0], times[1], times[2]));
+            float beforeT = loopTangents ? times[beforeIndex] - (times[curveCount] - times[0]) : times[beforeIndex];
+            mCurves.Add(MakeCatmullRomCurve(keys[beforeIndex], keys[0], keys[1], keys[2], beforeT, times[0], times[1], times[2]));
             for (int i = 1; i < curveCount - 1; i++)
             {
                 mCurves.Add(MakeCatmullRomCurve(keys[i - 1], keys[i], keys[i + 1], keys[i + 2], times[i - 1], times[i], times[i + 1], times[i + 2]));
             }
             int last = curveCount - 1;
-            mCurves.Add(MakeCatmullRomCurve(keys[last - 1], keys[last], keys[last + 1], keys[afterIndex], times[last - 1], times[last], times[last + 1], times[afterIndex]));
+            float afterT = loopTangents ? times[afterIndex] + (times[curveCount] - times[0]) : times[afterIndex];
+            mCurves.Add(MakeCatmullRomCurve(keys[last - 1], keys[last], keys[last + 1], keys[afterIndex], times[last - 1], times[last], times[last + 1], afterT));
         }
 
         mStartTime = times[0];
