@@ -365,7 +365,7 @@ public struct FixVector3 : IEquatable<FixVector3>, IFixSplineInterp<FixVector3>,
 	{
 		var delta = target - current;
 		var len = delta.magnitude;
-		if (len < maxDistanceDelta)
+		if (len <= maxDistanceDelta)
 		{
 			return target;
 		}
