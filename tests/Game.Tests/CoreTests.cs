@@ -2,6 +2,7 @@
 // program's own classes; none of these needs the booted game.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -32,6 +33,7 @@ public class CoreTests
         writer.BeginChunk("CoreTest");
         writer.Write(Fix64.FromRaw(-5L));
         writer.Write(v);
+        new FTargetTag(FTargetTag.TagTypes.Alliance, 2, true).BinWrite(writer);
         mesh.BinWrite(writer);
         writer.EndChunk("CoreTest");
 
@@ -39,6 +41,9 @@ public class CoreTests
         Assert.True(reader.BeginChunk("CoreTest"));
         Assert.Equal(-5L, reader.ReadFix64().RawValue);
         Assert.Equal(v, reader.ReadFixVector3());
+        FTargetTag tag = new FTargetTag();
+        tag.BinRead(reader);
+        Assert.Equal("!(Alliance)2", tag.ToString());
         FFixAABBTreeMesh loaded = FFixAABBTreeMesh.CreateFromBinReader(reader);
         Assert.True(reader.EndChunk("CoreTest"));
 
@@ -182,6 +187,25 @@ public class CoreTests
         Assert.True(root.GetAttrib("Flag", false));
         Assert.Equal(new FixVector3((Fix64)1.5, -2, (Fix64)0.5), FParseCoreUtilTypes.ParseFixVector3(new FixVector3((Fix64)1.5, -2, (Fix64)0.5).ToString()));
         Assert.Equal(-1, root.GetAttrib("Missing", -1));
+    }
+
+    [Fact]
+    public void FloatsWrittenUnderACommaDecimalCultureReadBack()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            XmlElement root = FCoreUtil.CreateXmlDoc("Root");
+            root.AddAttribute("Float", 0.1f);
+            root.AddChildDict("Dict", new Dictionary<string, float> { { "a", 1 / 3f } });
+            Assert.Equal(0.1f, root.GetAttrib("Float", 0f));
+            Assert.Equal(1 / 3f, ((XmlElement)root["Dict"].FirstChild).GetAttrib("Value", 0f));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -305,6 +305,7 @@ public class PlayTests
                 GameFixture.StepUntil(() => FApp.HUD.TopPage is FPageRating);
                 GameFixture.Step(30);
                 FUIPage rating = FApp.HUD.TopPage;
+                Assert.Contains(UiTests.Find<FLabel>(rating), l => l.Text == "Enjoying the game?");
                 TapOn(rating, "ButtonStarButton_" + (stars - 1));
                 TapOn(rating, "ButtonSubmit");
                 if (stars == 5)

@@ -20,6 +20,7 @@ public class SaveTests
             saved.MusicVolume = 0.25f;
             saved.BatterySaver = true;
             saved.IncrementSalsaMapWinCount(map, 1234, 42.5f, 3, 5, 2);
+            saved.AddConsoleCommand("ConfigGet(AllowHook)");
             Assert.False(saved.GetSalsaMapUnlocked(nextMap));
             saved.RealSave(null, true);
 
@@ -30,6 +31,7 @@ public class SaveTests
             Assert.Equal(1234, loaded.GetSalsaMapBestScore(map));
             Assert.Equal(42.5f, loaded.GetSalsaMapTime(map));
             Assert.Equal(1, loaded.GetSalsaMapWinCount(map));
+            Assert.Equal(new[] { "ConfigGet(AllowHook)" }, loaded.ConsoleCommands);
             // A won map unlocks the next one when progress is loaded.
             Assert.True(loaded.GetSalsaMapUnlocked(nextMap));
         });

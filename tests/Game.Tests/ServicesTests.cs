@@ -291,6 +291,7 @@ public class ServicesTests
             WaitUntil(() => firstResult() != null);
             Assert.Equal("ok hello cache", firstResult());
             Assert.False(first.FromCache);
+            Assert.Equal(url, first.URL);
             Assert.True(FDownloadManager.IsInCache(url));
 
             FDownloadEntry second = Download(url, out Func<string> secondResult);

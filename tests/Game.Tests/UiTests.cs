@@ -35,6 +35,19 @@ public class UiTests
     }
 
     [Fact]
+    public void ANodeAddedToAnotherParentLeavesTheOldOne()
+    {
+        FNode first = new FNode(), second = new FNode(), child = new FNode(), other = new FNode();
+        first.AddChild(child);
+        second.AddChild(child);
+        Assert.Same(second, child.Parent);
+        first.AddChild(other);
+        second.AddChildAtIndex(other, 0);
+        Assert.Same(other, second.GetChildAt(0));
+        Assert.Equal(0, first.GetChildCount());
+    }
+
+    [Fact]
     public void MatrixConcatenationAppliesTheChildThenTheParentAndInvertsBack()
     {
         FMatrix m = MatrixOf(new Vector2(10, 20), new Vector2(2, 3), 0);
@@ -176,7 +189,7 @@ public class UiTests
         Assert.Equal(expected.y, actual.y, 3);
     }
 
-    static IEnumerable<T> Find<T>(FNode node) where T : FNode
+    internal static IEnumerable<T> Find<T>(FNode node) where T : FNode
     {
         for (int i = 0; i < node.GetChildCount(); i++)
         {
