@@ -46,8 +46,10 @@ public class FGibLootTableManager:ILootTableManager<FPlayer,GameObject>,IRequire
 		XmlElement root=FUtil.LoadXmlAsset(filename);
 		if(root==null){return(false);}
 		
-		LoadXml(root);
-		return(true);
+		Dictionary<string,FGibLootTable> previous=new Dictionary<string,FGibLootTable>(mLootTables);
+		bool result=LoadXml(root);
+		foreach(KeyValuePair<string,FGibLootTable> pair in previous){mLootTables[pair.Key]=pair.Value;}
+		return(result);
 	}
 	
 	//-------------------------------------------------------------------
