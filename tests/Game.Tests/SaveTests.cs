@@ -68,6 +68,7 @@ public class SaveTests
             FConfig.AutoObjectDiffInterval, FConfig.KillCam, FConfig.AlwaysUseNAT, FConfig.EnsureDefeat, FConfig.BugReportEmail };
         File.WriteAllText(FApp.UserConfigFilename,
             "// EnsureDefeat = true\n" +
+            "MetaServerName = \"\n" +
             "FacilitatorPort = 7777\r\n" +
             "  MatchmakingWaitTime=12.5\n" +
             "BowtiesAreCool = true\n" +
