@@ -1544,11 +1544,11 @@ public class FApp
         return ms;
     }
 
-    public static void AddWorldAttachment(PelmeVioObjectWrapper attachGOW)
+    public static void AddWorldAttachment(GameObjectWrapper attachGOW)
     {
     }
 
-    public static void RemoveWorldAttachment(PelmeVioObjectWrapper gow, bool dispose)
+    public static void RemoveWorldAttachment(GameObjectWrapper gow, bool dispose)
     {
     }
 

@@ -640,7 +640,7 @@ public class FHUD : MonoBehaviour
     {
         if (mRainFX == null)
         {
-            mRainFX = new PelmeVioObjectNode("Prefabs/FXUI/FXDefeat");
+            mRainFX = new GameObjectNode("Prefabs/FXUI/FXDefeat");
             mRainFX.sortZ = 1000;
             Vector2 worldPos = new Vector2(0, (Futile.Screen.HalfHeight));
             mRainFX.Position = worldPos;

@@ -266,26 +266,26 @@ public class FImpactEffect
         if( mSpawnTags == null )
             return null;
 
-        PelmeVioObjectNode topObj = null;
+        GameObjectNode topObj = null;
 
         bool spawnPosOverriden = false;
         Vector3 soundPos = Vector3.zero;
 
         foreach( FAnimTagSpawn spawn in mSpawnTags )
         {
-            PelmeVioObjectNode obj = null;
+            GameObjectNode obj = null;
 
             if( spawn.GOTree != null )
             {
                 FGOTreeInstance instance = FGOTreeManager.Build( spawn.GOTree, null, FRandom.Generic, new Vector3(), 0, 0.0f );
                 if( instance == null )
                     continue;
-                obj = new PelmeVioObjectNode( instance.Base, false, instance.BasePrefab );
+                obj = new GameObjectNode( instance.Base, false, instance.BasePrefab );
                 obj.Anchor = instance.AnchorOffset;
                 obj.CanonicalSize = instance.CanonicalSize;
             }
             else if( spawn.Prefab != null )
-                obj = new PelmeVioObjectNode( spawn.Prefab, true, spawn.Prefab );
+                obj = new GameObjectNode( spawn.Prefab, true, spawn.Prefab );
 
             if( obj != null )
             {
@@ -302,7 +302,7 @@ public class FImpactEffect
 
                     if( spawn.SpawnAt != null )
                     {
-                        PelmeVioObjectNode goNode = node.FindNodeOfType< PelmeVioObjectNode >();
+                        GameObjectNode goNode = node.FindNodeOfType< GameObjectNode >();
 
                         if( goNode != null && goNode.GameObj != null )
                         {

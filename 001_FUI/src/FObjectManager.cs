@@ -182,7 +182,7 @@ public class FObjectManager : MonoBehaviour {
 		}
 		
 		// can't leave the mats all messed up for reuse!
-		PelmeVioObjectExtensions.ResetMaterialsRecursive (o, pool.Prefab);
+		GameObjectExtensions.ResetMaterialsRecursive (o, pool.Prefab);
 		
 		// return it to the top of the list:
 		pool.Objects.Add (o);

@@ -6,7 +6,7 @@ public class FUIStarDisplay : FNode
     protected FUIProgressBar mStarBar;
     protected List< FSprite > mEmptyStars = new List< FSprite >();
     protected List< FSprite > mFullStars = new List< FSprite >();
-    protected List< PelmeVioObjectNode > mStarFX = new List< PelmeVioObjectNode >();
+    protected List< GameObjectNode > mStarFX = new List< GameObjectNode >();
     protected int mNumberStars;
     protected List< float > mStarPercentages = new List< float >();
     protected float mAnimationPercentage;
@@ -28,7 +28,7 @@ public class FUIStarDisplay : FNode
             emptyStar.SetParent( this );
             mEmptyStars.Add( emptyStar );
 
-            PelmeVioObjectNode fxNode = new PelmeVioObjectNode( "Prefabs/World/FXScore" + (i+1) + "Star" );
+            GameObjectNode fxNode = new GameObjectNode( "Prefabs/World/FXScore" + (i+1) + "Star" );
             fxNode.SetParent( emptyStar );
             fxNode.GameObject.SetActive( false );
             mStarFX.Add( fxNode );

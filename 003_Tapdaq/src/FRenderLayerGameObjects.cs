@@ -10,7 +10,7 @@ public class FRenderLayerGameObjects : FRenderLayer {
 		this.UpdateTransform();
 	}
 	
-	public HashSet<PelmeVioObjectNode> mGameObjectNodes = new HashSet<PelmeVioObjectNode>();
+	public HashSet<GameObjectNode> mGameObjectNodes = new HashSet<GameObjectNode>();
     
     public override int NumDepthsUsed{ get{ return mGameObjectNodes.Count; } }
 
@@ -45,19 +45,19 @@ public class FRenderLayerGameObjects : FRenderLayer {
     public override void UpdateRenderQueue() {
 
         int offset = 0;
-        foreach (PelmeVioObjectNode node in this.mGameObjectNodes) {
+        foreach (GameObjectNode node in this.mGameObjectNodes) {
             UpdateObjectRenderQueue(node, offset++, 31);
         }
     }
 
-	protected void UpdateObjectRenderQueue(PelmeVioObjectNode obj, int index, int newLayer) {
+	protected void UpdateObjectRenderQueue(GameObjectNode obj, int index, int newLayer) {
 		
         int insertedLayers = 0;
 
         obj.SetMaterialRenderQueue(3000 + this.mDepth + index + insertedLayers + HackDepthOffset, newLayer);
 	}
 
-    public void Add(PelmeVioObjectNode gameObjectNode, Color color, Color tintColor) {
+    public void Add(GameObjectNode gameObjectNode, Color color, Color tintColor) {
 
         int index = mGameObjectNodes.Count;
 
@@ -70,7 +70,7 @@ public class FRenderLayerGameObjects : FRenderLayer {
 	}
 
     public override void SetCameraLayer(int layer) {
-        foreach (PelmeVioObjectNode node in this.mGameObjectNodes) {
+        foreach (GameObjectNode node in this.mGameObjectNodes) {
             node.SetCameraLayer(layer);
         }
     }

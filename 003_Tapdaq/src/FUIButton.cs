@@ -25,8 +25,8 @@ public class FUIButton : FDimNode
 	protected FUICollider mCollider;
 
     protected bool mEnabled;
-    protected PelmeVioObjectNode mHighlightFX;
-    protected PelmeVioObjectNode mPressFX;
+    protected GameObjectNode mHighlightFX;
+    protected GameObjectNode mPressFX;
 	protected Vector2 mColliderScale = Vector2.one;
 
 	public Color BackgroundColorNormal { get; set; }

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-public static class PelmeVioObjectExtensions
+public static class GameObjectExtensions
 {
     public const int cParticleLifetimeMaxCount = 500;
     public const float cLDRCutoff = 2f;

@@ -10,7 +10,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-public class PelmeVioObjectNode : FNode {
+public class GameObjectNode : FNode {
 	
 	/// <summary>
 	/// The hosted model, null until SetGameObject receives a non-null object; the animation methods
@@ -90,7 +90,7 @@ public class PelmeVioObjectNode : FNode {
 	/// <summary>
 	/// Creates only the holder; no model is attached until SetGameObject.
 	/// </summary>
-	public PelmeVioObjectNode () {
+	public GameObjectNode () {
 		// Create the holder
 
 		mHolderObject = new GameObject("GameObjectNodeHolder");
@@ -101,7 +101,7 @@ public class PelmeVioObjectNode : FNode {
 	/// Loads the prefab through FAssetBundleManager and hosts a clone of it, so the prefab asset
 	/// itself is never reparented.
 	/// </summary>
-	public PelmeVioObjectNode(string prefabName) : this() {
+	public GameObjectNode(string prefabName) : this() {
 		
 		mBasePrefab = FAssetBundleManager.Get<GameObject>(prefabName);
 		SetGameObject(mBasePrefab, true);
@@ -113,7 +113,7 @@ public class PelmeVioObjectNode : FNode {
 	/// mBasePrefab is assigned after SetGameObject as a record only; whether gameObj is cloned
 	/// depends only on clone.
 	/// </summary>
-	public PelmeVioObjectNode (GameObject gameObj, bool clone, GameObject basePrefab) : this() {
+	public GameObjectNode (GameObject gameObj, bool clone, GameObject basePrefab) : this() {
 		SetGameObject(gameObj, clone);
 		mBasePrefab = basePrefab;
 
@@ -201,7 +201,7 @@ public class PelmeVioObjectNode : FNode {
 		get{return mAnchorObject;}
 	}
 	
-	~PelmeVioObjectNode(){
+	~GameObjectNode(){
 		Dispose (false);
 	}
 	/// <summary>

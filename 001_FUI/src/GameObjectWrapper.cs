@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class PelmeVioObjectWrapper: IDelayedDispose
+public class GameObjectWrapper: IDelayedDispose
 {
 	protected GameObject mGameObject;
 	protected GameObject mBasePrefab;
@@ -11,18 +11,18 @@ public class PelmeVioObjectWrapper: IDelayedDispose
 	protected bool mAttachedToWorld;
 	protected float mAnimSpeed=1.0f;
 	
-	public PelmeVioObjectWrapper()
+	public GameObjectWrapper()
 	{
 	}
 	
-	public PelmeVioObjectWrapper(string prefabName)
+	public GameObjectWrapper(string prefabName)
 		: this()
 	{
 		mBasePrefab=FAssetBundleManager.Get<GameObject>(prefabName);
 		SetGameObject(mBasePrefab,true);
 	}
 	
-	public PelmeVioObjectWrapper(GameObject gameObj,bool clone=false,GameObject basePrefab=null,Vector3 pos=default(Vector3))
+	public GameObjectWrapper(GameObject gameObj,bool clone=false,GameObject basePrefab=null,Vector3 pos=default(Vector3))
 		: this()
 	{
 		SetGameObject(gameObj,clone,pos);
@@ -62,7 +62,7 @@ public class PelmeVioObjectWrapper: IDelayedDispose
 		set {SetPosition(value);}
 	}
 	
-	~PelmeVioObjectWrapper()
+	~GameObjectWrapper()
 	{
 		InternalDispose();
 	}
