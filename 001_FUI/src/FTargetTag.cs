@@ -77,6 +77,7 @@ public class FTargetTag : ISaveRef, IBinReadWrite
 				break;
 			}
 			case TagTypes.Int:
+			case TagTypes.Alliance:
 			{
 				int i = 0;
 				if(int.TryParse(tag, out i))

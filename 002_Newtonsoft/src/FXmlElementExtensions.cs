@@ -580,7 +580,7 @@ public static class FXmlElementExtensions
   {
     XmlElement child = element.AddChild(childName);
     foreach (KeyValuePair<string, DateTime> pair in dict)
-      child.AddChild(entryName, null, keyName, pair.Key, valueName, pair.Value);
+      child.AddChild(entryName, null, keyName, pair.Key, valueName, pair.Value.ToString("O"));
     return child;
   }
 

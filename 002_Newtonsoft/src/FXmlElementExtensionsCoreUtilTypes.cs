@@ -5,7 +5,7 @@ public static class FXmlElementExtensionsCoreUtilTypes {
     #region Attribs
 
     public static bool GetAttrib(this System.Xml.XmlElement element, string attribName, ref Fix64 result) { Fix64 val; if (FParseCoreUtilTypes.TryParseFix64(element.GetAttribute(attribName), out val)) { result = val; return true; } return false; }
-    public static bool GetAttrib(this System.Xml.XmlElement element, string attribName, Fix64 result, Fix64 defaultResult) { return FParseCoreUtilTypes.TryParseFix64(element.GetAttribute(attribName), out result, defaultResult); }
+    public static bool GetAttrib(this System.Xml.XmlElement element, string attribName, ref Fix64 result, Fix64 defaultResult) { return FParseCoreUtilTypes.TryParseFix64(element.GetAttribute(attribName), out result, defaultResult); }
     public static Fix64 GetAttrib(this System.Xml.XmlElement element, string attribName, Fix64 defaultResult) { return FParseCoreUtilTypes.ParseFix64(element.GetAttribute(attribName), defaultResult); }
 
     public static bool GetAttrib(this System.Xml.XmlElement element, string attribName, ref FixVector3 result) { FixVector3 val; if (FParseCoreUtilTypes.TryParseFixVector3(element.GetAttribute(attribName), out val)) { result = val; return true; } return false; }

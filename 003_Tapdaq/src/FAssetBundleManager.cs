@@ -865,7 +865,7 @@ public class FAssetBundleManager : MonoBehaviour
 
         //File is not part of a bundle, load from Resources directly.
         string lowerPath = assetPath.ToLowerInvariant();
-        if ((mAssetPathToBundleEntry.Count > 0) && !mAssetPathToBundleEntry.ContainsKey(lowerPath)) {
+        if ((mAssetPathToBundleEntry.Count == 0) || !mAssetPathToBundleEntry.ContainsKey(lowerPath)) {
             result.mResourceRequest = Resources.LoadAsync<T>(assetPath);
             if (result.mResourceRequest != null)
             {
@@ -919,9 +919,10 @@ public class FAssetBundleManager : MonoBehaviour
         }
         if (entry != null && !entry.Unloaded ) {
             AssetBundle ab = entry.Bundle;
-            string abName = ab.name;
+            string abName = ab != null ? ab.name : entry.Name;
             entry.Unloaded = true;
-            ab.Unload(unloadAllRelatedObjectes);
+            if (ab != null)
+                ab.Unload(unloadAllRelatedObjectes);
         }
     }
 

@@ -40,6 +40,7 @@ public class FSaveFile
     protected byte mCyclePosition;
 
     protected bool mSaveInProgress;
+    protected Thread mSaveWorkerThread;         // Worker of the latest save
 
     public static event System.Action BadHashEvent = null;
 
@@ -233,8 +234,7 @@ public class FSaveFile
         {
             mSaveInProgress = true;
 
-            Thread saveWorkerThread = new Thread(SaveWorkerXml);
-            saveWorkerThread.Start(root);
+            StartSaveWorker(SaveWorkerXml, root);
         }
     }
 
@@ -244,8 +244,7 @@ public class FSaveFile
         {
             mSaveInProgress = true;
 
-            Thread saveWorkerThread = new Thread(SaveWorkerString);
-            saveWorkerThread.Start(str);
+            StartSaveWorker(SaveWorkerString, str);
         }
     }
 
@@ -255,9 +254,16 @@ public class FSaveFile
         {
             mSaveInProgress = true;
 
-            Thread saveWorkerThread = new Thread(SaveWorker);
-            saveWorkerThread.Start(stream);
+            StartSaveWorker(SaveWorker, stream);
         }
+    }
+
+    // Each save's worker waits for the one before it, so saves are written in the order they were made.
+    protected void StartSaveWorker(ParameterizedThreadStart worker, object data)
+    {
+        Thread previousSave = mSaveWorkerThread;
+        mSaveWorkerThread = new Thread(() => { if (previousSave != null) previousSave.Join(); worker(data); });
+        mSaveWorkerThread.Start();
     }
 
     public void SaveWorkerXml(object rootObj)

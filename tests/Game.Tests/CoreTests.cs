@@ -33,7 +33,11 @@ public class CoreTests
         writer.BeginChunk("CoreTest");
         writer.Write(Fix64.FromRaw(-5L));
         writer.Write(v);
-        new FTargetTag(FTargetTag.TagTypes.Alliance, 2, true).BinWrite(writer);
+        FTargetTags tags = new FTargetTags();
+        Assert.True(tags.ParseTags("Units.Alliance.!2"));
+        tags.Take();
+        tags.Take();
+        tags.Take().BinWrite(writer);
         mesh.BinWrite(writer);
         writer.EndChunk("CoreTest");
 
@@ -190,7 +194,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void FloatsWrittenUnderACommaDecimalCultureReadBack()
+    public void FloatsAndDatesWrittenUnderACommaDecimalCultureReadBack()
     {
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
@@ -201,6 +205,12 @@ public class CoreTests
             root.AddChildDict("Dict", new Dictionary<string, float> { { "a", 1 / 3f } });
             Assert.Equal(0.1f, root.GetAttrib("Float", 0f));
             Assert.Equal(1 / 3f, ((XmlElement)root["Dict"].FirstChild).GetAttrib("Value", 0f));
+            DateTime date = new DateTime(2026, 12, 18, 18, 1, 34, 567, DateTimeKind.Utc);
+            root.AddChildDict("Dates", new Dictionary<string, DateTime> { { "a", date } });
+            DateTime read = default(DateTime);
+            Assert.True(((XmlElement)root["Dates"].FirstChild).GetAttrib("Value", ref read));
+            Assert.Equal(date, read);
+            Assert.Equal(DateTimeKind.Utc, read.Kind);
         }
         finally
         {

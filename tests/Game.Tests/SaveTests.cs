@@ -62,6 +62,36 @@ public class SaveTests
     }
 
     [Fact]
+    public void SavesMadeInQuickSuccessionLeaveTheLastOneOnDisk()
+    {
+        InSaveFolder(folder =>
+        {
+            // Without the saves kept in order, an older save is written last in most runs of ten files.
+            List<string> names = Enumerable.Range(0, 10).Select(n => "Quick" + n).ToList();
+            foreach (string name in names)
+            {
+                FSaveFile file = new FSaveFile(name);
+                for (int i = 0; i < 10; i++)
+                    file.Save("save " + i);
+            }
+            DateTime until = DateTime.UtcNow.AddSeconds(10);
+            foreach (string name in names)
+            {
+                while (ReadSave(name) != "save 9" && DateTime.UtcNow < until)
+                    System.Threading.Thread.Sleep(20);
+            }
+            System.Threading.Thread.Sleep(200);
+            Assert.All(names, name => Assert.Equal("save 9", ReadSave(name)));
+        });
+    }
+
+    private static string ReadSave(string name)
+    {
+        FSaveFile file = new FSaveFile(name);
+        return file.Load() ? file.DataAsUTF8String : null;
+    }
+
+    [Fact]
     public void TheUserConfigFileSetsConfigsOfEachType()
     {
         object[] old = { FConfig.FacilitatorPort, FConfig.MatchmakingWaitTime, FConfig.BowtiesAreCool, FConfig.MetaServerName,

@@ -364,6 +364,27 @@ public class ServicesTests
     }
 
     [Fact]
+    public void AnAssetLoadedAsynchronouslyComesFromResourcesWhenNoBundleIsListed()
+    {
+        Dictionary<string, FAssetBundleEntry> listed = new Dictionary<string, FAssetBundleEntry>(FAssetBundleManager.mAssetPathToBundleEntry);
+        bool jitPreload = FConfigCore.AssetJITPreload;
+        FAssetBundleManager.mAssetPathToBundleEntry.Clear();
+        FConfigCore.AssetJITPreload = false;
+        try
+        {
+            FAssetLoadResultUnion load = FAssetBundleManager.GetAsync<TextAsset>("GameConfig");
+            Assert.NotNull(load);
+            Assert.Equal(FAssetBundleManager.Get<TextAsset>("GameConfig").text, ((TextAsset)load.mResourceRequest.asset).text);
+        }
+        finally
+        {
+            FConfigCore.AssetJITPreload = jitPreload;
+            foreach (KeyValuePair<string, FAssetBundleEntry> pair in listed)
+                FAssetBundleManager.mAssetPathToBundleEntry[pair.Key] = pair.Value;
+        }
+    }
+
+    [Fact]
     public void TheBundleCacheCleanerKeepsTheNewestFilesThatFitAndDeletesTheRest()
     {
         string dir = Path.Combine(GameFixture.DataPath, "AssetBundleCache");
